@@ -1,0 +1,8 @@
+namespace VELBELIO.Data.NextDB.Managers.Data
+{
+    public enum InvitationStatus
+    {
+        Invited,
+        NotInvited
+    }
+}

@@ -1,0 +1,142 @@
+using TaldaTor.CommonClass;
+using System;
+using System.Linq;
+using System.Text;
+using TaldaTor.CommonState;
+
+namespace VELBELIO.Data.DB.SQLite
+{
+    public partial class SQLGenerator
+    {
+        #region Helpers
+
+        #region Misc
+
+        /// <summary>
+        /// Builds one SQL fragment for a text filter on fieldName, returning an empty string for an
+        /// unrecognized Conditions value. Fragments start with " AND " so they can be appended to
+        /// an existing WHERE clause, unless suppressFirstAnd drops it on the contains paths.
+        /// </summary>
+        private string GenerateSearchCondition(dynamic JSON, string fieldName, bool useOnlyLike = false, bool suppressFirstAnd = false)
+        {
+            String val = String.Empty;
+            if (IsPropertyExist(JSON, "Value"))
+            {
+                StringBuilder sbVal = new StringBuilder();
+                sbVal.Append(JSON.Value);
+                // Commas count as word separators, and runs of spaces collapse to one, so "a,,b"
+                // yields the words "a" and "b".
+                sbVal.Replace(",", " ");
+                while (sbVal.ToString().IndexOf("  ")>-1)
+                {
+                    sbVal.Replace("  ", " ");
+                }
+                val = sbVal.ToString();
+            }
+
+            bool singleValue = true;
+            string matchOperator = String.Empty;
+            // Without MatchAll the operator stays empty, so a multi-word search would join its
+            // conditions with nothing between them.
+            if ((bool) IsPropertyExist(JSON, "MatchAll"))
+            {
+                if ((bool)JSON.MatchAll)
+                    matchOperator = " AND ";
+                else
+                    matchOperator = " OR ";
+            }
+
+            string searchCriteria = String.Empty;
+            if (((Shared.FilterCriteria)JSON.Conditions) == Shared.FilterCriteria.Contain ||
+                ((Shared.FilterCriteria)JSON.Conditions) == Shared.FilterCriteria.DontContain)
+            {
+                // Doubling single quotes keeps the word inside the SQL string literal, e.g. O'Neil
+                // becomes O''Neil.
+                if (!String.IsNullOrEmpty(val))
+                    val = val.Replace("'", "''");
+                // A null separator array splits on whitespace, and RemoveEmptyEntries gives zero
+                // words for an empty or blank value, which falls to the grouped branch and yields
+                // " AND ()".
+                string[] strArray = val.Split((string[]) null, StringSplitOptions.RemoveEmptyEntries);
+                string ulike;
+                // With useOnlyLike, DontContain still produces a positive match, so the caller
+                // decides the negation.
+                if (useOnlyLike)
+                    ulike = string.Format(" ulike");
+                else
+                {
+                    var isEmpty = ((Shared.FilterCriteria)JSON.Conditions) == Shared.FilterCriteria.DontContain;
+                    ulike = string.Format(" {0}ulike", isEmpty ? "NOT " : string.Empty);
+                }
+
+                var escapeClause = ", '\\'";
+
+                if (strArray.Length == 1)
+                {
+                    string condPrefix = suppressFirstAnd ? "" : " AND ";
+                    // Only when escaping was needed does the call pass the backslash as a third
+                    // escape argument.
+                    bool useEscape = TryEscapeLikePatternText(val, '\\', out val);
+                    searchCriteria = $"{condPrefix}{ulike}('%{val}%', {fieldName}{(useEscape ? escapeClause : string.Empty)})";
+                }
+                else
+                {
+                    // Parentheses keep OR-joined words from binding with the surrounding AND
+                    // conditions.
+                    searchCriteria = suppressFirstAnd ? " (" : " AND (";
+                    foreach (string str3 in strArray)
+                    {
+                        if (singleValue)
+                            singleValue = false;
+                        else
+                            searchCriteria += matchOperator;
+
+                        bool useEscape = TryEscapeLikePatternText(str3, '\\', out string escapedText);
+                        searchCriteria += $"{ulike}('%{escapedText}%', {fieldName}{(useEscape ? escapeClause : string.Empty)})";
+                    }
+                    searchCriteria += ")";
+                }
+            }
+            else if (((Shared.FilterCriteria)JSON.Conditions) == Shared.FilterCriteria.EmptyBlanks || 
+                ((Shared.FilterCriteria)JSON.Conditions) == Shared.FilterCriteria.NotEmptyBlanks)
+            {
+                //because this is query on database, it must set "" to use database index ( cfield='' )           
+                if (IsPropertyExist(JSON, "PredefinedValue"))
+                    val = (string)JSON.PredefinedValue.ToString();
+                if (!String.IsNullOrEmpty(val))
+                    val = val.Replace("'", "''");
+
+                if (((Shared.FilterCriteria)JSON.Conditions) == Shared.FilterCriteria.EmptyBlanks)
+                {
+                    searchCriteria = string.Format(" AND {0} = '{1}'", fieldName, val);
+                }
+                else
+                {
+                    // ifnull makes NULL compare as '' so NULL rows count as empty and are
+                    // excluded.
+                    searchCriteria = string.Format(" AND ifnull({0},'') <> '{1}'", fieldName, val);
+                }
+            }
+            else if (((Shared.FilterCriteria)JSON.Conditions) == Shared.FilterCriteria.EmptyNull ||
+                ((Shared.FilterCriteria)JSON.Conditions) == Shared.FilterCriteria.NotEmptyNull)
+            {
+                var field1 = fieldName;
+                
+                if (((Shared.FilterCriteria)JSON.Conditions) == Shared.FilterCriteria.EmptyNull)
+                {
+                    searchCriteria = string.Format(" AND {0} IS NULL AND ifnull({0},'') = ''", field1);
+                }
+                else if (((Shared.FilterCriteria)JSON.Conditions) == Shared.FilterCriteria.NotEmptyNull)
+                {
+                    searchCriteria = string.Format(" AND {0} IS NOT NULL AND ifnull({0},'') != ''", field1);
+                }
+            }
+
+            return searchCriteria;
+        }
+        #endregion
+
+
+        #endregion
+    }
+}

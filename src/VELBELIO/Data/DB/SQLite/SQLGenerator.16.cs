@@ -1,0 +1,9 @@
+namespace VELBELIO.Data.DB.SQLite
+{
+	/// <summary>
+	/// Генератор SQL запросов
+	/// </summary>
+	public partial class SQLGenerator
+	{
+	}
+}
