@@ -625,7 +625,7 @@ namespace VELBELIO.Data.NextDB
 
     public static string GetCollateSettingsForConnectionString()
     {
-      return Utils.GetCollateSettingsForConnectionString();
+      return VELBELIO.Shared.Utils.GetCollateSettingsForConnectionString();
     }
 
     public static string PrepareDataSourceFilePath( string filePath )

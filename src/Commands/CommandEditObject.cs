@@ -62,7 +62,7 @@ namespace VELBELIO.Data.NextDB.Commands
                 {
                     // Settings that Utils marks as ignored still get diffed and applied, but not
                     // listed as history.
-                    if (newData.TryGetValue("Name", out object name) && Utils.IsSettingShouldBeIgnoredInChangeLog(name as string))
+                    if (newData.TryGetValue("Name", out object name) && VELBELIO.Shared.Utils.IsSettingShouldBeIgnoredInChangeLog(name as string))
                     {
                         IsHistoryCommand = false;
                     }

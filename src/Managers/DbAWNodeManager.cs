@@ -3,7 +3,7 @@ using VELBELIO.Data.DF.DataObjectProvider;
 using VELBELIO.Data.DF.DataObjects;
 using VELBELIO.Data.NextDB.Objects;
 using VELBELIO.Shared;
-using MyFamily.Shared.Interfaces;
+using TaldaTor.Shared.Interfaces;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -7,9 +7,9 @@ namespace VELBELIO.Data.NextDB.Managers
     using System.Collections.Generic;
     using System.Linq;
     using Objects;
-    using MyFamily.Shared;
-    using MyFamily.Shared.Interfaces;
-    using Collections.Specialized;
+    using TaldaTor.Shared;
+    using TaldaTor.Shared.Interfaces;
+    using System.Collections.Specialized;
     using Commands;
     using Extended;
     using VELBELIO.Data.NextDB.Sort;

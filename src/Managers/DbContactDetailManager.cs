@@ -7,7 +7,7 @@ using VELBELIO.Data.DF;
 using VELBELIO.Data.DF.DataObjects;
 using VELBELIO.Data.DF.DataObjectProvider;
 using VELBELIO.Data.DF.Utils;
-using MyFamily.Shared.Contacts;
+using TaldaTor.Shared.Contacts;
 using System.Drawing;
 using VELBELIO.Shared;
 

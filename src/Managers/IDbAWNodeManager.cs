@@ -1,8 +1,8 @@
 using System.Collections.Generic;
-using NextDbUtil;
+using static VELBELIO.Data.NextDB.NextDbUtil;
 using VELBELIO.Data.DB;
 using VELBELIO.Shared;
-using MyFamily.Shared.Interfaces;
+using TaldaTor.Shared.Interfaces;
 
 namespace VELBELIO.Data.NextDB.Managers
 {

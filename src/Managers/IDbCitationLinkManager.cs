@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using VELBELIO.Data.DB;
 using VELBELIO.Data.DF.DataObjectProvider;
 using VELBELIO.Data.DF.DataObjects;
-using MyFamily.Shared.Interfaces;
+using TaldaTor.Shared.Interfaces;
 
 namespace VELBELIO.Data.NextDB.Managers
 {

@@ -4,8 +4,8 @@ using System.Threading.Tasks;
 using VELBELIO.Data.DB;
 using VELBELIO.Data.DF.DataObjectProvider;
 using VELBELIO.Data.NextDB.Sort;
-using MyFamily.Shared;
-using MyFamily.Shared.Interfaces;
+using TaldaTor.Shared;
+using TaldaTor.Shared.Interfaces;
  
 namespace VELBELIO.Data.NextDB.Managers
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 using VELBELIO.Data.DB;
-using MyFamily.Shared.Contacts;
+using TaldaTor.Shared.Contacts;
 using System.Drawing;
 
 namespace VELBELIO.Data.NextDB.Managers

@@ -1,8 +1,8 @@
 using VELBELIO.Data.DB;
-using MyFamily.Shared.Contacts;
+using TaldaTor.Shared.Contacts;
 using System;
 using System.Collections.Generic;
-using MyFamily.Shared;
+using TaldaTor.Shared;
 
 namespace VELBELIO.Data.NextDB.Managers
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using VELBELIO.Data.DB;
 using VELBELIO.Data.DF.DataObjectProvider;
-using NextDbUtil;
+using static VELBELIO.Data.NextDB.NextDbUtil;
 
 namespace VELBELIO.Data.NextDB.Managers
 {

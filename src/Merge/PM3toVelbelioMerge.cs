@@ -7,11 +7,11 @@ using VELBELIO.Data.NextDB.Objects;
 using VELBELIO.Shared;
 using VELBELIO.Services.Contracts;
 using VELBELIO.Services.FamilySearch;
-using MyFamily.Shared;
-using MyFamily.Shared.ExtensionClasses;
-using MyFamily.Shared.Interfaces;
-using PlaceName = MyFamily.Shared.PlaceName;
-using Sex = MyFamily.Shared.Interfaces.Sex;
+using TaldaTor.Shared;
+using TaldaTor.Shared.ExtensionClasses;
+using TaldaTor.Shared.Interfaces;
+using PlaceName = TaldaTor.Shared.PlaceName;
+using Sex = TaldaTor.Shared.Interfaces.Sex;
 
 namespace VELBELIO.Data.NextDB.Merge
 {

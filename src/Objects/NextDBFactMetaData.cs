@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using VELBELIO.Data.DB;
-using MyFamily.Shared;
+using TaldaTor.Shared;
 using VELBELIO.Data.DF.Utils;
 
 namespace VELBELIO.Data.NextDB.Objects

@@ -4,7 +4,7 @@ using System;
 
 
 using CoreCommon = VELBELIO.Shared;
-using CoreSharedData = MyFamily.Shared.Data;
+using CoreSharedData = TaldaTor.Shared.Data;
 using VELBELIO.Data.DF.Utils;
 using ColType = VELBELIO.Data.DB.ColumnType;
 using IndexType = VELBELIO.Data.DB.IndexType;

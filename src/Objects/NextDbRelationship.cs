@@ -24,7 +24,7 @@ namespace VELBELIO.Data.NextDB.Objects
       _manager = manager;
     }
 
-    protected override VELBELIO.Data.DB.IDbRecordMetaData GetMetaData()
+    protected override VELBELIO.Data.NextDB.IDbRecordMetaData GetMetaData()
     {
       return MetaData;
     }

@@ -1,5 +1,5 @@
 using VELBELIO.Shared;
-using MyFamily.Shared;
+using TaldaTor.Shared;
 
 namespace VELBELIO.Data.NextDB.Utils
 {

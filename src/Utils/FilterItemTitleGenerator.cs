@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using VELBELIO.Data.DB.SQLite;
 using VELBELIO.Shared;
 using VELBELIO.Shared.Converters;
-using MyFamily.Shared;
-using MyFamily.Shared.Interfaces;
+using TaldaTor.Shared;
+using TaldaTor.Shared.Interfaces;
 
 namespace VELBELIO.Data.NextDB.Utils
 {

@@ -1,5 +1,5 @@
 using VELBELIO.Data.DB;
-using MyFamily.Shared;
+using TaldaTor.Shared;
 using Newtonsoft.Json;
 using System;
 

@@ -1,7 +1,7 @@
 namespace VELBELIO.Data.DB.SQLite
 {
-    using MyFamily.Shared;
-    using MyFamily.Shared.Interfaces;
+    using TaldaTor.Shared;
+    using TaldaTor.Shared.Interfaces;
 
     public class InvalidatingTablesGenerator
     {

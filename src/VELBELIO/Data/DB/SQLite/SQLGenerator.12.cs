@@ -1,8 +1,8 @@
 using System;
 using VELBELIO.Shared;
 using VELBELIO.Data.DB;
-using MyFamily.Shared;
-using MyFamily.Shared.Data;
+using TaldaTor.Shared;
+using TaldaTor.Shared.Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

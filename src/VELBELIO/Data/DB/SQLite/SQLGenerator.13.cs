@@ -1,6 +1,6 @@
 using VELBELIO.Support;
 using System.Web.Caching;
-using MyFamily.Shared;
+using TaldaTor.Shared;
 using static VELBELIO.Support.Statics;
 using System;
 using System.ComponentModel.Design.Serialization;

@@ -5,10 +5,10 @@ using VELBELIO.Shared;
 using VELBELIO.Services.Contracts;
 using VELBELIO.Data.DB.SQLite;
 using System.Data.SQLite;
-using MyFamily;
-using MyFamily.Shared;
+using TaldaTor;
+using TaldaTor.Shared;
 using VELBELIO.Data.DF;
-using MyFamily.Shared.Data.SQLite.Search;
+using TaldaTor.Shared.Data.SQLite.Search;
 
 namespace VELBELIO.Data.DB.SQLite
 {

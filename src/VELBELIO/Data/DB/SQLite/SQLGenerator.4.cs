@@ -1,6 +1,6 @@
 using System;
 using VELBELIO.Data.NextDB;
-using MyFamily.Shared.Interfaces;
+using TaldaTor.Shared.Interfaces;
 
 namespace VELBELIO.Data.DB.SQLite
 {
@@ -71,9 +71,7 @@ namespace VELBELIO.Data.DB.SQLite
             return ancestorsSQL;
         }
 
-        private IDataService _service;
 
-        private IVelbelioDatabaseNext _databaseNext;
 
         /// <summary>
         /// Shared when the 512 bit is set in the fact class. Returns false when neither data source

@@ -1,8 +1,8 @@
 using System;
 using Newtonsoft.Json;
-using MyFamily.Shared.Data;
+using TaldaTor.Shared.Data;
 using VELBELIO.Shared;
-using MyFamily.Shared;
+using TaldaTor.Shared;
 
 namespace VELBELIO.Data.DB.SQLite
 {

@@ -2,7 +2,7 @@ using VELBELIO.Model.Find;
 using VELBELIO.Model.Geography;
 using VELBELIO.Model.Sources;
 using VELBELIO.Model.SubDataEntity;
-using MyFamily.Shared.Data;
+using TaldaTor.Shared.Data;
 
 namespace VELBELIO.Data.DB.SQLite
 {

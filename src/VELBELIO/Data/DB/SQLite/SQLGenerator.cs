@@ -1,4 +1,4 @@
-using MyFamily.Shared.Controllers;
+using TaldaTor.Shared.Controllers;
 using VELBELIO.Data.DB.Sql;
 
 namespace VELBELIO.Data.DB.SQLite
@@ -9,10 +9,10 @@ namespace VELBELIO.Data.DB.SQLite
       /// Only one of the two service fields is set per instance; the other stays null, depending on
       /// which constructor ran.
       /// </summary>
-      private MyFamily.Shared.Interfaces.IDataService _service;
+      private TaldaTor.Shared.Interfaces.IDataService _service;
       private VELBELIO.Data.NextDB.IVelbelioDatabaseNext _databaseNext;
 
-      public SQLGenerator(MyFamily.Shared.Interfaces.IDataService service)
+      public SQLGenerator(TaldaTor.Shared.Interfaces.IDataService service)
       {
          _service = service;
       }

@@ -4,8 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-using MyFamily.Shared;
-using MyFamily.Shared.Interfaces;
+using TaldaTor.Shared;
+using TaldaTor.Shared.Interfaces;
 
 using Newtonsoft.Json;
 
