@@ -41,6 +41,11 @@ namespace VELBELIO.Data.NextDB.Managers
 
         protected override IDataObjectProvider DataProvider => ChangeMacroCommandProvider;
 
+        protected override IDbDataObject CreateDbDataObject(IDataObject ido)
+        {
+            throw new NotSupportedException();
+        }
+
         protected override IDbDataObjectMetaData MetaData => null;
 
         public IChangeCommandProvider ChangeCommandProvider { get; }

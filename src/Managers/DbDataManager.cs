@@ -1393,6 +1393,21 @@ namespace VELBELIO.Data.NextDB.Managers
 
         #region Tracking data objects
 
+		public int ObjectsCount
+		{
+			get
+			{
+				try
+				{
+					// Any failure is reported as zero objects.
+					return (int)DataProvider.GetCount();
+				}
+				catch
+				{ }
+				return 0;
+			}
+		}
+
         // VELBELIO.Data.DB.DbDataManager.IDbDataManager.ForceCleanup()
         public void ForceCleanup()
         {

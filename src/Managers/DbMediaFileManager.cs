@@ -44,6 +44,14 @@ namespace VELBELIO.Data.NextDB.Managers
 
         public IMediaFileProvider MediaFileProvider => _mediaFileProvider;
 
+        public Int32 MediaCount
+        {
+            get
+            {
+                return (Int32)MediaFileProvider.GetCount();
+            }
+        }
+
         protected override IDbDataObjectMetaData MetaData => NextDbUtil.MediaFile;
 
         /// <summary>

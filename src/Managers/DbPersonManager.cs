@@ -44,6 +44,11 @@ namespace VELBELIO.Data.NextDB.Managers
             get { return _personProvider; }
         }
 
+        public int PersonCount
+        {
+            get { return (int)_personProvider.GetCount(); }
+        }
+
         #region Database dependent metadata
         protected override IDbDataObjectMetaData MetaData
         {

@@ -43,6 +43,14 @@ namespace VELBELIO.Data.NextDB.Managers
         protected override Commands.IVelbelioHistoryCommandDescBuilder HistoryCommandDescriptionBuilder { get; }
 
         protected override IDataObjectProvider DataProvider => PlaceProvider;
+
+        public int PlaceCount
+        {
+            get
+            {
+                return (int)_placeProvider.GetCount();
+            }
+        }
         public IPlaceProvider PlaceProvider => _placeProvider;
         protected override IDbDataObjectMetaData MetaData => NextDbUtil.Place;
 

@@ -52,6 +52,11 @@ namespace VELBELIO.Data.NextDB.Managers
 
     public IRelationshipProvider RelationshipProvider => _relationshipProvider;
 
+    public void FixRelationShips()
+    {
+        this.RelationshipProvider.FixRelationShips();
+    }
+
     protected override IDbDataObjectMetaData MetaData => NextDbUtil.Relationship;
 
     /// <summary>
