@@ -12,7 +12,7 @@ namespace VELBELIO.Data.NextDB
         /// </summary>
         private int _linkTableID = -1;
 
-        public NextDbTable(string tableName, string xmlGroup, DbColumn[] columns)
+        public NextDbTable(string tableName, string xmlGroup, params DbColumn[] columns)
             : base(tableName, xmlGroup, columns)
         {
             _linkTableID = -1;

@@ -439,7 +439,9 @@ namespace VELBELIO.Data.NextDB
       StickyNote = 39,
       AWNode = 42,
       AWNodeMedia = 43,
-      Last = 43
+      Last = 43,
+      Media = MediaFile,
+      ChangeLog = ChangeMacroCommand
     }
 
     /// <summary>

@@ -331,11 +331,11 @@ namespace VELBELIO.Data.NextDB.Managers
 
       List<JoinedTableDescription> joinedTables = new List<JoinedTableDescription>();
 
-      var joinedTable = new JoinedTableDescription(NextDbPerson.MetaData.Table.TableName,
-        NextDbPerson.MetaData.Table.TableName,
+      var joinedTable = new JoinedTableDescription(NextDbPersonMetaData.Table.TableName,
+        NextDbPersonMetaData.Table.TableName,
         new List<string>() { NextDbPerson.MetaData.FullNameReversed.Name },
         NextDbPerson.MetaData.ID.Name,
-        NextDbRelationship.MetaData.Table.TableName,
+        NextDbRelationshipMetaData.Table.TableName,
         sortByID);
 
       joinedTables.Add(joinedTable);
@@ -353,7 +353,7 @@ namespace VELBELIO.Data.NextDB.Managers
         $"NOT ( {NextDbRelationship.MetaData.Person1ID.Name} IS NULL OR " +
         $"{NextDbRelationship.MetaData.Person2ID.Name} IS NULL )";
 
-      string idField = $"{NextDbRelationship.MetaData.Table.TableName}.{NextDbRelationship.MetaData.ID.Name}";
+      string idField = $"{NextDbRelationshipMetaData.Table.TableName}.{NextDbRelationship.MetaData.ID.Name}";
       var descriptor = new SortDescriptor(
         $"{NextDbPerson.MetaData.FullNameReversed.Name}",
         isAscending,
@@ -384,11 +384,11 @@ namespace VELBELIO.Data.NextDB.Managers
 
       List<JoinedTableDescription> joinedTables = new List<JoinedTableDescription>();
 
-      var joinedTable = new JoinedTableDescription(NextDbPerson.MetaData.Table.TableName,
-        NextDbPerson.MetaData.Table.TableName,
+      var joinedTable = new JoinedTableDescription(NextDbPersonMetaData.Table.TableName,
+        NextDbPersonMetaData.Table.TableName,
         new List<string>() { NextDbPerson.MetaData.FullNameReversed.Name },
         NextDbPerson.MetaData.ID.Name,
-        NextDbRelationship.MetaData.Table.TableName,
+        NextDbRelationshipMetaData.Table.TableName,
         sortByID);
 
       joinedTables.Add(joinedTable);
@@ -425,7 +425,7 @@ namespace VELBELIO.Data.NextDB.Managers
         }
         parameters[parameterIndex++] = status;
         // Status is qualified with the relationship table name, unlike Nature.
-        filter += $"{NextDbRelationship.MetaData.Table.TableName}.{NextDbRelationship.MetaData.Status.Name} == ?";
+        filter += $"{NextDbRelationshipMetaData.Table.TableName}.{NextDbRelationship.MetaData.Status.Name} == ?";
       }
 
       // The kind and status conditions are grouped only when present. With both null, the filter
@@ -443,18 +443,18 @@ namespace VELBELIO.Data.NextDB.Managers
       {
         string factTableAlias = "Fact";
         joinedTable = new JoinedTableDescription(
-          NextDbFact.MetaData.Table.TableName, 
+          NextDbFactMetaData.Table.TableName, 
           factTableAlias,
           null,
           NextDbFact.MetaData.LinkID.Name,
-          NextDbRelationship.MetaData.Table.TableName,
+          NextDbRelationshipMetaData.Table.TableName,
           NextDbRelationship.MetaData.ID.Name);
 
         joinedTables.Add(joinedTable);
 
         // This test sits in the filter on the joined alias, so relationships without a matching
         // fact of type ID 4 drop out.
-        filter += $" AND ({factTableAlias}.{NextDbFact.MetaData.LinkTableID.Name} = {NextDbRelationship.MetaData.Table.LinkTableID} AND " +
+        filter += $" AND ({factTableAlias}.{NextDbFact.MetaData.LinkTableID.Name} = {NextDbRelationshipMetaData.Table.LinkTableID} AND " +
           $"{factTableAlias}.{NextDbFact.MetaData.FactTypeID.Name} = 4)";
       }
 
@@ -464,11 +464,11 @@ namespace VELBELIO.Data.NextDB.Managers
         // death join is renamed when the marriage join already holds it.
         string factTableAlias = withMarriageFact ? "Fact_DeathJoin" : "Fact";
         joinedTable = new JoinedTableDescription(
-          NextDbFact.MetaData.Table.TableName,
+          NextDbFactMetaData.Table.TableName,
           factTableAlias,
           null,
           NextDbFact.MetaData.LinkID.Name,
-          NextDbPerson.MetaData.Table.TableName,
+          NextDbPersonMetaData.Table.TableName,
           NextDbPerson.MetaData.ID.Name);
 
         joinedTables.Add(joinedTable);
@@ -481,7 +481,7 @@ namespace VELBELIO.Data.NextDB.Managers
         // type ID 3. The subquery uses literal table names and link table ID 5 rather than
         // metadata, so it must be kept in step by hand.
         filter += $" AND ( " +
-          $"({factTableAlias}.{NextDbFact.MetaData.LinkTableID.Name} = {NextDbPerson.MetaData.Table.LinkTableID} AND " +
+          $"({factTableAlias}.{NextDbFact.MetaData.LinkTableID.Name} = {NextDbPersonMetaData.Table.LinkTableID} AND " +
           $"{factTableAlias}.{NextDbFact.MetaData.FactTypeID.Name} = 3) OR " +
           $@"(EXISTS(SELECT 1 FROM Fact WHERE Fact.LinkTableID = 5 AND Fact.FactTypeID = 3 AND Fact.LinkID = Relationship.{condition}))" +
           $")";
@@ -493,11 +493,11 @@ namespace VELBELIO.Data.NextDB.Managers
         string factTableAlias = (!withMarriageFact && !withDeathFact) ? "Fact" : "Fact_DivorceJoin";
 
         joinedTable = new JoinedTableDescription(
-          NextDbFact.MetaData.Table.TableName,
+          NextDbFactMetaData.Table.TableName,
           factTableAlias,
           null,
           NextDbFact.MetaData.LinkID.Name,
-          NextDbRelationship.MetaData.Table.TableName,
+          NextDbRelationshipMetaData.Table.TableName,
           NextDbRelationship.MetaData.ID.Name);
 
         joinedTables.Add(joinedTable);
@@ -505,14 +505,14 @@ namespace VELBELIO.Data.NextDB.Managers
         var condition = sortByPerson1 ? NextDbRelationship.MetaData.Person2ID.Name : NextDbRelationship.MetaData.Person1ID.Name;
 
         filter += $" AND ( " +
-          $"({factTableAlias}.{NextDbFact.MetaData.LinkTableID.Name} = {NextDbRelationship.MetaData.Table.LinkTableID} AND " +
+          $"({factTableAlias}.{NextDbFact.MetaData.LinkTableID.Name} = {NextDbRelationshipMetaData.Table.LinkTableID} AND " +
           $"{factTableAlias}.{NextDbFact.MetaData.FactTypeID.Name} = 22) OR " +
-          $@"(EXISTS(SELECT 1 FROM {NextDbFact.MetaData.Table.TableName} WHERE {NextDbFact.MetaData.Table.TableName}.{NextDbFact.MetaData.LinkTableID.Name} = {NextDbRelationship.MetaData.Table.LinkTableID} AND {NextDbFact.MetaData.Table.TableName}.{NextDbFact.MetaData.FactTypeID.Name} = 22 AND {NextDbFact.MetaData.Table.TableName}.LinkID = {NextDbRelationship.MetaData.Table.TableName}." + condition + $"))" +
+          $@"(EXISTS(SELECT 1 FROM {NextDbFactMetaData.Table.TableName} WHERE {NextDbFactMetaData.Table.TableName}.{NextDbFact.MetaData.LinkTableID.Name} = {NextDbRelationshipMetaData.Table.LinkTableID} AND {NextDbFactMetaData.Table.TableName}.{NextDbFact.MetaData.FactTypeID.Name} = 22 AND {NextDbFactMetaData.Table.TableName}.LinkID = {NextDbRelationshipMetaData.Table.TableName}." + condition + $"))" +
           $")";
       }
 
       // The ID is qualified because the joined Person table also has an ID column.
-      string idField = $"{NextDbRelationship.MetaData.Table.TableName}.{NextDbRelationship.MetaData.ID.Name}";
+      string idField = $"{NextDbRelationshipMetaData.Table.TableName}.{NextDbRelationship.MetaData.ID.Name}";
       var descriptor = new SortDescriptor(
         $"{NextDbPerson.MetaData.FullNameReversed.Name}",
         isAscending,

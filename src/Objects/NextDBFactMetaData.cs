@@ -79,6 +79,10 @@ namespace VELBELIO.Data.NextDB.Objects
         /// </summary>
         static public DbTable Table { get { return TableData; } }
 
+        public DbColumn LinkID => TableData.Columns[ColumnLinkID];
+        public DbColumn LinkTableID => TableData.Columns[ColumnLinkTableID];
+        public DbColumn FactTypeID => TableData.Columns[ColumnFactTypeID];
+
         DbTable IDbDataObjectMetaData.Table
         {
             get { return TableData; }

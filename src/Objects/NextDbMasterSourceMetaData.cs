@@ -38,7 +38,7 @@ namespace VELBELIO.Data.NextDB.Objects
         private static NextDbTable TableData = new NextDbTable("MasterSource", "MasterSources", 
             new DbColumn[]
                 {
-                    new DbColumn(NextDbMasterSource.ColumnTitleId, ColumnType.Int, 0, IndexType.Unique) {AllowDBNull = false},
+                    new DbColumn(NextDbMasterSource.ColumnTitleID, ColumnType.Int, 0, IndexType.Unique) {AllowDBNull = false},
                     new DbColumn(NextDbMasterSource.ColumnTitleTitle, ColumnType.String, 1001),
                     new DbColumn(NextDbMasterSource.ColumnTitleAuthor, ColumnType.String, 1001),
                     new DbColumn(NextDbMasterSource.ColumnTitlePublisher, ColumnType.String, 1001),

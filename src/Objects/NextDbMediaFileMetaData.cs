@@ -88,9 +88,9 @@ namespace VELBELIO.Data.NextDB.Objects
 					LinkData = new DbLink[] { 
 						new DbLink(NextDbUtil.MediaFileOriginal, 1, LinkRemove.Cascade),
 						new DbLink(NextDbUtil.MediaLink, NextDbMediaLinkMetaData.ColumnMediaFileID, LinkRemove.Cascade),
-						new DbLink(NextDbUtil.Person, NextDbPersonMetaData.ColumnPreferredMediaFileId, LinkRemove.SetNULL),
+						new DbLink(NextDbUtil.Person, NextDbPersonMetaData.ColumnPreferredMediaFileID, LinkRemove.SetNULL),
 						new DbLink(NextDbUtil.TagLink, NextDbTagLinkMetaData.ColumnLinkID, LinkRemove.Cascade),
-                        new DbLink(NextDbUtil.AWNode, NextDbAWNodeMetaData.ColumnMediaID, LinkRemove.Cascade)
+                        new DbLink(NextDbUtil.AWNode, NextDbAWNodeMetaData.ColumnMediaFileID, LinkRemove.Cascade)
 						};
 				}
 
@@ -135,9 +135,9 @@ namespace VELBELIO.Data.NextDB.Objects
                                                 && IntegralUnboxing.ToInt32(c.New[ColumnId]) == c.DataObject.DbDataManager.NextDB.DbPersonManager.Get(c.DataObject.DbDataManager.NextDB.DbSettingsManager.HomePerson)?.PreferredMediaFileId,
 							Operation = TriggerOperation.Update,
 							Filter = new TriggerFilter {
-								Criteria = new []{ new Tuple<int, object, TriggerDataOption>(NextDbSettingMetaData.ColumnCategory, "HomePersonPicture", TriggerDataOption.LiteralObject) }
+								Criteria = new []{ new Tuple<int, object, TriggerDataOption>(NextDbSettingMetaData.ColumnName, "HomePersonPicture", TriggerDataOption.LiteralObject) }
 							},
-							Behaviors = new []{ new TriggerBehavior{ SourceColumn = ColumnId, DestinationColumn = NextDbSettingMetaData.ColumnStrValue, Transform = (c, d) => {
+							Behaviors = new []{ new TriggerBehavior{ SourceColumn = ColumnId, DestinationColumn = NextDbSettingMetaData.ColumnValue, Transform = (c, d) => {
                                     try
                                     {
                                         if (c.DataObject is VELBELIO.Data.DB.IDbMediaFile)

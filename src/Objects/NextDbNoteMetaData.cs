@@ -41,10 +41,10 @@ namespace VELBELIO.Data.NextDB.Objects
             new DbColumn(nameof(NextDbNote.ID),				ColumnType.Integer, 0, IndexType.PrimaryKey, LoadType.Auto) { AllowDBNull = false },
             new DbColumn(nameof(NextDbNote.LinkID),			ColumnType.Integer, 0, IndexType.None,       LoadType.Auto),
             new DbColumn(nameof(NextDbNote.LinkTableID),	ColumnType.Integer, 0, IndexType.None,       LoadType.Auto),
-            new DbColumn(nameof(NextDbNote.Category),		ColumnType.Text,  1001,    IndexType.None,       LoadType.Auto),
+            new DbColumn(NextDbNote.ColumnTitleCategory,		ColumnType.Text,  1001,    IndexType.None,       LoadType.Auto),
             new DbColumn(nameof(NextDbNote.CreateDate),		ColumnType.DateTime, 0, IndexType.None,       LoadType.Auto),
             new DbColumn(nameof(NextDbNote.ModifyDate),		ColumnType.DateTime, 0, IndexType.Index,       LoadType.Auto),
-            new DbColumn(nameof(NextDbNote.Private),		ColumnType.Boolean, 0, IndexType.None,       LoadType.Auto),
+            new DbColumn(NextDbNote.ColumnTitlePrivate,		ColumnType.Boolean, 0, IndexType.None,       LoadType.Auto),
             new DbColumn(nameof(NextDbNote.NoteText),		ColumnType.HugeText,   0,   IndexType.None,       LoadType.Auto),
             new DbColumn(nameof(NextDbNote.SyncVersion),	ColumnType.Integer, 0,     IndexType.None,       LoadType.Auto),
             new DbColumn(nameof(NextDbNote.UID),		    ColumnType.Text,     0,     IndexType.None,       LoadType.Auto) { AllowDBNull = false },
@@ -92,7 +92,7 @@ namespace VELBELIO.Data.NextDB.Objects
                             Condition = c => IntegralUnboxing.ToInt32(c.Old[ColumnLinkTableID]) == NextDbPersonMetaData.Table.LinkTableID,
                             Operation = TriggerOperation.Update, 
                             Filter = new TriggerFilter{ Criteria = new []{ new Tuple<int, object, TriggerDataOption>(NextDbPersonMetaData.ColumnId, ColumnLinkID, TriggerDataOption.Old) }}, 
-                            Behaviors = new []{new TriggerBehavior(){ SourceColumn = ColumnLinkID, DestinationColumn = NextDbPersonMetaData.ColumnModifyDate, Transform = (c, d) => c.CurrentDateTime, }}
+                            Behaviors = new []{new TriggerBehavior(){ SourceColumn = ColumnLinkID, DestinationColumn = NextDbPersonMetaData.ColumnUpdateDate, Transform = (c, d) => c.CurrentDateTime, }}
                         },
 
                         new NextDbTrigger{
@@ -100,7 +100,7 @@ namespace VELBELIO.Data.NextDB.Objects
                             Condition = c => IntegralUnboxing.ToInt32(c.New[ColumnLinkTableID]) == NextDbPersonMetaData.Table.LinkTableID,
                             Operation = TriggerOperation.Update,
                             Filter = new TriggerFilter{ Criteria = new []{ new Tuple<int, object, TriggerDataOption>(NextDbPersonMetaData.ColumnId, ColumnLinkID, TriggerDataOption.New) }},
-                            Behaviors = new []{new TriggerBehavior(){ SourceColumn = ColumnLinkID, DestinationColumn = NextDbPersonMetaData.ColumnModifyDate, Transform = (c, d) => c.CurrentDateTime, }}
+                            Behaviors = new []{new TriggerBehavior(){ SourceColumn = ColumnLinkID, DestinationColumn = NextDbPersonMetaData.ColumnUpdateDate, Transform = (c, d) => c.CurrentDateTime, }}
                         },
 
                         new NextDbTrigger{
@@ -108,7 +108,7 @@ namespace VELBELIO.Data.NextDB.Objects
                             Condition = c => IntegralUnboxing.ToInt32(c.Old[ColumnLinkTableID]) == NextDbPersonMetaData.Table.LinkTableID,
                             Operation = TriggerOperation.Delete,
                             Filter = new TriggerFilter{ Criteria = new []{ new Tuple<int, object, TriggerDataOption>(NextDbPersonMetaData.ColumnId, ColumnLinkID, TriggerDataOption.Old) }},
-                            Behaviors = new []{new TriggerBehavior(){ SourceColumn = ColumnLinkID, DestinationColumn = NextDbPersonMetaData.ColumnModifyDate, Transform = (c, d) => c.CurrentDateTime, }}
+                            Behaviors = new []{new TriggerBehavior(){ SourceColumn = ColumnLinkID, DestinationColumn = NextDbPersonMetaData.ColumnUpdateDate, Transform = (c, d) => c.CurrentDateTime, }}
                         },
 
                         new NextDbTrigger{
@@ -116,7 +116,7 @@ namespace VELBELIO.Data.NextDB.Objects
                             Condition = c => IntegralUnboxing.ToInt32(c.Old[ColumnLinkTableID]) == NextDbRelationshipMetaData.Table.LinkTableID,
                             Operation = TriggerOperation.Update,
                             Filter = new TriggerFilter{ Criteria = new []{ new Tuple<int, object, TriggerDataOption>(NextDbRelationshipMetaData.ColumnId, ColumnLinkID, TriggerDataOption.Old) }},
-                            Behaviors = new []{new TriggerBehavior(){SourceColumn = ColumnLinkID, DestinationColumn = NextDbRelationshipMetaData.ColumnModifyDate, Transform = (c, d) => c.CurrentDateTime,}}
+                            Behaviors = new []{new TriggerBehavior(){SourceColumn = ColumnLinkID, DestinationColumn = NextDbRelationshipMetaData.ColumnUpdateDate, Transform = (c, d) => c.CurrentDateTime,}}
                         },
 
                         new NextDbTrigger{
@@ -124,7 +124,7 @@ namespace VELBELIO.Data.NextDB.Objects
                             Condition = c => IntegralUnboxing.ToInt32(c.New[ColumnLinkTableID]) == NextDbRelationshipMetaData.Table.LinkTableID,
                             Operation = TriggerOperation.Update,
                             Filter = new TriggerFilter{ Criteria = new []{ new Tuple<int, object, TriggerDataOption>(NextDbRelationshipMetaData.ColumnId, ColumnLinkID, TriggerDataOption.New) }},
-                            Behaviors = new []{new TriggerBehavior(){SourceColumn = ColumnLinkID, DestinationColumn = NextDbRelationshipMetaData.ColumnModifyDate, Transform = (c, d) => c.CurrentDateTime,}}
+                            Behaviors = new []{new TriggerBehavior(){SourceColumn = ColumnLinkID, DestinationColumn = NextDbRelationshipMetaData.ColumnUpdateDate, Transform = (c, d) => c.CurrentDateTime,}}
                         },
 
                         new NextDbTrigger{
@@ -132,7 +132,7 @@ namespace VELBELIO.Data.NextDB.Objects
                             Condition = c => IntegralUnboxing.ToInt32(c.Old[ColumnLinkTableID]) == NextDbRelationshipMetaData.Table.LinkTableID,
                             Operation = TriggerOperation.Delete,
                             Filter = new TriggerFilter{ Criteria = new []{ new Tuple<int, object, TriggerDataOption>(NextDbRelationshipMetaData.ColumnId, ColumnLinkID, TriggerDataOption.Old) }},
-                            Behaviors = new []{new TriggerBehavior(){SourceColumn = ColumnLinkID, DestinationColumn = NextDbRelationshipMetaData.ColumnModifyDate, Transform = (c, d) => c.CurrentDateTime,}}
+                            Behaviors = new []{new TriggerBehavior(){SourceColumn = ColumnLinkID, DestinationColumn = NextDbRelationshipMetaData.ColumnUpdateDate, Transform = (c, d) => c.CurrentDateTime,}}
                         },
 
                         new NextDbTrigger{
@@ -140,7 +140,7 @@ namespace VELBELIO.Data.NextDB.Objects
                             Condition = c => IntegralUnboxing.ToInt32(c.Old[ColumnLinkTableID]) == NextDbSourceMetaData.Table.LinkTableID,
                             Operation = TriggerOperation.Update,
                             Filter = new TriggerFilter{ Criteria = new []{ new Tuple<int, object, TriggerDataOption>(NextDbSourceMetaData.ColumnId, ColumnLinkID, TriggerDataOption.Old) }},
-                            Behaviors = new []{new TriggerBehavior(){SourceColumn = ColumnLinkID, DestinationColumn = NextDbSourceMetaData.ColumnModifyDate, Transform = (c, d) => c.CurrentDateTime,}}
+                            Behaviors = new []{new TriggerBehavior(){SourceColumn = ColumnLinkID, DestinationColumn = NextDbSourceMetaData.ColumnUpdateDate, Transform = (c, d) => c.CurrentDateTime,}}
                         },
 
                         new NextDbTrigger{
@@ -148,7 +148,7 @@ namespace VELBELIO.Data.NextDB.Objects
                             Condition = c => IntegralUnboxing.ToInt32(c.New[ColumnLinkTableID]) == NextDbSourceMetaData.Table.LinkTableID,
                             Operation = TriggerOperation.Update,
                             Filter = new TriggerFilter{ Criteria = new []{ new Tuple<int, object, TriggerDataOption>(NextDbSourceMetaData.ColumnId, ColumnLinkID, TriggerDataOption.New) }},
-                            Behaviors = new []{new TriggerBehavior(){SourceColumn = ColumnLinkID, DestinationColumn = NextDbSourceMetaData.ColumnModifyDate, Transform = (c, d) => c.CurrentDateTime,}}
+                            Behaviors = new []{new TriggerBehavior(){SourceColumn = ColumnLinkID, DestinationColumn = NextDbSourceMetaData.ColumnUpdateDate, Transform = (c, d) => c.CurrentDateTime,}}
                         },
 
                         new NextDbTrigger{
@@ -156,7 +156,7 @@ namespace VELBELIO.Data.NextDB.Objects
                             Condition = c => IntegralUnboxing.ToInt32(c.Old[ColumnLinkTableID]) == NextDbSourceMetaData.Table.LinkTableID,
                             Operation = TriggerOperation.Delete,
                             Filter = new TriggerFilter{ Criteria = new []{ new Tuple<int, object, TriggerDataOption>(NextDbSourceMetaData.ColumnId, ColumnLinkID, TriggerDataOption.Old) }},
-                            Behaviors = new []{new TriggerBehavior(){SourceColumn = ColumnLinkID, DestinationColumn = NextDbSourceMetaData.ColumnModifyDate, Transform = (c, d) => c.CurrentDateTime,}}
+                            Behaviors = new []{new TriggerBehavior(){SourceColumn = ColumnLinkID, DestinationColumn = NextDbSourceMetaData.ColumnUpdateDate, Transform = (c, d) => c.CurrentDateTime,}}
                         },		
 
                         new NextDbTrigger{
@@ -188,7 +188,7 @@ namespace VELBELIO.Data.NextDB.Objects
                             Condition = c => IntegralUnboxing.ToInt32(c.Old[ColumnLinkTableID]) == NextDbFactMetaData.Table.LinkTableID,
                             Operation = TriggerOperation.Update,
                             Filter = new TriggerFilter{ Criteria = new []{ new Tuple<int, object, TriggerDataOption>(NextDbFactMetaData.ColumnId, ColumnLinkID, TriggerDataOption.Old) }},
-                            Behaviors = new []{new TriggerBehavior(){SourceColumn = ColumnLinkID, DestinationColumn = NextDbFactMetaData.ColumnModifyDate, Transform = (c, d) => c.CurrentDateTime,}}
+                            Behaviors = new []{new TriggerBehavior(){SourceColumn = ColumnLinkID, DestinationColumn = NextDbFactMetaData.ColumnUpdateDate, Transform = (c, d) => c.CurrentDateTime,}}
                         },	
                         
                         new NextDbTrigger{
@@ -196,7 +196,7 @@ namespace VELBELIO.Data.NextDB.Objects
                             Condition = c => IntegralUnboxing.ToInt32(c.New[ColumnLinkTableID]) == NextDbFactMetaData.Table.LinkTableID,
                             Operation = TriggerOperation.Update,
                             Filter = new TriggerFilter{ Criteria = new []{ new Tuple<int, object, TriggerDataOption>(NextDbFactMetaData.ColumnId, ColumnLinkID, TriggerDataOption.New) }},
-                            Behaviors = new []{new TriggerBehavior(){SourceColumn = ColumnLinkID, DestinationColumn = NextDbFactMetaData.ColumnModifyDate, Transform = (c, d) => c.CurrentDateTime,}}
+                            Behaviors = new []{new TriggerBehavior(){SourceColumn = ColumnLinkID, DestinationColumn = NextDbFactMetaData.ColumnUpdateDate, Transform = (c, d) => c.CurrentDateTime,}}
                         },	
 
                         new NextDbTrigger{
@@ -204,7 +204,7 @@ namespace VELBELIO.Data.NextDB.Objects
                             Condition = c => IntegralUnboxing.ToInt32(c.Old[ColumnLinkTableID]) == NextDbFactMetaData.Table.LinkTableID,
                             Operation = TriggerOperation.Delete,
                             Filter = new TriggerFilter{ Criteria = new []{ new Tuple<int, object, TriggerDataOption>(NextDbFactMetaData.ColumnId, ColumnLinkID, TriggerDataOption.Old) }},
-                            Behaviors = new []{new TriggerBehavior(){SourceColumn = ColumnLinkID, DestinationColumn = NextDbFactMetaData.ColumnModifyDate, Transform = (c, d) => c.CurrentDateTime,}}
+                            Behaviors = new []{new TriggerBehavior(){SourceColumn = ColumnLinkID, DestinationColumn = NextDbFactMetaData.ColumnUpdateDate, Transform = (c, d) => c.CurrentDateTime,}}
                         },	
                     };
                 }

@@ -302,6 +302,9 @@ namespace VELBELIO.Data.NextDB.Objects
         /// </summary>
         public static DbTable Table { get { return TableData; } }
 
+        public DbColumn ID => TableData.Columns[ColumnId];
+        public DbColumn FullNameReversed => TableData.Columns[ColumnFullNameReversed];
+
         DbTable IDbDataObjectMetaData.Table { get { return TableData; } }
 
         DbLink[] IDbDataObjectMetaData.Link

@@ -270,6 +270,23 @@ namespace VELBELIO.Data.NextDB.Objects
         public const int ColumnSyncVersion = 11;
         public const int ColumnUID = 12;
 
+        /// <summary>
+        /// The columns by name, for the managers' SQL.
+        /// </summary>
+        public DbColumn ID => TableData.Columns[ColumnId];
+        public DbColumn Person1ID => TableData.Columns[ColumnPerson1ID];
+        public DbColumn Person2ID => TableData.Columns[ColumnPerson2ID];
+        public DbColumn RelationType => TableData.Columns[3];
+        public DbColumn Status => TableData.Columns[ColumnStatus];
+        public DbColumn Nature => TableData.Columns[ColumnNature];
+        public DbColumn Order1 => TableData.Columns[ColumnOrder1];
+        public DbColumn Order2 => TableData.Columns[ColumnOrder2];
+        public DbColumn IsPrivate => TableData.Columns[ColumnPrivate];
+        public DbColumn CreateDate => TableData.Columns[ColumnCreateDate];
+        public DbColumn UpdateDate => TableData.Columns[ColumnUpdateDate];
+        public DbColumn SyncVersion => TableData.Columns[ColumnSyncVersion];
+        public DbColumn UID => TableData.Columns[ColumnUID];
+
 		private int[] _rowDataLong2IntComns;
 
         /// <summary>

@@ -62,7 +62,7 @@ namespace VELBELIO.Data.NextDB.Objects
                     // Built once on first read. Cascade means removing a task also removes the
                     // TagLink rows whose data-object ID points at it.
                     LinkData = new DbLink[] { 
-                        new DbLink(NextDbUtil.TagLink, NextDbTagLink.ColumnDataObjectId, LinkRemove.Cascade)
+                        new DbLink(NextDbUtil.TagLink, NextDbTagLinkMetaData.ColumnLinkID, LinkRemove.Cascade)
                     };
                 }
                 return LinkData;
