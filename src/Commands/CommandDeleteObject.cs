@@ -51,7 +51,7 @@ namespace VELBELIO.Data.NextDB.Commands
             get
             {
                 // Read from the undo manager each time, so it reflects the latest snapshot.
-                return SerializeDictionary(_dbUndoManager.ReadUndoDataObject(TableId, ObjectId));
+                return SerializeDictionary(_dbUndoManager.ReadUndoDataObject(TableId, ObjectId, false));
             }
         }
 

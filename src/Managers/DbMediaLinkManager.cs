@@ -101,10 +101,10 @@ namespace VELBELIO.Data.NextDB.Managers
 			if (mediaFile == null)
 				return false;
 
-			var ml = ((VELBELIO.Data.NextDB.Managers.IDbManagersProvider)this.NextDB).DbMediaLinkManager.GetMediaLink(mediaFile.ID, dataObject);
+			var ml = ((IDbManagersProvider)this.NextDB).DbMediaLinkManager.GetMediaLink(mediaFile.ID, dataObject);
 			if (ml != null)
 			{
-				((VELBELIO.Data.NextDB.Managers.IDbManagersProvider)this.NextDB).DbMediaLinkManager.RemoveObject(ml);
+				((IDbManagersProvider)this.NextDB).DbMediaLinkManager.RemoveObject(ml);
 
 				// The direct count is saved before AdjustLinkedMediaCounters runs, so that step
 				// sees the lowered value already stored.
@@ -151,7 +151,7 @@ namespace VELBELIO.Data.NextDB.Managers
 				// CreateDate and UpdateDate.
 				mediaData["CreateDate"] = now;
 				mediaData["UpdateDate"] = now;
-				mediaData["SyncVersion"] = ((VELBELIO.Data.NextDB.Managers.IDbManagersProvider)this.NextDB).SyncVersionManager.Version;
+				mediaData["SyncVersion"] = ((IDbManagersProvider)this.NextDB).SyncVersionManager.Version;
 				mediaData["UID"] = string.Empty;
 
 
@@ -209,7 +209,7 @@ namespace VELBELIO.Data.NextDB.Managers
 
 		private IList<T> GetAssociatedObjects<T>(IDbDataObjectMetaData prototype, IDbTag tag) where T : class, IDbDataObject
 		{
-			var manager = ((VELBELIO.Data.NextDB.Managers.IDbManagersProvider)this.NextDB).ManagerByID((NextDbUtil.TableID)prototype.Table.LinkTableID) as DbDataManager;
+			var manager = ((IDbManagersProvider)this.NextDB).ManagerByID((NextDbUtil.TableID)prototype.Table.LinkTableID) as DbDataManager;
 			var result = manager.GetObjectsLinkedToTag<T>(tag.ID, prototype.Table.LinkTableID);
 			if (result == null)
 			{
@@ -239,9 +239,9 @@ namespace VELBELIO.Data.NextDB.Managers
 							// A person ID of 0 or less marks an empty side of the relationship and
 							// is skipped.
 							if (r.Person1ID > 0)
-								people.Add(((VELBELIO.Data.NextDB.Managers.IDbManagersProvider)this.NextDB).DbPersonManager.Get(r.Person1ID));
+								people.Add(((IDbManagersProvider)this.NextDB).DbPersonManager.Get(r.Person1ID));
 							if (r.Person2ID > 0)
-								people.Add(((VELBELIO.Data.NextDB.Managers.IDbManagersProvider)this.NextDB).DbPersonManager.Get(r.Person2ID));
+								people.Add(((IDbManagersProvider)this.NextDB).DbPersonManager.Get(r.Person2ID));
 						}
 					}
 					foreach (var s in GetAssociatedObjects<IDbSource>(NextDbUtil.Source, mediaFile))
@@ -251,9 +251,9 @@ namespace VELBELIO.Data.NextDB.Managers
 					foreach (var r in GetAssociatedObjects<IDbRelationship>(NextDbUtil.Relationship, mediaFile))
 					{
 						if (r.Person1ID > 0)
-							people.Add(((VELBELIO.Data.NextDB.Managers.IDbManagersProvider)this.NextDB).DbPersonManager.Get(r.Person1ID));
+							people.Add(((IDbManagersProvider)this.NextDB).DbPersonManager.Get(r.Person1ID));
 						if (r.Person2ID > 0)
-							people.Add(((VELBELIO.Data.NextDB.Managers.IDbManagersProvider)this.NextDB).DbPersonManager.Get(r.Person2ID));
+							people.Add(((IDbManagersProvider)this.NextDB).DbPersonManager.Get(r.Person2ID));
 					}
 				}
 			}
@@ -415,7 +415,7 @@ namespace VELBELIO.Data.NextDB.Managers
 					HandleException(dia);
 				}
 
-				((VELBELIO.Data.NextDB.Managers.IDbManagersProvider)this.NextDB).DbCitationLinkManager
+				((IDbManagersProvider)this.NextDB).DbCitationLinkManager
 					.ProcessUniqueSourceIDs(sourceId =>
 					{
 						if (sourceIdsWithMedia.ContainsKey(sourceId))
