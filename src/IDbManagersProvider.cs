@@ -67,7 +67,7 @@ namespace VELBELIO.Data.NextDB
 		IDbUndoManager DbUndoManager { get; }
 		ISyncVersionManager SyncVersionManager { get; }
 		IJournalProvider JournalProvider { get; }
-		DataObjectProvider.Journal.ITreeVaultJournalProvider TreeVaultJournalJournalProvider { get; }
+		Data.DF.DataObjectProvider.Journal.ITreeVaultJournalProvider TreeVaultJournalJournalProvider { get; }
 		IDbChangeLogManager DbChangeLogManager { get; }
 
 		/// <summary>

@@ -2,7 +2,7 @@ namespace VELBELIO.Data.NextDB.Managers
 {
     using DB;
     using DF.DataObjects;
-    using DataObjectProvider;
+    using DF.DataObjectProvider;
     using System;
     using System.Collections.Generic;
     using System.Linq;

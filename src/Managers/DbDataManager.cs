@@ -951,7 +951,7 @@ namespace VELBELIO.Data.NextDB.Managers
         }
 
         // Selects data object by array of ColumnName - Value pairs
-        protected static Tuple<string, object[]> SqlFilterFromColumnValuesFilter(KeyValuePair<string, object>[] columnValues)
+        protected static Tuple<string, object[]> SqlFilterFromColumnValuesFilter(params KeyValuePair<string, object>[] columnValues)
         {
             if (columnValues != null && columnValues.Length > 0)
             {
@@ -989,7 +989,7 @@ namespace VELBELIO.Data.NextDB.Managers
         }
 
         // Return all DB objects by filter defined with parameter result            
-        protected IList<T> GetAll<T>(KeyValuePair<string, object>[] columValuesFilter) where T : class, IDbDataObject
+        protected IList<T> GetAll<T>(params KeyValuePair<string, object>[] columValuesFilter) where T : class, IDbDataObject
         {
             var filter = SqlFilterFromColumnValuesFilter(columValuesFilter);
             return GetObjectsByFilter<T>(filter.Item1, filter.Item2);

@@ -1,7 +1,7 @@
 namespace VELBELIO.Data.NextDB.Managers
 {
     using System;
-    using DataObjectProvider;
+    using DF.DataObjectProvider;
     using DB;
     using DF.DataObjects;
     using Objects;

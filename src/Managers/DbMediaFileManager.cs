@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using VELBELIO.Data.DB;
 using VELBELIO.Data.DF.DataObjectProvider;
+using DataObjectProvider = VELBELIO.Data.DF.DataObjectProvider;
 using VELBELIO.Data.DF.DataObjects;
 using VELBELIO.Data.DF.Utils.Media;
 using VELBELIO.Data.NextDB.Commands;

@@ -319,7 +319,7 @@ namespace VELBELIO.Data.NextDB.Managers
 				, mediaFile.ID, obj.ID, obj.Table.LinkTableID) > 0);
 		}
 
-		protected new IDbMediaLink Get(DataObjects.IDataObject ido)
+		protected new IDbMediaLink Get(IDataObject ido)
 		{
 			return (IDbMediaLink)base.Get(ido);
 		}
@@ -333,12 +333,12 @@ namespace VELBELIO.Data.NextDB.Managers
 
 		#region Private methods
 
-		protected override IDbDataObject CreateDbDataObject(DataObjects.IDataObject ido)
+		protected override IDbDataObject CreateDbDataObject(IDataObject ido)
 		{
 			return CreateDbDataObjectImpl(ido);
 		}
 
-		private NextDbMediaLink CreateDbDataObjectImpl(DataObjects.IDataObject ido)
+		private NextDbMediaLink CreateDbDataObjectImpl(IDataObject ido)
 		{
 			return new NextDbMediaLink(ido, this);
 		}
