@@ -77,6 +77,10 @@ namespace VELBELIO.Data.NextDB
 
     public static readonly NextDbAWNodeMediaMetaData AWNodeMedia = new NextDbAWNodeMediaMetaData();
 
+    public static readonly NextDbWatermarkMetaData Watermark = new NextDbWatermarkMetaData();
+
+    public static readonly NextDbDnaMatchMetaData DnaMatch = new NextDbDnaMatchMetaData();
+
     /// <summary>
     /// The position in this array is the table id and matches the values of TableID; null slots are
     /// ids with no metadata here. Keep this initializer below the metadata fields: static fields
@@ -119,8 +123,8 @@ namespace VELBELIO.Data.NextDB
       null,
       NextDbUtil.DynamicFilter,
       NextDbUtil.DynamicFilterItem,
-      null,
-      null,
+      NextDbUtil.Watermark,
+      NextDbUtil.DnaMatch,
       null,
       NextDbUtil.MediaFileOriginal,
       NextDbUtil.StickyNote,

@@ -2086,7 +2086,7 @@ namespace VELBELIO.Data.NextDB
 
         void IVelbelioDatabaseNext.SaveSortedPeople(IEnumerable<PersonID> people, ProgressChangedEventHandler callback, object userState)
         {
-            ((IDbManagersProvider)this).DbPersonManager.SaveSortedPeople((people.Cast<int>()), ((progress) =>
+            ((IDbManagersProvider)this).DbPersonManager.SaveSortedPeople((people.Select(p => (int)p)), ((progress) =>
             {
                 // Progress is passed on with this database as the sender and the caller's
                 // userState attached. A null callback is allowed.

@@ -279,6 +279,11 @@ namespace VELBELIO.Data.NextDB.Managers
             return GetAll<IDbSourceLink>(condition);
         }
 
+        public bool HasSourceLinks(int sourceID)
+        {
+            return GetNumberOfObjectsByFilter("SourceID = ?", sourceID) > 0;
+        }
+
         public IDbSourceLink GetSourceLink(IDbSource source, IDbDataObject dataObject)
         {
             IDbSourceLink result = null;

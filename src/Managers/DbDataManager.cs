@@ -121,7 +121,7 @@ namespace VELBELIO.Data.NextDB.Managers
 
         // Create data object and insert into database
         [Obsolete("'InsertNewDataObject' have to be used instead of")]
-        protected T CreateAndInsertDataObject<T>(object[] data) where T : class, IDbDataObject
+        protected T CreateAndInsertDataObject<T>(params object[] data) where T : class, IDbDataObject
         {
             var initialValues = ConvertDataToIntialValuesAndCheckID(data);
             // CorrectIDValueBeforeInsert runs again inside InsertNewDataObject, so overrides must

@@ -54,7 +54,7 @@ namespace VELBELIO.Data.NextDB.Managers
 		{
 			_dynamicFilterProvider = dynamicFilterProvider;
 			_dynamicFilterItemProvider = dynamicFilterItemProvider;
-			_columnPersons = NextDbUtil.DynamicFilter.Table.Columns.Length;
+			_columnPersons = NextDbDynamicFilterMetaData.Table.Columns.Length;
 			_generator = new SQLGenerator(nextDB);
 			_cachedColorsForPerson = new ConcurrentDictionary<long, List<DynamicFilterPersonColorInfo>>();
 

@@ -53,6 +53,10 @@ namespace VELBELIO.Data.NextDB.Managers
             }
         }
 
+        public bool HasItems => MediaCount > 0;
+
+        public bool HasImages => GetNumberOfObjectsByFilter("FileName REGEXP ?", ImageUtils.IsImageRegEx) > 0;
+
         protected override IDbDataObjectMetaData MetaData => NextDbUtil.MediaFile;
 
         /// <summary>

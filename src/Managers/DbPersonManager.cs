@@ -505,7 +505,7 @@ END)"
 
         public void SaveSortedPeople(IEnumerable<int> people, Action<int> progress)
         {
-            PersonProvider.SaveSortedPeople(people.Cast<long>(), progress);
+            PersonProvider.SaveSortedPeople(people.Select(p => (long)p), progress);
         }
 
         public IDictionary<string, int> GetSurnames()
@@ -779,7 +779,7 @@ END)"
                 .ToList();
         }
 
-        public IList<(long item1, string item2, string item3, string item4)> GetSortedListIDFamNamesAndSexByCustomSexOrder(IList<string> customSexOrder, params Tuple<PersonSortOrder, bool, TaldaTor.Shared.PersonFormatInfo>[] additionalSortOrder)
+        public IList<(long ID, string FamName, string Sex, string ZeroIndexWindowsNameWithDate)> GetSortedListIDFamNamesAndSexByCustomSexOrder(IList<string> customSexOrder, params Tuple<PersonSortOrder, bool, TaldaTor.Shared.PersonFormatInfo>[] additionalSortOrder)
         {
             if (customSexOrder == null)
             {

@@ -42,7 +42,7 @@ namespace VELBELIO.Data.NextDB.Managers
     /// <returns>
     /// Returns invitation sources and and invitation status (sent/not sent)
     /// </returns>
-    IEnumerable<(string invitationSource, InvitationStatus status)> GetInvitationSources(InvitationSourcesType? invitationSourcesType = default);
+    IEnumerable<(string InvitationSource, InvitationStatus Status)> GetInvitationSources(InvitationSourcesType? invitationSourcesType = default);
 
     void RemoveHiddenNotInvitedGuests();
 

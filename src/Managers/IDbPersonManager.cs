@@ -114,7 +114,7 @@ namespace VELBELIO.Data.NextDB.Managers
         /// implementing both interfaces can satisfy both with one public method.
         /// </summary>
         Task<IDbFamilyCirclePeople> GetFamilyCirclePeople(long personId, int familyCircleLevel, FamilyCircleSortOrder sortOrder, bool ascending = true);
-        (long PersonsCount, long OrphanedRelsCount, long OrphanedNamesCount) GetOrphanedReferencesData(IEnumerable<long> personsIds);
+        (long personsAtSourcesCount, long referencesAtSourceCitationsCount, long referencesAtSourceCitationsToPersonsFilesCount) GetOrphanedReferencesData(IEnumerable<long> personsIds);
         /// <summary>
         /// Results are keyed by Guid, so a Guid passed more than once can appear only once in the
         /// result.

@@ -14,6 +14,6 @@ namespace VELBELIO.Data.NextDB.Managers
         /// Each row is an unnamed seven-field tuple that callers read by position. Reordering or
         /// retyping a field breaks every consumer.
         /// </summary>
-        IEnumerable<(int, string, IEnumerable<int>, int, string, string, bool)> GetPlaceDataForPlaceUsageReport(IEnumerable<int> personIds);
+        IEnumerable<(int ID, string Name, IEnumerable<int> FactIds, int TotalUsageCount, string PlaceCoordinates, string PlaceOwnerName, bool HasUnknown)> GetPlaceDataForPlaceUsageReport(IEnumerable<int> personIds);
     }
 }

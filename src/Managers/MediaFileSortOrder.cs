@@ -7,6 +7,8 @@ namespace VELBELIO.Data.NextDB.Managers
     public enum MediaFileSortOrder
     {
         FileCaption,
-        FileName
+        FileName,
+        Caption = FileCaption,
+        FileOrder = FileCaption
     }
 }

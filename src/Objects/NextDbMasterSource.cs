@@ -172,12 +172,12 @@ namespace VELBELIO.Data.NextDB.Objects
 
         IDbMediaFile IDbMasterSource.CreateMediaFile()
         {
-            return _manager.NextDB.DbMediaFileManager.CreateMediaFile(this);
+            return _manager.NextDB.DbMediaFileManager.CreateMediaFile(this, -1);
         }
 
         bool IDbMasterSource.AddMediaFile(IDbMediaFile mediaFile)
         {
-            return _manager.NextDB.DbMediaLinkManager.AddMediaFile(this, mediaFile);
+            return _manager.NextDB.DbMediaLinkManager.AddMediaFile(this, mediaFile, -1);
         }
 
         void IDbMasterSource.Remove(IDbMediaFile mediaFile)

@@ -628,7 +628,7 @@ namespace VELBELIO.Data.NextDB.Objects
 
         IDbMediaFile IDbPerson.CreateMediaFile()
         {
-            return _manager.NextDB.DbMediaFileManager.CreateMediaFile(this);
+            return _manager.NextDB.DbMediaFileManager.CreateMediaFile(this, -1);
         }
 
         bool IDbPerson.AddMediaFile(IDbMediaFile mediaFile, int order)

@@ -177,7 +177,7 @@ namespace VELBELIO.Data.NextDB.Objects
         /// listed field must be present and non-null, or the unboxing casts and ToString calls
         /// throw.
         /// </summary>
-        internal static Shared.Interfaces.IPublicationShortInfo CreatePublicationShortInfo(VELBELIO.Data.DF.DataObjects.IDataObject dataObj)
+        internal static TaldaTor.Shared.Interfaces.IPublicationShortInfo CreatePublicationShortInfo(VELBELIO.Data.DF.DataObjects.IDataObject dataObj)
         {
             if (dataObj == null)
             {
@@ -186,12 +186,12 @@ namespace VELBELIO.Data.NextDB.Objects
 
             return new PublicationInfoShort()
                 {
-                    ID = (Shared.Interfaces.PublicationID) dataObj.ID,
+                    ID = (TaldaTor.Shared.Interfaces.PublicationID) dataObj.ID,
                     Size = (int) dataObj.Fields[ColumnTitleSize],
                     Type = dataObj.Fields[ColumnTitlePubType].ToString(),
                     Name = dataObj.Fields[ColumnTitleName].ToString(),
-                    Attributes = (Shared.Interfaces.PublicationAttributes) dataObj.Fields[ColumnTitleAttributes],
-                    Category = (Shared.Interfaces.PublicationCategory) dataObj.Fields[ColumnTitleCategory],
+                    Attributes = (TaldaTor.Shared.Interfaces.PublicationAttributes) dataObj.Fields[ColumnTitleAttributes],
+                    Category = (TaldaTor.Shared.Interfaces.PublicationCategory) dataObj.Fields[ColumnTitleCategory],
                     Context = (int) dataObj.Fields[ColumnTitleContext]
                 };
         }

@@ -19,7 +19,7 @@ namespace VELBELIO.Data.NextDB.Sort
 		/// </summary>
 		/// <param name="dbObjectAccessor"><see cref="Func{T, TResult}"/> for accessing by <see cref="IDataObject"/>delegate.</param>
 		/// <param name="dbObjectAccessorById"><see cref="Func{T, TResult}"/> for accessing by id delegate.</param>
-		public AccessorsDbObjectProvider(Func<IDataObject, DataObjectType> dbObjectAccessor, Func<int, DataObjectType> dbObjectAccessorById)
+		public AccessorsDbObjectProvider(Func<IDataObject, DataObjectType> dbObjectAccessor, Func<int, DataObjectType> dbObjectAccessorById = null)
 		{
 			// Only the IDataObject accessor is required. The by-id accessor may be null, which
 			// turns cached lookup off.

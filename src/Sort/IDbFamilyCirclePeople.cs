@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 
 namespace VELBELIO.Data.NextDB.Sort
 {
-    public interface IDbFamilyCirclePeople : IFilteredSortedList<(long personId, string name, int? year)>
+    public interface IDbFamilyCirclePeople : IFilteredSortedList<(long id, string name, int? age)>
     {
         long PersonId { get; }
 

@@ -1,8 +1,10 @@
-namespace VELBELIO.Data.NextDB.Managers.Data
+namespace VELBELIO.Data.NextDB.Managers
 {
     public enum InvitationStatus
     {
         Invited,
-        NotInvited
+        NotInvited,
+        Pending,
+        Sent
     }
 }

@@ -47,8 +47,8 @@ namespace VELBELIO.Data.DB.SQLite
             }
 
             string searchCriteria = String.Empty;
-            if (((Shared.FilterCriteria)JSON.Conditions) == Shared.FilterCriteria.Contain ||
-                ((Shared.FilterCriteria)JSON.Conditions) == Shared.FilterCriteria.DontContain)
+            if (((TaldaTor.Shared.FilterCriteria)JSON.Conditions) == TaldaTor.Shared.FilterCriteria.Contain ||
+                ((TaldaTor.Shared.FilterCriteria)JSON.Conditions) == TaldaTor.Shared.FilterCriteria.DontContain)
             {
                 // Doubling single quotes keeps the word inside the SQL string literal, e.g. O'Neil
                 // becomes O''Neil.
@@ -65,7 +65,7 @@ namespace VELBELIO.Data.DB.SQLite
                     ulike = string.Format(" ulike");
                 else
                 {
-                    var isEmpty = ((Shared.FilterCriteria)JSON.Conditions) == Shared.FilterCriteria.DontContain;
+                    var isEmpty = ((TaldaTor.Shared.FilterCriteria)JSON.Conditions) == TaldaTor.Shared.FilterCriteria.DontContain;
                     ulike = string.Format(" {0}ulike", isEmpty ? "NOT " : string.Empty);
                 }
 
@@ -97,8 +97,8 @@ namespace VELBELIO.Data.DB.SQLite
                     searchCriteria += ")";
                 }
             }
-            else if (((Shared.FilterCriteria)JSON.Conditions) == Shared.FilterCriteria.EmptyBlanks || 
-                ((Shared.FilterCriteria)JSON.Conditions) == Shared.FilterCriteria.NotEmptyBlanks)
+            else if (((TaldaTor.Shared.FilterCriteria)JSON.Conditions) == TaldaTor.Shared.FilterCriteria.EmptyBlanks || 
+                ((TaldaTor.Shared.FilterCriteria)JSON.Conditions) == TaldaTor.Shared.FilterCriteria.NotEmptyBlanks)
             {
                 //because this is query on database, it must set "" to use database index ( cfield='' )           
                 if (IsPropertyExist(JSON, "PredefinedValue"))
@@ -106,7 +106,7 @@ namespace VELBELIO.Data.DB.SQLite
                 if (!String.IsNullOrEmpty(val))
                     val = val.Replace("'", "''");
 
-                if (((Shared.FilterCriteria)JSON.Conditions) == Shared.FilterCriteria.EmptyBlanks)
+                if (((TaldaTor.Shared.FilterCriteria)JSON.Conditions) == TaldaTor.Shared.FilterCriteria.EmptyBlanks)
                 {
                     searchCriteria = string.Format(" AND {0} = '{1}'", fieldName, val);
                 }
@@ -117,16 +117,16 @@ namespace VELBELIO.Data.DB.SQLite
                     searchCriteria = string.Format(" AND ifnull({0},'') <> '{1}'", fieldName, val);
                 }
             }
-            else if (((Shared.FilterCriteria)JSON.Conditions) == Shared.FilterCriteria.EmptyNull ||
-                ((Shared.FilterCriteria)JSON.Conditions) == Shared.FilterCriteria.NotEmptyNull)
+            else if (((TaldaTor.Shared.FilterCriteria)JSON.Conditions) == TaldaTor.Shared.FilterCriteria.EmptyNull ||
+                ((TaldaTor.Shared.FilterCriteria)JSON.Conditions) == TaldaTor.Shared.FilterCriteria.NotEmptyNull)
             {
                 var field1 = fieldName;
                 
-                if (((Shared.FilterCriteria)JSON.Conditions) == Shared.FilterCriteria.EmptyNull)
+                if (((TaldaTor.Shared.FilterCriteria)JSON.Conditions) == TaldaTor.Shared.FilterCriteria.EmptyNull)
                 {
                     searchCriteria = string.Format(" AND {0} IS NULL AND ifnull({0},'') = ''", field1);
                 }
-                else if (((Shared.FilterCriteria)JSON.Conditions) == Shared.FilterCriteria.NotEmptyNull)
+                else if (((TaldaTor.Shared.FilterCriteria)JSON.Conditions) == TaldaTor.Shared.FilterCriteria.NotEmptyNull)
                 {
                     searchCriteria = string.Format(" AND {0} IS NOT NULL AND ifnull({0},'') != ''", field1);
                 }
