@@ -34,6 +34,12 @@ namespace VELBELIO.Data.NextDB
         private IExceptionNotifyee _exceptionNotifyee;
         private long _updateOperationsSuspendedCount;
         #endregion
+
+        protected VelbelioNextDatabaseManagerBase(IVelbelioFileDatabase storage)
+        {
+            _dbStorage = storage;
+        }
+
         #region Implementation IVelbelioDatabaseNext
 
         public IVelbelioFileDatabase Storage => _dbStorage;
@@ -2118,5 +2124,106 @@ namespace VELBELIO.Data.NextDB
                 ((IDbManagersProvider)this).DbDynamicFilterManager.ResumeFiltersUpdate();
             }
         }
+
+        #region Transactions, logging, file modes and media
+
+        IDQTransaction IVelbelioDatabaseNext.BeginTransaction()
+        {
+            return ((IVelbelioDatabaseNext)this).BeginTransaction(false, false, null);
+        }
+
+        IDQTransaction IVelbelioDatabaseNext.BeginTransaction(bool openCommandBoudary)
+        {
+            return ((IVelbelioDatabaseNext)this).BeginTransaction(openCommandBoudary, false, null);
+        }
+
+        IDQTransaction IVelbelioDatabaseNext.BeginTransaction(bool openCommandBoudary, bool checkForeignKeysBeforeCommit, int? tableId)
+        {
+            var boundary = openCommandBoudary ? TransactionCommandCreator?.Invoke() : null;
+            return new BoundaryTransaction(_dbStorage.BeginTransaction(checkForeignKeysBeforeCommit, tableId), boundary);
+        }
+
+        /// <summary>
+        /// A storage transaction that also closes the command boundary opened with it: a commit keeps
+        /// the boundary's commands, a rollback drops them.
+        /// </summary>
+        private sealed class BoundaryTransaction : IDQTransaction
+        {
+            private readonly IDQTransaction _transaction;
+            private readonly ICommandBoundary _boundary;
+
+            public BoundaryTransaction(IDQTransaction transaction, ICommandBoundary boundary)
+            {
+                _transaction = transaction;
+                _boundary = boundary;
+            }
+
+            public void Commit()
+            {
+                _transaction.Commit();
+                _boundary?.Dispose();
+            }
+
+            public void Rollback()
+            {
+                _transaction.Rollback();
+                _boundary?.Cancel();
+                _boundary?.Dispose();
+            }
+
+            public void Dispose()
+            {
+                _transaction.Dispose();
+                _boundary?.Dispose();
+            }
+        }
+
+        void IVelbelioDatabaseNext.StartLogging(ILogStream logStream, string extendedInfo)
+        {
+            _dbStorage.StartLogging(logStream, extendedInfo);
+        }
+
+        void IVelbelioDatabaseNext.StopLogging(string extendedInfo)
+        {
+            _dbStorage.StopLogging(extendedInfo);
+        }
+
+        IDisposable IVelbelioDatabaseNext.EnableWalMode()
+        {
+            return _dbStorage.EnableWalMode();
+        }
+
+        bool IVelbelioDatabaseNext.HasChanged(DateTime since)
+        {
+            return ((IVelbelioDatabaseNext)this).GetLatestChange() > since;
+        }
+
+        IMediaConsolidator IVelbelioDatabaseNext.CreateMediaConsolidator()
+        {
+            return new NextDbMediaConsolidator(this);
+        }
+
+        /// <summary>
+        /// Makes the thumbnails that image files still lack, on a background thread.
+        /// </summary>
+        void IVelbelioDatabaseNext.GenerateAllMediaThumbnailsThreaded()
+        {
+            var mediaManager = ((IDbManagersProvider)this).DbMediaFileManager;
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                foreach (var media in mediaManager.GetAll())
+                {
+                    if (media.IsFolder || media.Thumbnail != null || !File.Exists(media.FileName))
+                        continue;
+                    var thumbnail = ImageUtils.CreateThumbnail(media.FileName) as System.Drawing.Image;
+                    if (thumbnail == null)
+                        continue;
+                    media.Thumbnail = thumbnail;
+                    media.Save();
+                }
+            });
+        }
+
+        #endregion
     }
 }

@@ -253,7 +253,7 @@ namespace VELBELIO.Data.NextDB.Managers
     public System.Threading.Tasks.Task<ICustomChildRelationshipSortedList> GetRelationshipsByNature(int nature, bool sortByChildName, bool isAscending = true)
     {
       return _childRelationshipProvider.GetRelationshipsWithParentByNature(nature, sortByChildName, isAscending)
-        .ContinueWith((t) =>
+        .ContinueWith<ICustomChildRelationshipSortedList>((t) =>
           {
             // Throwing the inner exception makes the returned task fault with the provider's own
             // error instead of a nested AggregateException.

@@ -880,7 +880,7 @@ namespace VELBELIO.Data.NextDB.Managers
 			// returned.
 			return GetObjectsByFilter<IDbDynamicFilter>("RootPersonID <> ? AND Type = ?", personId, dynamicFilterType).
 				Where(x => IsFilterContainsPerson(x, personId) && x.RootPersonID > 0).
-				Select(x => x.RootPersonID).
+				Select(x => (long)x.RootPersonID).
 				ToList();
 		}
 

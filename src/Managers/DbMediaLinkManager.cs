@@ -652,12 +652,12 @@ namespace VELBELIO.Data.NextDB.Managers
 		{
 			// The link table ID is written into the filter text and only the LinkID is bound as a
 			// parameter.
-			return this.MediaLinkProvider.GetIdOfObjectsByFilter($"{nameof(IDbMediaLink.LinkID)} = ? AND {nameof(IDbMediaLink.LinkTableID)} = 16", false, citationId);
+			return this.MediaLinkProvider.GetIdOfObjectsByFilter($"{NextDbMediaLink.ColumnTitleLinkID} = ? AND {NextDbMediaLink.ColumnTitleLinkTableID} = 16", false, citationId);
 		}
 
 		public IList<long> GetMastersourceMediaLinksIds(long masterSourceId)
 		{
-			return this.MediaLinkProvider.GetIdOfObjectsByFilter($"{nameof(IDbMediaLink.LinkID)} = ? AND {nameof(IDbMediaLink.LinkTableID)} = 10", false, masterSourceId);
+			return this.MediaLinkProvider.GetIdOfObjectsByFilter($"{NextDbMediaLink.ColumnTitleLinkID} = ? AND {NextDbMediaLink.ColumnTitleLinkTableID} = 10", false, masterSourceId);
 		}
 		#endregion Helper methods
 	}

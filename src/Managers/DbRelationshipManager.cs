@@ -362,7 +362,7 @@ namespace VELBELIO.Data.NextDB.Managers
 
       return DataProvider.GetSorted(joinedTables,
         new List<SortDescriptor>() { descriptor }, filter, idField, nature).
-        ContinueWith(t => {
+        ContinueWith<IUpdatableSortedList<IDbRelationship>>(t => {
           // The first inner exception is rethrown so the returned task faults with the provider's
           // exception rather than with a nested AggregateException.
           if (t.Status == TaskStatus.Faulted) { throw t.Exception.InnerException; }
@@ -521,7 +521,7 @@ namespace VELBELIO.Data.NextDB.Managers
 
       return DataProvider.GetSorted(joinedTables,
         new List<SortDescriptor>() { descriptor }, filter, idField, parameters).
-        ContinueWith(t =>
+        ContinueWith<IUpdatableSortedList<IDbRelationship>>(t =>
         {
           if (t.Status == TaskStatus.Faulted) { throw t.Exception.InnerException; }
           return new UpdatableList<IDbRelationship>(t.Result,

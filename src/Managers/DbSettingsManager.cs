@@ -464,8 +464,41 @@ namespace VELBELIO.Data.NextDB.Managers
             }
             set
             {
-                SetValue("SyncVersion", value);
+                if (_pendingSyncVersion != null)
+                    _pendingSyncVersion = value;
+                else
+                    SetValue("SyncVersion", value);
             }
+        }
+
+        // While suspended, the last value set waits here and is written on resume.
+        private long? _pendingSyncVersion;
+        private long? _pendingLatestSyncVersion;
+
+        public void SuspendUpdateSyncVersion()
+        {
+            _pendingSyncVersion = SyncVersion;
+        }
+
+        public void ResumeUpdateSyncVersion()
+        {
+            var value = _pendingSyncVersion;
+            _pendingSyncVersion = null;
+            if (value != null)
+                SyncVersion = value.Value;
+        }
+
+        public void SuspendUpdateLatestSyncUpdate()
+        {
+            _pendingLatestSyncVersion = LatestSyncVersion;
+        }
+
+        public void ResumeUpdateLatestSyncUpdate()
+        {
+            var value = _pendingLatestSyncVersion;
+            _pendingLatestSyncVersion = null;
+            if (value != null)
+                LatestSyncVersion = value.Value;
         }
 
         public long? CustomSyncVersion
@@ -779,7 +812,10 @@ namespace VELBELIO.Data.NextDB.Managers
             }
             set
             {
-                SetValue("LatestSyncVersion", value);
+                if (_pendingLatestSyncVersion != null)
+                    _pendingLatestSyncVersion = value;
+                else
+                    SetValue("LatestSyncVersion", value);
             }
         }
 

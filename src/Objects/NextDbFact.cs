@@ -16,6 +16,12 @@ namespace VELBELIO.Data.NextDB.Objects
   /// </summary>
   public class NextDbFact : NextDbRecord, IDbFact
   {
+    public long SyncVersion
+    {
+      get { return IntegralUnboxing.ToInt64(DataObject["SyncVersion"]); }
+      set { DataObject["SyncVersion"] = value; }
+    }
+
     public const string ColumnTitleId = "ID";
     public const string ColumnTitleLinkID = "LinkID";
     public const string ColumnTitleLinkTableID = "LinkTableID";

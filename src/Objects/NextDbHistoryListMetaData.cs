@@ -29,7 +29,7 @@ namespace VELBELIO.Data.NextDB.Objects
         private static NextDbTable TableData = new NextDbTable("HistoryList", "HistoryLists", 
             new DbColumn[]
                 {
-                    new DbColumn(NextDbHistoryList.ColumnTitleId, ColumnType.Int, 0, IndexType.Unique) {AllowDBNull = false},
+                    new DbColumn(NextDbHistoryList.ColumnTitleID, ColumnType.Int, 0, IndexType.Unique) {AllowDBNull = false},
                     new DbColumn(NextDbHistoryList.ColumnTitleObjectID, ColumnType.Int),
                     new DbColumn(NextDbHistoryList.ColumnTitleActionTitle, ColumnType.String, 1001),
                     new DbColumn(NextDbHistoryList.ColumnTitleActionDescription, ColumnType.String, 1001),

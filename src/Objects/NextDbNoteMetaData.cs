@@ -39,15 +39,15 @@ namespace VELBELIO.Data.NextDB.Objects
         /// </summary>
         private static NextDbTable TableData = new NextDbTable("Note", "Notes", new DbColumn[] {
             new DbColumn(nameof(NextDbNote.ID),				ColumnType.Integer, 0, IndexType.PrimaryKey, LoadType.Auto) { AllowDBNull = false },
-            new DbColumn(nameof(NextDbNote.LinkID),			ColumnType.Integer, 0, IndexType.None,       LoadType.Auto),
-            new DbColumn(nameof(NextDbNote.LinkTableID),	ColumnType.Integer, 0, IndexType.None,       LoadType.Auto),
+            new DbColumn(NextDbNote.ColumnTitleLinkID,			ColumnType.Integer, 0, IndexType.None,       LoadType.Auto),
+            new DbColumn(NextDbNote.ColumnTitleLinkTableID,	ColumnType.Integer, 0, IndexType.None,       LoadType.Auto),
             new DbColumn(NextDbNote.ColumnTitleCategory,		ColumnType.Text,  1001,    IndexType.None,       LoadType.Auto),
             new DbColumn(nameof(NextDbNote.CreateDate),		ColumnType.DateTime, 0, IndexType.None,       LoadType.Auto),
-            new DbColumn(nameof(NextDbNote.ModifyDate),		ColumnType.DateTime, 0, IndexType.Index,       LoadType.Auto),
+            new DbColumn(NextDbNote.ColumnTitleUpdateDate,		ColumnType.DateTime, 0, IndexType.Index,       LoadType.Auto),
             new DbColumn(NextDbNote.ColumnTitlePrivate,		ColumnType.Boolean, 0, IndexType.None,       LoadType.Auto),
-            new DbColumn(nameof(NextDbNote.NoteText),		ColumnType.HugeText,   0,   IndexType.None,       LoadType.Auto),
+            new DbColumn(NextDbNote.ColumnTitleNoteText,		ColumnType.HugeText,   0,   IndexType.None,       LoadType.Auto),
             new DbColumn(nameof(NextDbNote.SyncVersion),	ColumnType.Integer, 0,     IndexType.None,       LoadType.Auto),
-            new DbColumn(nameof(NextDbNote.UID),		    ColumnType.Text,     0,     IndexType.None,       LoadType.Auto) { AllowDBNull = false },
+            new DbColumn(NextDbNote.ColumnTitleUID,		    ColumnType.Text,     0,     IndexType.None,       LoadType.Auto) { AllowDBNull = false },
         });
 
         public static DbTable Table

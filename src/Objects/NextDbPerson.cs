@@ -93,6 +93,25 @@ namespace VELBELIO.Data.NextDB.Objects
             }
         }
 
+        public long SyncVersion
+        {
+            get { return VELBELIO.Data.DF.Utils.IntegralUnboxing.ToInt64(DataObject["SyncVersion"]); }
+            set { DataObject["SyncVersion"] = value; }
+        }
+
+        /// <summary>
+        /// Stored as JSON; a null or empty column means no crop.
+        /// </summary>
+        public ICropShape PreferredMediaFileCrop
+        {
+            get
+            {
+                var json = DataObject.Fields["PreferredMediaFileCrop"] as string;
+                return string.IsNullOrEmpty(json) ? null : Newtonsoft.Json.JsonConvert.DeserializeObject<CropRect>(json);
+            }
+            set { DataObject.Fields["PreferredMediaFileCrop"] = value == null ? null : Newtonsoft.Json.JsonConvert.SerializeObject(value); }
+        }
+
         public override DateTime UpdateDate
         {
             get

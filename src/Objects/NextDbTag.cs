@@ -34,19 +34,19 @@ namespace VELBELIO.Data.NextDB.Objects
 
         #region IDbTag implementation
         /// <summary>
-        /// Name, IsSystem and Emphasize go through Columns indexes, while Color and TableId go
-        /// through column titles. The Columns positions must match NextDbTagMetaData.
+        /// Name, IsSystem and Emphasize go through column indexes, while Color and TableId go
+        /// through column titles.
         /// </summary>
         string IDbTag.Name
         {
-            get { return GetData<string>(Columns.Name); }
-            set { SetData(Columns.Name, value);}
+            get { return GetData<string>(NextDbTagMetaData.ColumnName); }
+            set { SetData(NextDbTagMetaData.ColumnName, value);}
         }
 
         bool IDbTag.IsSystem
         {
-            get { return GetData<bool>(Columns.IsSystem); }
-            set { SetData(Columns.IsSystem, value);}
+            get { return GetData<bool>(NextDbTagMetaData.ColumnIsSystem); }
+            set { SetData(NextDbTagMetaData.ColumnIsSystem, value);}
         }
 
         int? IDbTag.Color
@@ -58,8 +58,8 @@ namespace VELBELIO.Data.NextDB.Objects
 
         bool IDbTag.Emphasize
         {
-            get { return GetData<bool>(Columns.Emphasize); }
-            set { SetData(Columns.Emphasize, value); }
+            get { return GetData<bool>(NextDbTagMetaData.ColumnEmphasize); }
+            set { SetData(NextDbTagMetaData.ColumnEmphasize, value); }
         }
 
         int? IDbTag.TableId

@@ -156,10 +156,10 @@ namespace VELBELIO.Data.NextDB.Objects
                     // Built once on first read and reused. SetNull means removing a place clears
                     // these place references on facts and persons instead of removing those rows.
                     LinkData = new DbLink[] { 
-                        new DbLink(NextDbUtil.Fact, NextDbFact.ColumnBirthPlaceID, LinkRemove.SetNull),
-                        new DbLink(NextDbUtil.Person, NextDbPerson.ColumnBestBirthPlaceId, LinkRemove.SetNull),
-                        new DbLink(NextDbUtil.Person, NextDbPerson.ColumnBestMarriagePlaceId, LinkRemove.SetNull),
-                        new DbLink(NextDbUtil.Person, NextDbPerson.ColumnBestDeathPlaceId, LinkRemove.SetNull)
+                        new DbLink(NextDbUtil.Fact, NextDbFactMetaData.ColumnPlaceID, LinkRemove.SetNull),
+                        new DbLink(NextDbUtil.Person, NextDbPersonMetaData.ColumnBirthPlaceID, LinkRemove.SetNull),
+                        new DbLink(NextDbUtil.Person, NextDbPersonMetaData.ColumnMarriagePlaceID, LinkRemove.SetNull),
+                        new DbLink(NextDbUtil.Person, NextDbPersonMetaData.ColumnDeathPlaceID, LinkRemove.SetNull)
                     };
                 }
                 return LinkData;
@@ -198,7 +198,7 @@ namespace VELBELIO.Data.NextDB.Objects
                                         new[]
                                         {
                                             new Tuple<int, object, TriggerDataOption>(
-                                                NextDbPerson.ColumnBestBirthPlaceId, 0, TriggerDataOption.Current)
+                                                NextDbPersonMetaData.ColumnBirthPlaceID, 0, TriggerDataOption.Current)
                                         }
                                 },
                                 Condition = c => !c.Old[ColumnName].Equals((string) c.New[ColumnName]),
@@ -208,7 +208,7 @@ namespace VELBELIO.Data.NextDB.Objects
                                         new TriggerBehavior
                                         {
                                             SourceColumn = ColumnName,
-                                            DestinationColumn = NextDbPerson.ColumnBestBirthPlaceDisplayName
+                                            DestinationColumn = NextDbPersonMetaData.ColumnBirthPlace
                                         }
                                     }
                             },
@@ -222,7 +222,7 @@ namespace VELBELIO.Data.NextDB.Objects
                                         new[]
                                         {
                                             new Tuple<int, object, TriggerDataOption>(
-                                                NextDbPerson.ColumnBestMarriagePlaceId, 0, TriggerDataOption.Current)
+                                                NextDbPersonMetaData.ColumnMarriagePlaceID, 0, TriggerDataOption.Current)
                                         }
                                 },
                                 Condition = c => !c.Old[ColumnName].Equals((string)c.New[ColumnName]),
@@ -232,7 +232,7 @@ namespace VELBELIO.Data.NextDB.Objects
                                         new TriggerBehavior
                                         {
                                             SourceColumn = ColumnName,
-                                            DestinationColumn = NextDbPerson.ColumnBestMarriagePlaceDisplayName
+                                            DestinationColumn = NextDbPersonMetaData.ColumnMarriagePlace
                                         }
                                     }
                             },
@@ -246,7 +246,7 @@ namespace VELBELIO.Data.NextDB.Objects
                                         new[]
                                         {
                                             new Tuple<int, object, TriggerDataOption>(
-                                                NextDbPerson.ColumnBestDeathPlaceId, 0, TriggerDataOption.Current)
+                                                NextDbPersonMetaData.ColumnDeathPlaceID, 0, TriggerDataOption.Current)
                                         }
                                 },
                                 Condition = c => !c.Old[ColumnName].Equals((string) c.New[ColumnName]),
@@ -256,7 +256,7 @@ namespace VELBELIO.Data.NextDB.Objects
                                         new TriggerBehavior
                                         {
                                             SourceColumn = ColumnName,
-                                            DestinationColumn = NextDbPerson.ColumnBestDeathPlaceDisplayName
+                                            DestinationColumn = NextDbPersonMetaData.ColumnDeathPlace
                                         }
                                     }
                             },
@@ -270,7 +270,7 @@ namespace VELBELIO.Data.NextDB.Objects
                                         new[]
                                         {
                                             new Tuple<int, object, TriggerDataOption>(
-                                                NextDbFact.ColumnBirthPlaceID, 0, TriggerDataOption.Current)
+                                                NextDbFactMetaData.ColumnPlaceID, 0, TriggerDataOption.Current)
                                         }
                                 },
                                 Condition = c => !c.Old[ColumnName].Equals((string) c.New[ColumnName]),
@@ -283,7 +283,7 @@ namespace VELBELIO.Data.NextDB.Objects
                                             // writes the context's current time. Only the fact's
                                             // UpdateDate changes.
                                             SourceColumn = ColumnId,
-                                            DestinationColumn = NextDbFact.ColumnUpdateDate,
+                                            DestinationColumn = NextDbFactMetaData.ColumnUpdateDate,
                                             Transform = (c, d) => c.CurrentDateTime
                                         }
                                     }

@@ -73,13 +73,13 @@ namespace VELBELIO.Data.NextDB.Sort
 				string personSex = dataObj["PersonSex"] as string;
 
 				result = new MediaLinkData(
-					id: linkID,
+					mediaLinkId: linkID,
 					mediaFileId: _mediaFileID,
-					tableId: tableID,
+					ownerTableId: tableID,
 					ownerId: linkId,
 					factId: factID,
-					text: textRepres,
-					personSex: personSex);
+					title: textRepres,
+					sex: personSex);
 			}
 
 			return result;

@@ -4,7 +4,6 @@ using System.Text;
 using VELBELIO.Shared;
 using VELBELIO.Services.Contracts;
 using VELBELIO.Data.DB.SQLite;
-using System.Data.SQLite;
 using TaldaTor;
 using TaldaTor.Shared;
 using VELBELIO.Data.DF;

@@ -93,7 +93,7 @@ namespace VELBELIO.Data.DB.SQLite
             // Without PredefinedValue the filter compares natures against 0.
             int pvID = 0;
             // get predefined index
-            if (this.IsPropertyExist(JSON, "PredefinedValue"))
+            if (IsPropertyExist(JSON, "PredefinedValue"))
                 pvID = JSON.PredefinedValue;
 
             string op = string.Empty;

@@ -1,0 +1,11 @@
+using System;
+
+namespace TaldaTor.Shared.Contacts
+{
+    /// <summary>Contact detail flag bits (ContactDetail.Flags, a long column).</summary>
+    [Flags]
+    public enum ContactFlag : long
+    {
+        None = 0
+    }
+}

@@ -1,0 +1,4 @@
+namespace TaldaTor.Shared.Images
+{
+    // Declares the namespace that files import; no type of it is used here.
+}

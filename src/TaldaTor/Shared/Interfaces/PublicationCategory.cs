@@ -1,0 +1,7 @@
+namespace TaldaTor.Shared.Interfaces
+{
+    /// <summary>Publication category (Publication.Category).</summary>
+    public enum PublicationCategory
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace VELBELIO.Data.DB
+{
+    /// <summary>
+    /// Base of the legacy record classes.
+    /// </summary>
+    public abstract class DbDataObject
+    {
+    }
+}

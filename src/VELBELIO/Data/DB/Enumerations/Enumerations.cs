@@ -1,0 +1,4 @@
+// Namespace imported by record files; it declares no types of its own.
+namespace VELBELIO.Data.DB.Enumerations
+{
+}

@@ -1,0 +1,7 @@
+namespace VELBELIO.Data.DB
+{
+    /// <summary>Record interface implemented by NextDbTagLink.</summary>
+    public interface IDbTagLink : IDbDataObject, IDbLinkObject
+    {
+    }
+}

@@ -1,0 +1,4 @@
+// Namespace imported by the SQL generator; it declares no types of its own.
+namespace VELBELIO.Data.DB.Sql
+{
+}

@@ -1,0 +1,7 @@
+namespace VELBELIO.Data.DF.DataObjectProvider
+{
+    /// <summary>Provider of the TagLink table.</summary>
+    public interface ICategoryLinkProvider : IDataObjectProvider
+    {
+    }
+}

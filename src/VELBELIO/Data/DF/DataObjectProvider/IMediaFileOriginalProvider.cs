@@ -1,0 +1,7 @@
+namespace VELBELIO.Data.DF.DataObjectProvider
+{
+    /// <summary>Provider of the MediaFileOriginal table.</summary>
+    public interface IMediaFileOriginalProvider : IDataObjectProvider
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace VELBELIO.Data.DF.DataObjects
+{
+    /// <summary>
+    /// Marker for the journal manager.
+    /// </summary>
+    public interface IDbJournalManager
+    {
+    }
+}

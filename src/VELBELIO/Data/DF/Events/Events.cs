@@ -1,0 +1,4 @@
+// Namespace imported by the DNA match manager; it declares no types of its own.
+namespace VELBELIO.Data.DF.Events
+{
+}

@@ -1,0 +1,10 @@
+namespace VELBELIO.Data.NextDB
+{
+    /// <summary>Where one media file is read from and written to.</summary>
+    public interface IMediaPathService
+    {
+        string GetReadPath();
+
+        string GetWritePath();
+    }
+}
