@@ -65,18 +65,20 @@ namespace VELBELIO.Data.NextDB
 
       // Blocks the calling thread until the tool exits.
       process.WaitForExit();
-      if (process.ExitCode == Success)
+      // Read as a signed byte: on Linux an exit code is one byte, so -2 arrives as 254.
+      int exitCode = (sbyte)process.ExitCode;
+      if (exitCode == Success)
       {
         return true;
       }
       // Only 0 and -2 are answers. Any other exit code means the check itself failed.
-      if (process.ExitCode == NoConverter)
+      if (exitCode == NoConverter)
       {
         return false;
       }
       else
       {
-        throw new Exception("Error: " + process.ExitCode.ToString() + " calling convert.exe");
+        throw new Exception("Error: " + exitCode.ToString() + " calling convert.exe");
       }
     }
 
@@ -143,8 +145,14 @@ namespace VELBELIO.Data.NextDB
       Process process = Process.Start(psi);
 
       process.WaitForExit();
-      int exitCode = process.ExitCode;
+      ThrowOnExitCode((sbyte)process.ExitCode, filename);
+    }
 
+    /// <summary>
+    /// Maps an exit code of convert.exe to its exception; 0 returns.
+    /// </summary>
+    protected static void ThrowOnExitCode(int exitCode, string filename)
+    {
       switch (exitCode)
       {
         case Success:
@@ -162,7 +170,7 @@ namespace VELBELIO.Data.NextDB
         case DiskFull:
           throw new DiscFullException();
         default:
-          throw new Exception("Unknown error " + process.ExitCode.ToString() + " converting file");
+          throw new Exception("Unknown error " + exitCode.ToString() + " converting file");
 
       }
     }

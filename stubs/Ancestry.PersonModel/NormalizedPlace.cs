@@ -1,5 +1,6 @@
 // Stand-in for the outside person-model library: plain data filled by the caller.
 using System.Collections.Generic;
+using Ancestry.PersonModel;
 
 namespace Ancestry.Facts.PersonModel
 {
@@ -8,7 +9,10 @@ namespace Ancestry.Facts.PersonModel
     {
         public List<PlaceComponent> PlaceComponents { get; set; } = new List<PlaceComponent>();
     }
+}
 
+namespace Ancestry.PersonModel
+{
     /// <summary>One component of a standardized place, such as its identifier in a place authority.</summary>
     public class PlaceComponent
     {
@@ -16,6 +20,7 @@ namespace Ancestry.Facts.PersonModel
         public string Value { get; set; }
     }
 
+    /// <summary>What a place component holds: a name, or an ID in the place authority.</summary>
     public enum PlaceRepresentationType
     {
         name,

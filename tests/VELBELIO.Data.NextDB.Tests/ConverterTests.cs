@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Security;
+using VELBELIO.Data.NextDB.Converters;
+using Xunit;
+using Action = VELBELIO.Data.NextDB.Converters.FileConverter.ActionBeforeConvert;
+
+namespace VELBELIO.Data.NextDB.Tests
+{
+    /// <summary>
+    /// The converters' branches that need neither convert.exe nor the helper assembly beside the program: under the
+    /// test host neither sits in the runner's folder, so the integrity check is assumed passed and a repair fails.
+    /// </summary>
+    public class ConverterTests
+    {
+        [Fact]
+        public void GetConverter_EqualDescriptors_GivesNoConverter()
+        {
+            Assert.Null(DbProviderFactory.GetConverter(new FileDescriptor(8, 0), new FileDescriptor(8, 0)));
+        }
+
+        [Theory]
+        [InlineData(0, null, null)]
+        [InlineData(-1, typeof(Exception), "Unknown error converting")]
+        [InlineData(-2, typeof(Exception), "No conversion")]
+        [InlineData(-3, typeof(FileConverterIntegrityCheckFailedException), null)]
+        [InlineData(-4, typeof(SecurityException), "tree.db")]
+        [InlineData(-5, typeof(DiscFullException), null)]
+        [InlineData(7, typeof(Exception), "Unknown error 7")]
+        public void ExitCode_MapsToItsException(int exitCode, Type expected, string message)
+        {
+            Exception e = Record.Exception(() => ExitCodes.Map(exitCode, "tree.db"));
+
+            Assert.Equal(expected, e?.GetType());
+            if (message != null)
+            {
+                Assert.Contains(message, e.Message);
+            }
+        }
+
+        [Theory]
+        [InlineData(Action.None, "1.0.0>2.0.0 sync|2.0.0>3.0.0 sync")]
+        [InlineData(Action.CheckIntegrity, "1.0.0>2.0.0 sync|2.0.0>3.0.0 sync")]
+        [InlineData(Action.FixFile, "fix|1.0.0>2.0.0 sync|2.0.0>3.0.0 sync")]
+        public void Chain_RunsInOrder_AndOnlyTheFirstStepGetsThePreConvertAction(Action action, string expected)
+        {
+            var log = new List<string>();
+            var chain = new CompoundFileConverter(new Step(1, 2, log), new Step(2, 3, log)) { SyncFilename = "sync" };
+
+            chain.Convert("tree.db", action);
+
+            Assert.Equal(expected, string.Join("|", log));
+            Assert.Equal(new FileDescriptor(1, 0), chain.Source);
+            Assert.Equal(new FileDescriptor(3, 0), chain.Target);
+        }
+
+        [Fact]
+        public void CompactConverter_FixWithoutTheHelperAssembly_Throws()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "no-tree.db");
+
+            new CompactConverter().Convert(file, Action.CheckIntegrity);
+            Assert.Throws<FileNotFoundException>(() => new CompactConverter().Convert(file, Action.FixFile));
+        }
+
+        /// <summary>Reaches ProcessFileConverter's exit-code mapping without starting convert.exe.</summary>
+        private sealed class ExitCodes : ProcessFileConverter
+        {
+            private ExitCodes() : base(null, null)
+            {
+            }
+
+            public static void Map(int exitCode, string filename)
+            {
+                ThrowOnExitCode(exitCode, filename);
+            }
+        }
+
+        /// <summary>A conversion step that logs what it is asked to do.</summary>
+        private sealed class Step : SQLiteSourceFileConverter
+        {
+            private readonly FileDescriptor _source;
+            private readonly FileDescriptor _target;
+            private readonly List<string> _log;
+
+            public Step(int source, int target, List<string> log)
+            {
+                _source = new FileDescriptor(source, 0);
+                _target = new FileDescriptor(target, 0);
+                _log = log;
+            }
+
+            public override string ConverterPassword => string.Empty;
+            public override FileDescriptor Source => _source;
+            public override FileDescriptor Target => _target;
+
+            public override void Convert(string filename)
+            {
+                _log.Add(Source + ">" + Target + " " + SyncFilename);
+            }
+
+            protected override bool FixFile(string filename)
+            {
+                _log.Add("fix");
+                return true;
+            }
+        }
+    }
+}
