@@ -4,6 +4,7 @@ using System.Linq;
 using TaldaTor.Shared;
 using VELBELIO.Data.DB;
 using VELBELIO.Data.NextDB;
+using VELBELIO.Data.NextDB.Converters;
 
 namespace FamilyTreeExample
 {
@@ -16,9 +17,11 @@ namespace FamilyTreeExample
     {
         private static int Main(string[] args)
         {
+            if (args.Length > 1)
+                return RunFileJob(args);
             if (args.Length != 1)
             {
-                Console.Error.WriteLine("usage: FamilyTreeExample.exe <tree file>");
+                Console.Error.WriteLine("usage: FamilyTreeExample.exe <tree file> | check|fix|compact <tree file> | convert <tree file> <from> <to>");
                 return 2;
             }
             string file = args[0];
@@ -30,6 +33,43 @@ namespace FamilyTreeExample
             db = Open(file);
             Print(db);
             db.Close();
+            return 0;
+        }
+
+        /// <summary>
+        /// The file jobs, which need the maker's tools beside the program (convert.exe, x64/x86 helper):
+        /// check or fix a file, compact it, or convert it between two versions such as 8.0.0 and 8.1.0.
+        /// </summary>
+        private static int RunFileJob(string[] args)
+        {
+            string file = args[1];
+            switch (args[0])
+            {
+                case "check":
+                    new CompactConverter().Convert(file, FileConverter.ActionBeforeConvert.CheckIntegrity);
+                    break;
+                case "fix":
+                    new CompactConverter().Convert(file, FileConverter.ActionBeforeConvert.FixFile);
+                    break;
+                case "compact":
+                    new ProcessFileConverter(new FileDescriptor(0, 0), new FileDescriptor(0, 0)).Convert(file);
+                    break;
+                case "convert":
+                    FileDescriptor.TryParse(args[2], out FileDescriptor from);
+                    FileDescriptor.TryParse(args[3], out FileDescriptor to);
+                    FileConverter converter = DbProviderFactory.GetConverter(from, to);
+                    if (converter == null)
+                    {
+                        Console.WriteLine("no conversion from " + from + " to " + to);
+                        return 1;
+                    }
+                    converter.Convert(file);
+                    break;
+                default:
+                    Console.Error.WriteLine("unknown job: " + args[0]);
+                    return 2;
+            }
+            Console.WriteLine(args[0] + ": done");
             return 0;
         }
 
