@@ -47,6 +47,7 @@ namespace VELBELIO.Data.NextDB
 		IDbHistoryListManager DbHistoryListManager { get; }
 		IDbDeletedManager DbDeletedManager { get; }		
 		IDbPersonExternalManager DbPersonExternalManager { get; }
+		IDbPersonGroupManager DbPersonGroupManager { get; }
 		IDbDynamicFilterManager DbDynamicFilterManager { get; }
 		IDbDynamicFilterItemManager DbDynamicFilterItemManager { get; }
 		IDbMediaFileOriginalManager DbMediaFileOriginalManager { get; }

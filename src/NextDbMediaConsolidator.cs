@@ -31,7 +31,7 @@ namespace VELBELIO.Data.NextDB
                 for (int i = 1; File.Exists(target); i++)
                     target = Path.Combine(mediaDirectory, Path.GetFileNameWithoutExtension(name) + " (" + i + ")" + Path.GetExtension(name));
                 File.Copy(media.FileName, target);
-                media.FileName = mediaDirectory + "\\" + Path.GetFileName(target);
+                media.FileName = target;
                 media.Save();
                 copied++;
             }

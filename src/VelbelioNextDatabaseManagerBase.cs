@@ -56,6 +56,8 @@ namespace VELBELIO.Data.NextDB
         public string MediaDirectory => StorageProvider.GetMediaDirectory(FileName);
 
         private bool Importing;
+        /// <summary>Holds an import's writes until it ends (commit) or is cancelled (rollback).</summary>
+        private IDQTransaction _importTransaction;
         private long _lastChange;
         private long _lastVersion;
         #region filter results
@@ -96,8 +98,12 @@ namespace VELBELIO.Data.NextDB
                     // value. Managers are switched before the field changes, and ending an import
                     // this way passes false (the import is kept). CancelImport passes true and
                     // clears the field directly, so EndImporting is not called twice.
+                    if (value)
+                        _importTransaction = _dbStorage.BeginTransaction(false, null);
                     ImportingStateChanging(!Importing);
                     Importing = value;
+                    if (!value)
+                        _importTransaction?.Commit();
                 }
             }
         }
@@ -157,6 +163,7 @@ namespace VELBELIO.Data.NextDB
                 {
                     dbManager?.EndImporting(true);
                 }
+                _importTransaction?.Rollback();
                 // The field is assigned directly rather than through the property setter, so
                 // EndImporting(false) does not run after EndImporting(true).
                 Importing = false;
@@ -199,6 +206,7 @@ namespace VELBELIO.Data.NextDB
         private DbHistoryListManager _dbHistoryListManager;
         private DbDeletedManager _dbDeletedManager;
         private DbPersonExternalManager _dbPersonExternalManager;
+        private DbPersonGroupManager _dbPersonGroupManager;
         private DbDynamicFilterManager _dbDynamicFilterManager;
         private DbDynamicFilterItemManager _dbDynamicFilterItemManager;
         private DbSearchServiceHintManager _dbFamilySearchHintManager;
@@ -524,6 +532,19 @@ namespace VELBELIO.Data.NextDB
             }
         }
 
+        IDbPersonGroupManager IDbManagersProvider.DbPersonGroupManager
+        {
+            get
+            {
+                if (_dbPersonGroupManager == null)
+                {
+                    _dbPersonGroupManager = new DbPersonGroupManager(this, _dbStorage.IDatabaseManager().GetPersonGroupProvider());
+                    SetExceptionNotifyee(_dbPersonGroupManager, _exceptionNotifyee);
+                }
+                return _dbPersonGroupManager;
+            }
+        }
+
         IDbDynamicFilterManager IDbManagersProvider.DbDynamicFilterManager
         {
             get
@@ -704,8 +725,8 @@ namespace VELBELIO.Data.NextDB
                     _dbManagersList.Add(null);                                      //TableID.CHANGESTACKGROUP_TABLE
                     _dbManagersList.Add(mgr.DbDynamicFilterManager);                //TableID.DYNAMICFILTER_TABLE
                     _dbManagersList.Add(mgr.DbDynamicFilterItemManager);            //TableID.DYNAMICFILTERITEM_TABLE
-                    _dbManagersList.Add(null);                                      //TableID.USER_DETAILS_TABLE
-                    _dbManagersList.Add(null);                                      //TableID.FAMILY_SEARCH_USER_DETAILS_TABLE
+                    _dbManagersList.Add(new DbWatermarkManager(this, _dbStorage.IDatabaseManager().GetWatermarkProvider()));  //TableID.Watermark
+                    _dbManagersList.Add(new DbDnaMatchManager(this, _dbStorage.IDatabaseManager().GetDnaMatchProvider()));    //TableID.DnaMatch
                     _dbManagersList.Add(null);                                      //TableID.FIND_MY_PAST_USER_DETAILS_TABLE
                     _dbManagersList.Add(mgr.DbMediaFileOriginalManager);            //TableID.MEDIA_ORIGINAL_TABLE
                     _dbManagersList.Add(mgr.DbStickyNoteManager);                   //TableID.STICKYNOTE_TABLE
@@ -865,7 +886,8 @@ namespace VELBELIO.Data.NextDB
 
         #endregion
 
-        void IVelbelioDatabaseNext.InitializePrivitization() { }
+        /// <summary>IsPrivitized reads the settings manager's field, so the manager is made here.</summary>
+        void IVelbelioDatabaseNext.InitializePrivitization() => _ = ((IDbManagersProvider)this).DbSettingsManager;
 
         protected abstract bool CompactAndRepairDatabase();
 
@@ -2173,7 +2195,10 @@ namespace VELBELIO.Data.NextDB
 
             public void Dispose()
             {
+                // Disposing without Commit rolls back, so the boundary is dropped too (Cancel does
+                // nothing once Commit has closed it).
                 _transaction.Dispose();
+                _boundary?.Cancel();
                 _boundary?.Dispose();
             }
         }

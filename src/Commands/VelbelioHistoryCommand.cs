@@ -100,15 +100,15 @@ namespace VELBELIO.Data.NextDB.Commands
         }
 
         /// <summary>
-        /// Removes this execution's log row. The first command of a macro (OrderNumber 1) also
-        /// clears the root macro's id, so Parent must be set then.
+        /// Removes this execution's log row. The first command of a macro (OrderNumber 1), undone
+        /// last, also removes the root macro's row and clears its id, so Parent must be set then.
         /// </summary>
         internal void OnUnexcuted()
         {
             _changeLogDataObject?.Remove();
             if (OrderNumber == 1)
             {
-                Parent.RootCommand.Id = null;
+                ((IDbManagersProvider)DbDataManager.NextDB).DbChangeLogManager.DeleteCommand(Parent.RootCommand);
             }
         }
 

@@ -206,7 +206,7 @@ namespace VELBELIO.Data.NextDB.Managers
             // Saving is raised before the row exists, so the object argument is null. Null old
             // data marks the operation as an add. The plain data array is built lazily once and
             // shared by Saving, Saved, triggers and PostSaved.
-            if (HaveOnSavingToBeCalled)
+            if (HaveOnSavingToBeCalled && (!this.Importing || this.Syncing))
             {
                 newData = ConvertToPOD(values);
                 this.OnSaving(null, null, newData, null, this.CreateObjectDictionary(newData));
@@ -215,7 +215,8 @@ namespace VELBELIO.Data.NextDB.Managers
             var dbDO = CreateObjectWithInitialValues(values);
             if (dbDO != null)
             {
-                if (HaveOnSavedToBeCalled)
+                HistoryCommandRecorder.Inserted(this, dbDO, HistoryCommandDescriptionBuilder);
+                if (HaveOnSavedToBeCalled && (!this.Importing || this.Syncing))
                 {
                     if (newData == null)
                         newData = ConvertToPOD(values);
@@ -236,7 +237,7 @@ namespace VELBELIO.Data.NextDB.Managers
                         dbDO.PerformTriggers(null, newData);                          
                     }
                 }
-                if (HaveOnPostSavedToBeCalled)
+                if (HaveOnPostSavedToBeCalled && (!this.Importing || this.Syncing))
                 {
                     if (newData == null)
                         newData = ConvertToPOD(values);
@@ -292,8 +293,11 @@ namespace VELBELIO.Data.NextDB.Managers
 
             int cacheKey = GetCacheKey(id);
             // A cache hit never touches the provider. On a miss the record is loaded and cached; a
-            // missing or unavailable record gives null.
+            // missing or unavailable record gives null. A cached record whose row a rollback took
+            // back (a cancelled import) counts as a miss.
             dbDO = _cache[cacheKey];
+            if ((dbDO as NextDbRecord)?.DataObject?.State == DataObjectState.Deleted)
+                dbDO = null;
             if (dbDO == null)
             {
                 try
@@ -700,6 +704,7 @@ namespace VELBELIO.Data.NextDB.Managers
                 args = new DataEventArgs(dataObject, newData, null, dataBefoeRemove, null, commandDescription?.Title, commandDescription?.Description);
                 OnSaving(args);
             }
+            var valuesBeforeRemove = HistoryCommandRecorder.BeforeRemove(this, dataObject);
             // Remove  links to this object
             RemoveLinksToObject(dataObject);
 
@@ -721,6 +726,7 @@ namespace VELBELIO.Data.NextDB.Managers
             if (res)
             {
                 _cache.Remove(cacheKey);               
+                HistoryCommandRecorder.Removed(this, dataObject, valuesBeforeRemove, HistoryCommandDescriptionBuilder);
 
                 // Triggers get the values from before removal as old data and null as new data.
                 // The event arguments are then rebuilt from the record as it reads after removal.
@@ -811,6 +817,7 @@ namespace VELBELIO.Data.NextDB.Managers
 
             if (res)
             {
+                HistoryCommandRecorder.Saved(this, dataObject, dataBeforeSaveDictionary, dataAfterSave, HistoryCommandDescriptionBuilder);
                 // 9/22/16: Extra save handlers were being invoked here that were unecessary, therefore there would be a higher user intervention
                 if (nextDbRecord.ShouldSaveHandlersBeInvoked)
                 {

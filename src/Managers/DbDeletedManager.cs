@@ -115,10 +115,11 @@ namespace VELBELIO.Data.NextDB.Managers
             var deletes = new List<DataChangeEntry>();
             try
             {
-                // Both versions are exclusive, unlike the date range. Example: begin 5 and end 10
-                // return versions 6 through 9 only.
+                // The window (begin, end] of GetUpdatedObjectsIdBetweenSyncVersions, so a delete
+                // stamped with the latest version is reported. Example: begin 5 and end 10 return
+                // versions 6 through 10.
                 DeletedProvider.FilterAndProcessDeletes(
-                    GetDeleted(deletes), "SyncVersion > ? AND SyncVersion < ?", begin, end);
+                    GetDeleted(deletes), "SyncVersion > ? AND SyncVersion <= ?", begin, end);
             }
             catch (DataIsNotAvailableException ex)
             {

@@ -75,6 +75,10 @@ namespace VELBELIO.Data.NextDB.Managers
 
 		protected override IDbDataObjectMetaData MetaData => NextDbUtil.DynamicFilter;
 
+		// OnSaving and OnSaved store the member lists, so they run with or without subscribers.
+		protected override bool HaveOnSavingToBeCalled => true;
+		protected override bool HaveOnSavedToBeCalled => true;
+
 		protected override IDbDataObject CreateDbDataObject(IDataObject ido)
 		{
 			return CreateDbDataObjectImpl(ido);
@@ -1004,7 +1008,8 @@ namespace VELBELIO.Data.NextDB.Managers
 			if (filter != null)
 			{
 				filter.Persons = persons.Select(p => new Tuple<long, long>(p, 0));
-				filter.Save();
+				// A change of members only leaves the row unchanged, so Save stores nothing.
+				if (!filter.Save()) SetFilterPersons(filter.ID, HasColor(filter), filter.Persons);
 			}
 		}
 
@@ -1036,7 +1041,7 @@ namespace VELBELIO.Data.NextDB.Managers
 			persons.AddRange(groupMotherFather.Select(p => new Tuple<long, long>(p, (long)ColorIndex.MF)));
 			persons.AddRange(groupMotherMother.Select(p => new Tuple<long, long>(p, (long)ColorIndex.MM)));
 			filter.Persons = persons;
-			filter.Save();
+			if (!filter.Save()) SetFilterPersons(filter.ID, HasColor(filter), persons);
 		}
 
 		void RemoveFilterPersonsFromCache(IDbDynamicFilter filter, bool removeOnlyRootPerson = false)

@@ -458,9 +458,9 @@ namespace VELBELIO.Data.NextDB.Managers
         /// </summary>
         private string GetMediaFileName(string fileName)
         {
-            if (fileName != null && fileName.IndexOf(NextDB.MediaDirectory + "\\") == 0)
+            if (fileName != null && (fileName.IndexOf(NextDB.MediaDirectory + "\\") == 0 || fileName.IndexOf(NextDB.MediaDirectory + Path.DirectorySeparatorChar) == 0))
             {
-                fileName = "~\\" + fileName.Substring(NextDB.MediaDirectory.Length + 1);
+                fileName = "~\\" + fileName.Substring(NextDB.MediaDirectory.Length + 1).Replace(Path.DirectorySeparatorChar, '\\');
             }
             return fileName;
         }

@@ -200,7 +200,7 @@ namespace VELBELIO.Data.NextDB.Managers
             // import are not found there.
             if (_importCreatedPlaces == null)
             {
-                place = GetObjectByFilter<IDbPlace>("Name = ?", new object[] { name });
+                place = GetObjectByFilter<IDbPlace>("Name = ?", new object[] { name?.Trim() });
             }
             else
             {

@@ -55,7 +55,7 @@ namespace VELBELIO.Data.NextDB.Managers
         public void DeleteWatermark(string name)
         {
             var obj = this._watermarkProvider.GetObjectByFilter("Name = ?", name);
-            var dbObj = this.GetDataObject((int)obj.ID) as IDbWatermark;
+            var dbObj = obj == null ? null : this.GetDataObject((int)obj.ID) as IDbWatermark;
             // Nothing happens when no matching data object is found.
             if (dbObj == null)
             {

@@ -162,7 +162,7 @@ namespace VELBELIO.Data.NextDB.Objects
 				// Int32, as the Order setter writes; an Int64 there would throw
 				// InvalidCastException. An argument that is not a child relationship throws
 				// ArgumentException.
-				return ((int)DataObject.Fields[ColumnTitleChildOrder]).CompareTo(o.Order);
+				return DataObject.Fields[ColumnTitleChildOrder].ToInt32().CompareTo(o.Order);
 			}
 			else
 			{

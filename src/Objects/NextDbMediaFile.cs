@@ -108,7 +108,7 @@ namespace VELBELIO.Data.NextDB.Objects
                 if (fileName.IndexOf("~\\").Equals(0))
                 {
                     fileName = FileUtils.GetValidatedFilePath(fileName.Substring(2));
-                    return _manager.NextDB.MediaDirectory + "\\" + fileName;
+                    return Path.Combine(_manager.NextDB.MediaDirectory, fileName);
                 }
 
                 // Path.IsPathRooted throws ArgumentException on invalid path characters. Such
@@ -135,9 +135,9 @@ namespace VELBELIO.Data.NextDB.Objects
             set
             {
                 var fileName = value ?? string.Empty;
-                if (!fileName.StartsWith("~") && fileName.IndexOf(_manager.NextDB.MediaDirectory + "\\") == 0)
+                if (!fileName.StartsWith("~") && (fileName.IndexOf(_manager.NextDB.MediaDirectory + "\\") == 0 || fileName.IndexOf(_manager.NextDB.MediaDirectory + Path.DirectorySeparatorChar) == 0))
                 {
-                    fileName = "~\\" + fileName.Substring(_manager.NextDB.MediaDirectory.Length + 1);
+                    fileName = "~\\" + fileName.Substring(_manager.NextDB.MediaDirectory.Length + 1).Replace(Path.DirectorySeparatorChar, '\\');
                 }
                 DataObject.Fields[ColumnTitleFileName] = fileName;
             }

@@ -15,10 +15,16 @@ namespace VELBELIO.Data.NextDB.Objects
     public sealed class NextDbPersonGroup : NextDbRecord, IDbPersonGroup
     {
         public static readonly NextDbPersonGroupMetaData MetaData = new NextDbPersonGroupMetaData();
-        private readonly IDbDynamicFilterManager _manager;
+        private readonly IDbDataManager _manager;
         private IEnumerable<long> _persons;
 
         public NextDbPersonGroup(IDataObject dataObj, IDbDynamicFilterManager manager)
+            : base(dataObj)
+        {
+            _manager = manager;
+        }
+
+        public NextDbPersonGroup(IDataObject dataObj, IDbPersonGroupManager manager)
             : base(dataObj)
         {
             _manager = manager;
@@ -90,7 +96,7 @@ namespace VELBELIO.Data.NextDB.Objects
         /// </summary>
         public IEnumerable<long> Persons
         {
-            get { return _persons ?? (_persons = _manager.GetPersons(((IReadonlyDataObject)DataObject).ID)); }
+            get { return _persons ?? (_persons = (_manager as IDbDynamicFilterManager)?.GetPersons(((IReadonlyDataObject)DataObject).ID) ?? ((IPersonGroup)_manager).GetPersonsForGroup(((IReadonlyDataObject)DataObject).ID)); }
             set { _persons = value; }
         }
 

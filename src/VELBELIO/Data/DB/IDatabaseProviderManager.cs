@@ -47,5 +47,8 @@ namespace VELBELIO.Data.DB
         IContactDetailProvider GetContactDetailProvider();
         IAWNodeProvider GetAWNodeProvider();
         IAWNodeMediaProvider GetAWNodeMediaProvider();
+        IPersonGroupProvider GetPersonGroupProvider();
+        IWatermarkProvider GetWatermarkProvider();
+        IDnaMatchProvider GetDnaMatchProvider();
     }
 }

@@ -5,7 +5,8 @@ namespace VELBELIO.Shared.Commands
     /// <summary>
     /// Scope that collects the commands added inside it into one macro command, pushed on the
     /// manager's undo stack when disposed. A boundary opened inside another one joins it, unless it
-    /// brings its own root command or is not undoable. A cancelled boundary is dropped.
+    /// brings its own root command or is not undoable. A cancelled boundary is dropped; a cancelled
+    /// joined boundary drops only the commands added since it opened.
     /// </summary>
     public class CommandBoundary : ICommandBoundary
     {
@@ -17,6 +18,7 @@ namespace VELBELIO.Shared.Commands
         private readonly bool _joined;
         private readonly bool _isUndoable;
         private readonly bool _ignoreRequired;
+        private readonly int _firstCommand;
         private bool _cancelled;
         private bool _disposed;
 
@@ -42,6 +44,7 @@ namespace VELBELIO.Shared.Commands
             if (_joined)
             {
                 MacroCommand = _outer.MacroCommand;
+                _firstCommand = MacroCommand.Commands.Count;
             }
             else
             {
@@ -98,15 +101,23 @@ namespace VELBELIO.Shared.Commands
         }
 
         /// <summary>
-        /// Drops the boundary: nothing is pushed on the undo stack. A joined boundary cancels the
-        /// boundary it joined.
+        /// Drops the boundary: nothing is pushed on the undo stack. A joined boundary takes the
+        /// commands added since it opened out of the macro command it shares. No effect once disposed.
         /// </summary>
         public void Cancel()
         {
+            if (_disposed)
+            {
+                return;
+            }
+
             _cancelled = true;
             if (_joined)
             {
-                _outer.Cancel();
+                for (int i = MacroCommand.Commands.Count - 1; i >= _firstCommand; i--)
+                {
+                    MacroCommand.Commands.RemoveAt(i);
+                }
             }
         }
 

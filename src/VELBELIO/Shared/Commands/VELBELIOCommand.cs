@@ -1,3 +1,5 @@
+using System;
+
 namespace VELBELIO.Shared.Commands
 {
     /// <summary>
@@ -5,6 +7,15 @@ namespace VELBELIO.Shared.Commands
     /// </summary>
     public abstract class VELBELIOCommand
     {
+        [ThreadStatic]
+        private static int _running;
+
+        /// <summary>
+        /// True while a command runs or is undone on the calling thread: the data changes it makes
+        /// belong to that command and are not recorded as commands of their own.
+        /// </summary>
+        public static bool Running => _running > 0;
+
         /// <summary>
         /// Id of the change log row of this command, null while it has none.
         /// </summary>
@@ -25,12 +36,28 @@ namespace VELBELIO.Shared.Commands
 
         public void Execute()
         {
-            DoExecute();
+            _running++;
+            try
+            {
+                DoExecute();
+            }
+            finally
+            {
+                _running--;
+            }
         }
 
         public void Unexecute()
         {
-            DoUnexecute();
+            _running++;
+            try
+            {
+                DoUnexecute();
+            }
+            finally
+            {
+                _running--;
+            }
         }
 
         protected abstract void DoExecute();

@@ -123,6 +123,7 @@ namespace VELBELIO.Data.DF.SQLiteImpl
                 throw new DataIsNotAvailableException("The row inserted into " + Table.TableName + " cannot be read back.");
             }
             Storage.NoteInserted(row);
+            Providers.SQLiteDeletedProvider.NoteInserted(this, rowId);
             return row;
         }
 
@@ -408,7 +409,10 @@ namespace VELBELIO.Data.DF.SQLiteImpl
 
         internal void DeleteRow(long rowId)
         {
-            Execute("DELETE FROM " + QuotedTable + " WHERE " + KeyColumn + " = ?", rowId);
+            if (Execute("DELETE FROM " + QuotedTable + " WHERE " + KeyColumn + " = ?", rowId) > 0)
+            {
+                Providers.SQLiteDeletedProvider.NoteDeleted(this, rowId);
+            }
         }
 
         #endregion

@@ -12,8 +12,8 @@ namespace VELBELIO.Data.DF.SQLiteImpl
     /// <summary>
     /// The SQL functions and the collation that the code's SQL names, registered for every
     /// connection: FORMAT_FACT_DATE_SIMPLE, FORMAT_PLACE_NAME_SIMPLE, VELBELIO_ArrayAdd/Contains/Drop,
-    /// FORMAT_PERSON_NAME, FORMAT_PLACE_NAME, FORMAT_SOURCE_TITLE, PREDICATE_INT, REGEXP and the
-    /// collation localized_caseinsensitive. Managed values a query needs (a predicate, a formatter)
+    /// FORMAT_PERSON_NAME, FORMAT_PLACE_NAME, FORMAT_SOURCE_TITLE, PREDICATE_INT, REGEXP, ulike,
+    /// GetTextFromRtf and the collation localized_caseinsensitive. Managed values a query needs (a predicate, a formatter)
     /// are handed over as a key made by <see cref="RegisterArgument"/>.
     /// </summary>
     public static class SQLiteFunctions
@@ -224,6 +224,64 @@ namespace VELBELIO.Data.DF.SQLiteImpl
                 HashSet<long> removed;
                 Arrays.TryRemove(Text(args[0]) ?? string.Empty, out removed);
                 return 1L;
+            }
+        }
+
+        /// <summary>
+        /// ulike(pattern, value[, escape]): LIKE that ignores case beyond ASCII ('%' any run, '_'
+        /// one character, the escape character makes the next one literal); a NULL value gives 0.
+        /// </summary>
+        [SqliteFunction(Name = "ulike", Arguments = -1, FuncType = FunctionType.Scalar)]
+        private sealed class ULike : SqliteFunction
+        {
+            public override object Invoke(object[] args)
+            {
+                string pattern = args.Length > 0 ? Text(args[0]) : null;
+                string value = args.Length > 1 ? Text(args[1]) : null;
+                string escape = args.Length > 2 ? Text(args[2]) : null;
+                if (pattern == null || value == null)
+                {
+                    return 0L;
+                }
+                Regex regex = Regexes.GetOrAdd("ulike\u0001" + escape + "\u0001" + pattern, k => LikeRegex(pattern, string.IsNullOrEmpty(escape) ? (char?)null : escape[0]));
+                return regex.IsMatch(value) ? 1L : 0L;
+            }
+
+            private static Regex LikeRegex(string pattern, char? escape)
+            {
+                var text = new System.Text.StringBuilder("^");
+                for (int i = 0; i < pattern.Length; i++)
+                {
+                    char c = pattern[i];
+                    if (escape.HasValue && c == escape.Value && i + 1 < pattern.Length)
+                    {
+                        text.Append(Regex.Escape(pattern[++i].ToString()));
+                    }
+                    else if (c == '%')
+                    {
+                        text.Append(".*");
+                    }
+                    else if (c == '_')
+                    {
+                        text.Append('.');
+                    }
+                    else
+                    {
+                        text.Append(Regex.Escape(c.ToString()));
+                    }
+                }
+                return new Regex(text.Append('$').ToString(), RegexOptions.IgnoreCase | RegexOptions.CultureInvariant | RegexOptions.Singleline);
+            }
+        }
+
+        /// <summary>GetTextFromRtf(text): the plain text of RTF note text; other text unchanged, NULL stays NULL.</summary>
+        [SqliteFunction(Name = "GetTextFromRtf", Arguments = 1, FuncType = FunctionType.Scalar)]
+        private sealed class GetTextFromRtf : SqliteFunction
+        {
+            public override object Invoke(object[] args)
+            {
+                string text = Text(args[0]);
+                return text == null ? (object)DBNull.Value : VELBELIO.Shared.RtfFormatInfo.StripRtf(text);
             }
         }
 

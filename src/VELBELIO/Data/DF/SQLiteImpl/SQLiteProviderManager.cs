@@ -83,6 +83,9 @@ namespace VELBELIO.Data.DF.SQLiteImpl
         public IContactDetailProvider GetContactDetailProvider() => Get("ContactDetail", () => new SQLiteContactDetailProvider(_storage));
         public IAWNodeProvider GetAWNodeProvider() => Get("AWNode", () => new SQLiteAWNodeProvider(_storage));
         public IAWNodeMediaProvider GetAWNodeMediaProvider() => Get("AWNodeMedia", () => new SQLiteAWNodeMediaProvider(_storage));
+        public IPersonGroupProvider GetPersonGroupProvider() => Get("PersonGroup", () => new SQLitePersonGroupProvider(_storage));
+        public IWatermarkProvider GetWatermarkProvider() => Get("Watermark", () => new SQLiteWatermarkProvider(_storage));
+        public IDnaMatchProvider GetDnaMatchProvider() => Get("DnaMatch", () => new SQLiteDnaMatchProvider(_storage));
 
         private T Get<T>(string key, Func<T> create)
         {

@@ -65,6 +65,37 @@ namespace VELBELIO.Data.DF.SQLiteImpl
             new DbColumn("Status", ColumnType.Int32)
         });
 
+        /// <summary>Members of the dynamic filters and person groups: person and colour index (FF=1 ... MM=4, else 0) per filter.</summary>
+        public static readonly DbTable DynamicFilterPersons = new DbTable("DynamicFilterPersons", "DynamicFilterPersons", new[]
+        {
+            new DbColumn("ID", ColumnType.Int64) { AllowDBNull = false },
+            new DbColumn("FilterID", ColumnType.Int64, 0, IndexType.Index),
+            new DbColumn("PersonID", ColumnType.Int64, 0, IndexType.Index),
+            new DbColumn("ColorIndex", ColumnType.Int64)
+        });
+
+        /// <summary>Person lists of dynamic filter items (IncludeID 1); temporary lists have a negative FilterItemID.</summary>
+        public static readonly DbTable DynamicFilterItemList = new DbTable("DynamicFilterItemList", "DynamicFilterItemLists", new[]
+        {
+            new DbColumn("ID", ColumnType.Int64) { AllowDBNull = false },
+            new DbColumn("FilterItemID", ColumnType.Int64, 0, IndexType.Index),
+            new DbColumn("PersonID", ColumnType.Int64)
+        });
+
+        /// <summary>
+        /// Members of the person groups (IPersonGroupProvider): person and four-colour quarter
+        /// (GroupType, 0 otherwise) per group; a row without PersonID marks its group deleted. Rows
+        /// with a DeletionID were deleted under that id and come back with RestoreAllGroups.
+        /// </summary>
+        public static readonly DbTable PersonGroupMember = new DbTable("PersonGroupMember", "PersonGroupMembers", new[]
+        {
+            new DbColumn("ID", ColumnType.Int64) { AllowDBNull = false },
+            new DbColumn("GroupID", ColumnType.Int64, 0, IndexType.Index),
+            new DbColumn("PersonID", ColumnType.Int64, 0, IndexType.Index),
+            new DbColumn("GroupType", ColumnType.Int32),
+            new DbColumn("DeletionID", ColumnType.String)
+        });
+
         /// <summary>Every table of a tree file.</summary>
         public static IEnumerable<DbTable> Tables
         {
@@ -78,10 +109,13 @@ namespace VELBELIO.Data.DF.SQLiteImpl
                     }
                 }
                 yield return ((IDbDataObjectMetaData)NextDbUtil.PersonGroup).Table;
+                yield return PersonGroupMember;
                 yield return ChangeMacroCommand;
                 yield return ChangeCommand;
                 yield return UndoData;
                 yield return SearchServiceHint;
+                yield return DynamicFilterPersons;
+                yield return DynamicFilterItemList;
             }
         }
 

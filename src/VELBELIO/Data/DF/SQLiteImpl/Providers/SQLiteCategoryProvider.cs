@@ -17,18 +17,16 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
         {
         }
 
-        #region Pending
-
+        /// <summary>The tags linked to the record, by name.</summary>
         public IList<IDataObject> GetTagsLinkedToObject(int objectId, int linkTableId)
         {
-            throw new NotImplementedException();
+            return QueryObjects("ID IN (SELECT TagID FROM TagLink WHERE LinkID = ? AND LinkTableID = ?) ORDER BY Name, ID", objectId, linkTableId);
         }
 
+        /// <summary>One tag per name (the oldest) among the tags for the table, by name.</summary>
         public IList<IDataObject> GetUniqueNameSortedTagsLinkedToTable(int linkTableId)
         {
-            throw new NotImplementedException();
+            return QueryObjects("ID IN (SELECT MIN(ID) FROM Tag WHERE TableID = ? GROUP BY Name) ORDER BY Name, ID", linkTableId);
         }
-
-        #endregion
     }
 }

@@ -34,43 +34,61 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
             return ids.Count > 0;
         }
 
-        #region Pending
-
+        /// <summary>
+        /// Stores a command row about object <paramref name="objectId"/> of table <paramref name="tableId"/>.
+        /// Writes reach the file at once, so <paramref name="immediate"/> changes nothing.
+        /// </summary>
         public IDataObject CreateAndReturnObjectWithData(int tableId, int objectId, Dictionary<string, object> data, bool immediate)
         {
-            throw new NotImplementedException();
+            var row = new Dictionary<string, object>(data ?? new Dictionary<string, object>());
+            row["TableID"] = tableId;
+            row["ObjectID"] = (long)objectId;
+            return CreateAndReturnObjectWithData(row);
         }
 
+        /// <summary>The commands of the macro command in the order they were recorded.</summary>
         public IList<IDataObject> GetCommandsForMacroCommand(long macroCommandId)
         {
-            throw new NotImplementedException();
+            return QueryObjects("ChangeMacroCommandID = ? ORDER BY OrderNumber, ID", macroCommandId);
         }
 
+        /// <summary>Detailed commands are the commands of the macro command that carry a title.</summary>
         public bool MacroCommandHasDetailedCommands(long macroCommandId)
         {
-            throw new NotImplementedException();
+            return CountDetailed(macroCommandId, 1) > 0;
         }
 
         public bool MacroCommandHasAtLeastTwoDetailedCommands(long macroCommandId)
         {
-            throw new NotImplementedException();
+            return CountDetailed(macroCommandId, 2) > 1;
         }
 
+        /// <summary>True when there are detailed commands; the id is given only when there is exactly one.</summary>
         public bool MacroCommandHasDetailedCommands(long macroCommandId, out long? singleMicroCommandId)
         {
-            throw new NotImplementedException();
+            IList<long> ids = QueryIds("SELECT ID FROM ChangeCommand WHERE " + DetailedFilter + " ORDER BY OrderNumber, ID LIMIT 2", macroCommandId);
+            singleMicroCommandId = ids.Count == 1 ? ids[0] : (long?)null;
+            return ids.Count > 0;
         }
 
         public IList<long> GetDetailedCommandIdentifiersByMacroCommandId(long macroCommandId, CancellationToken ct)
         {
-            throw new NotImplementedException();
+            ct.ThrowIfCancellationRequested();
+            return QueryIds("SELECT ID FROM ChangeCommand WHERE " + DetailedFilter + " ORDER BY OrderNumber, ID", macroCommandId);
         }
 
+        /// <summary>Title and description of the command row; null when there is no such row.</summary>
         public CommandInfo GetDetailedCommandInfo(long microCommandId)
         {
-            throw new NotImplementedException();
+            List<object[]> rows = QueryRows("SELECT Title, Description FROM ChangeCommand WHERE ID = ?", microCommandId);
+            return rows.Count == 0 ? null : new CommandInfo(rows[0][0] as string, rows[0][1] as string);
         }
 
-        #endregion
+        private const string DetailedFilter = "ChangeMacroCommandID = ? AND Title IS NOT NULL AND Title <> ''";
+
+        private long CountDetailed(long macroCommandId, int limit)
+        {
+            return SQLiteValues.ToInt64(QueryScalar("SELECT COUNT(*) FROM (SELECT 1 FROM ChangeCommand WHERE " + DetailedFilter + " LIMIT ?)", macroCommandId, limit));
+        }
     }
 }

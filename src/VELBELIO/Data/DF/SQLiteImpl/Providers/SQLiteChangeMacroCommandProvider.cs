@@ -35,23 +35,25 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
             return ids.Count > 0;
         }
 
-        #region Pending
-
+        /// <summary>Stores a row (an ID in the data is ignored) and returns its id.</summary>
         public long CreateObjectWithData(IDictionary<string, object> data)
         {
-            throw new NotImplementedException();
+            var row = new Dictionary<string, object>(data ?? new Dictionary<string, object>());
+            row.Remove("ID");
+            return CreateAndReturnObjectWithData(row).ID;
         }
 
+        /// <summary>Sets IsHidden of the entry; false when there is no such entry.</summary>
         public bool SetIsHidden(int id, bool isHidden)
         {
-            throw new NotImplementedException();
+            return Execute("UPDATE ChangeMacroCommand SET IsHidden = ? WHERE ID = ?", isHidden ? 1 : 0, id) > 0;
         }
 
+        /// <summary>Marks deleted the oldest entries that are not yet deleted, keeping the newest <paramref name="keepCount"/>.</summary>
         public void SetDeletedMultipleFromFirst(long keepCount)
         {
-            throw new NotImplementedException();
+            Execute("UPDATE ChangeMacroCommand SET Deleted = 1 WHERE (Deleted IS NULL OR Deleted = 0) AND ID NOT IN " +
+                "(SELECT ID FROM ChangeMacroCommand WHERE Deleted IS NULL OR Deleted = 0 ORDER BY ID DESC LIMIT ?)", Math.Max(0, keepCount));
         }
-
-        #endregion
     }
 }

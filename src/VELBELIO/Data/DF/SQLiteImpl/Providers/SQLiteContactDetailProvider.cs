@@ -17,13 +17,17 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
         {
         }
 
-        #region Pending
-
+        /// <summary>Ids of the details that no contact refers to.</summary>
         public IEnumerable<long> GetIDsWithoutSources()
         {
-            throw new NotImplementedException();
+            return QueryIds("SELECT ID FROM ContactDetail WHERE ID NOT IN (SELECT ContactDetailID FROM Contact WHERE ContactDetailID IS NOT NULL) ORDER BY ID");
         }
 
-        #endregion
+        /// <summary>The id of the first matching detail; 0 when none (the manager tests for a positive id).</summary>
+        public new long GetObjectIDByFilter(string filter, params object[] parameters)
+        {
+            IList<long> ids = QueryIds("SELECT ID FROM ContactDetail" + Where(filter), parameters);
+            return ids.Count == 0 ? 0 : ids[0];
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using VELBELIO.Data.DB;
@@ -34,93 +35,158 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
             return ids;
         }
 
-        #region Pending
+        private static int PersonTable => (int)NextDbUtil.TableID.Person;
+
+        private static int RelationshipTable => (int)NextDbUtil.TableID.Relationship;
+
+        private static int FactTable => (int)NextDbUtil.TableID.Fact;
 
         public void SetPreferredFlag(int factId)
         {
-            throw new NotImplementedException();
+            Execute("UPDATE Fact SET Preferred = 1 WHERE ID = ?", factId);
         }
 
+        /// <summary>The people with an alternate name: a Name fact that is not preferred.</summary>
         public IList<long> GetAkaFactIDList()
         {
-            throw new NotImplementedException();
+            return QueryIds("SELECT DISTINCT LinkID FROM Fact WHERE LinkTableID = ? AND FactTypeID = ? AND Preferred = 0 ORDER BY LinkID",
+                PersonTable, TaldaTor.Shared.FactTypeData.Name);
         }
 
         public IDictionary<int, IList<IDataObject>> GetFactsForPeople(IList<int> peopleIds, IList<int> factTypeIds, bool onlyPreferred)
         {
-            throw new NotImplementedException();
+            return FactsOf(PersonTable, peopleIds, factTypeIds, onlyPreferred);
         }
 
         public IDictionary<int, IList<IDataObject>> GetFactsForRelationships(IList<int> relationshipIds, IList<int> factTypeIds, bool onlyPreferred)
         {
-            throw new NotImplementedException();
+            return FactsOf(RelationshipTable, relationshipIds, factTypeIds, onlyPreferred);
         }
 
+        /// <summary>The facts of the owners (all types when factTypeIds is null or empty), keyed by owner; owners without facts are left out.</summary>
+        private IDictionary<int, IList<IDataObject>> FactsOf(int linkTable, IList<int> ownerIds, IList<int> factTypeIds, bool onlyPreferred)
+        {
+            string filter = "LinkTableID = ? AND LinkID IN (SELECT value FROM json_each(?))";
+            var parameters = new List<object> { linkTable, Json(ownerIds) };
+            if (factTypeIds != null && factTypeIds.Count > 0)
+            {
+                filter += " AND FactTypeID IN (SELECT value FROM json_each(?))";
+                parameters.Add(Json(factTypeIds));
+            }
+            if (onlyPreferred)
+            {
+                filter += " AND Preferred <> 0";
+            }
+            return QueryObjects(filter + " ORDER BY LinkID, ID", parameters.ToArray())
+                .GroupBy(f => (int)SQLiteValues.ToInt64(f["LinkID"]))
+                .ToDictionary(g => g.Key, g => (IList<IDataObject>)g.ToList());
+        }
+
+        /// <summary>Facts cited by the citation.</summary>
         public IList<long> GetFactsAssociatedWithSource(int sourceId)
         {
-            throw new NotImplementedException();
+            return QueryIds("SELECT DISTINCT LinkID FROM SourceLink WHERE SourceID = ? AND LinkTableID = ? ORDER BY LinkID", sourceId, FactTable);
         }
 
+        /// <summary>The relationship the fact belongs to; null for facts of people.</summary>
         public long? GetAssociatedRelationship(int factId)
         {
-            throw new NotImplementedException();
+            IList<long> ids = QueryIds("SELECT LinkID FROM Fact WHERE ID = ? AND LinkTableID = ?", factId, RelationshipTable);
+            return ids.Count == 0 ? (long?)null : ids[0];
         }
 
         public long GetFactCountAssociatedWithPersons(List<long> personIds)
         {
-            throw new NotImplementedException();
+            return SQLiteValues.ToInt64(QueryScalar("SELECT COUNT(*) FROM Fact WHERE LinkTableID = ? AND LinkID IN (SELECT value FROM json_each(?))",
+                PersonTable, SQLitePersonProvider.IdList(personIds)));
         }
 
         public bool HasFactsWithPlacesLinkedToObject(int linkId, int linkTableId)
         {
-            throw new NotImplementedException();
+            return QueryScalar("SELECT 1 FROM Fact WHERE LinkID = ? AND LinkTableID = ? AND IFNULL(PlaceID, 0) <> 0 LIMIT 1", linkId, linkTableId) != null;
         }
 
+        /// <summary>Each distinct non-empty fact text (description) of the facts matching the filter, with the number of facts carrying it.</summary>
         public void ProcessFactDescription(Action<string, int> action, string filter, params object[] parameters)
         {
-            throw new NotImplementedException();
+            string where = "IFNULL(Text, '') <> ''" + (string.IsNullOrWhiteSpace(filter) ? string.Empty : " AND (" + filter + ")");
+            foreach (object[] row in QueryRows("SELECT Text, COUNT(*) FROM Fact WHERE " + where + " GROUP BY Text ORDER BY Text", parameters))
+            {
+                action((string)row[0], (int)SQLiteValues.ToInt64(row[1]));
+            }
         }
 
+        /// <summary>(PersonID, FactID) of the people's facts at the places, and of their couples' facts there (one row per partner).</summary>
         public IEnumerable<Tuple<long, long>> GetPeopleAndFactsForPlace(IEnumerable<long> placeIds)
         {
-            throw new NotImplementedException();
+            string places = SQLitePersonProvider.IdList(placeIds);
+            return QueryRows(
+                "SELECT f.LinkID, f.ID FROM Fact f WHERE f.LinkTableID = ? AND f.PlaceID IN (SELECT value FROM json_each(?)) " +
+                "UNION SELECT p.ID, f.ID FROM Fact f JOIN Relationship r ON r.ID = f.LinkID JOIN Person p ON p.ID IN (r.Person1ID, r.Person2ID) " +
+                "WHERE f.LinkTableID = ? AND f.PlaceID IN (SELECT value FROM json_each(?)) ORDER BY 1, 2",
+                PersonTable, places, RelationshipTable, places)
+                .Select(r => Tuple.Create(SQLiteValues.ToInt64(r[0]), SQLiteValues.ToInt64(r[1]))).ToList();
         }
 
         public IEnumerable<long> GetFactIdsByPlaceId(int placeId)
         {
-            throw new NotImplementedException();
+            return QueryIds("SELECT ID FROM Fact WHERE PlaceID = ? ORDER BY ID", placeId);
         }
 
         public IEnumerable<long> GetFactIdsByNoteId(int noteId)
         {
-            throw new NotImplementedException();
+            return QueryIds("SELECT LinkID FROM Note WHERE ID = ? AND LinkTableID = ?", noteId, FactTable);
         }
 
         public IEnumerable<Tuple<long, string>> GetFactInfoForSpellCheck()
         {
-            throw new NotImplementedException();
+            return QueryRows("SELECT ID, Text FROM Fact WHERE IFNULL(Text, '') <> '' AND FactTypeID NOT IN (?, ?) ORDER BY ID",
+                    TaldaTor.Shared.FactTypeData.Name, TaldaTor.Shared.FactTypeData.Sex)
+                .Select(r => Tuple.Create(SQLiteValues.ToInt64(r[0]), (string)r[1])).ToList();
         }
 
         public IEnumerable<Tuple<long, long, long>> FindFactAndCitationsForPeople(List<long> peopleIds, bool amongPreferredFactsOnly, bool useMainDb)
         {
-            throw new NotImplementedException();
+            return QueryRows(
+                "SELECT f.ID, l.SourceID, f.LinkID FROM Fact f JOIN SourceLink l ON l.LinkID = f.ID AND l.LinkTableID = ? " +
+                "WHERE f.LinkTableID = ? AND f.LinkID IN (SELECT value FROM json_each(?))" + (amongPreferredFactsOnly ? " AND f.Preferred <> 0" : string.Empty) + " ORDER BY f.LinkID, f.ID, l.ID",
+                FactTable, PersonTable, SQLitePersonProvider.IdList(peopleIds)).Select(Triple).ToList();
         }
 
+        /// <summary>(FactID, CitationID, RelationshipID) of the cited facts of the relationships.</summary>
         public IEnumerable<Tuple<long, long, long>> FindFactAndCitationsForRelationships(List<long> relationshipIds, bool amongPreferredFactsOnly, bool useMainDb)
         {
-            throw new NotImplementedException();
+            return QueryRows(
+                "SELECT f.ID, l.SourceID, f.LinkID FROM Fact f JOIN SourceLink l ON l.LinkID = f.ID AND l.LinkTableID = ? " +
+                "WHERE f.LinkTableID = ? AND f.LinkID IN (SELECT value FROM json_each(?))" + (amongPreferredFactsOnly ? " AND f.Preferred <> 0" : string.Empty) + " ORDER BY f.LinkID, f.ID, l.ID",
+                FactTable, RelationshipTable, SQLitePersonProvider.IdList(relationshipIds)).Select(Triple).ToList();
         }
 
+        private static Tuple<long, long, long> Triple(object[] row)
+        {
+            return Tuple.Create(SQLiteValues.ToInt64(row[0]), SQLiteValues.ToInt64(row[1]), SQLiteValues.ToInt64(row[2]));
+        }
+
+        /// <summary>The first fact, from row id rowId on, whose text matches the regular expression: (fact id, row id); null when none.</summary>
         public Tuple<long, long> FindFactsByRegexp(string regexp, int rowId)
         {
-            throw new NotImplementedException();
+            List<object[]> rows = QueryRows("SELECT ID, rowid FROM Fact WHERE rowid >= ? AND Text REGEXP ? ORDER BY rowid LIMIT 1", rowId, regexp);
+            return rows.Count == 0 ? null : Tuple.Create(SQLiteValues.ToInt64(rows[0][0]), SQLiteValues.ToInt64(rows[0][1]));
         }
 
+        /// <summary>The people's facts (preferred ones only when asked) that no citation links to, with their person id.</summary>
         public IEnumerable<Tuple<int, IDataObject>> GetPersonFactsForUnDocumentedFactsReport(IEnumerable<int> personIds, bool preferredOnly)
         {
-            throw new NotImplementedException();
+            return QueryObjects(
+                    "LinkTableID = ? AND LinkID IN (SELECT value FROM json_each(?))" + (preferredOnly ? " AND Preferred <> 0" : string.Empty) +
+                    " AND NOT EXISTS (SELECT 1 FROM SourceLink l WHERE l.LinkID = Fact.ID AND l.LinkTableID = ?) ORDER BY LinkID, ID",
+                    PersonTable, Json(personIds.ToList()), FactTable)
+                .Select(f => Tuple.Create((int)SQLiteValues.ToInt64(f["LinkID"]), f)).ToList();
         }
 
-        #endregion
+        private static string Json(IEnumerable<int> ids)
+        {
+            return SQLitePersonProvider.IdList(ids.Select(i => (long)i));
+        }
     }
 }

@@ -17,13 +17,10 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
         {
         }
 
-        #region Pending
-
+        /// <summary>Removes the newest entry (latest HistoryDate, then highest ID); false when the list is empty.</summary>
         public bool RemoveTopHistoryItem()
         {
-            throw new NotImplementedException();
+            return Execute("DELETE FROM HistoryList WHERE ID = (SELECT ID FROM HistoryList ORDER BY HistoryDate DESC, ID DESC LIMIT 1)") > 0;
         }
-
-        #endregion
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using VELBELIO.Data.DB;
@@ -17,28 +18,29 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
         {
         }
 
-        #region Pending
-
         public long GetCount(bool useMainDb)
         {
-            throw new NotImplementedException();
+            return GetCount();
         }
 
         public IEnumerable<long> GetAllIDs()
         {
-            throw new NotImplementedException();
+            return QueryIds("SELECT ID FROM MasterSource ORDER BY ID");
         }
 
+        /// <summary>Ids of the master sources whose citations have the media file linked to them.</summary>
         public IList<long> GetAssociatedSourceObjectIDsWhichContainsMedia(int mediaFileId)
         {
-            throw new NotImplementedException();
+            return QueryIds("SELECT DISTINCT Source.MasterSourceID FROM Source JOIN MediaLink ON MediaLink.LinkID = Source.ID " +
+                "WHERE MediaLink.LinkTableID = ? AND MediaLink.MediaFileID = ? ORDER BY Source.MasterSourceID",
+                (int)NextDbUtil.TableID.Source, mediaFileId);
         }
 
+        /// <summary>(ID, Title) of every master source.</summary>
         public IEnumerable<Tuple<long, string>> GetMasterSourceInfoForSpellCheck()
         {
-            throw new NotImplementedException();
+            return QueryRows("SELECT ID, Title FROM MasterSource ORDER BY ID")
+                .Select(row => Tuple.Create(SQLiteValues.ToInt64(row[0]), row[1] as string)).ToList();
         }
-
-        #endregion
     }
 }

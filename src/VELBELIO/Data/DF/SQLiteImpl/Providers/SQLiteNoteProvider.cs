@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using VELBELIO.Data.DB;
@@ -17,18 +18,18 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
         {
         }
 
-        #region Pending
-
+        /// <summary>The oldest note of the record with the category (or, when asked, with none); null when there is none.</summary>
         public IDataObject GetFirstNoteWithCategory(int linkId, int linkTableId, string category, bool alsoTakeIntoAccountEmptyCategory)
         {
-            throw new NotImplementedException();
+            string categories = alsoTakeIntoAccountEmptyCategory ? "(Category = ? OR Category IS NULL OR Category = '')" : "Category = ?";
+            return QueryObjects("LinkID = ? AND LinkTableID = ? AND " + categories + " ORDER BY ID LIMIT 1", linkId, linkTableId, category).FirstOrDefault();
         }
 
+        /// <summary>(ID, NoteText) of every note.</summary>
         public IEnumerable<Tuple<long, string>> GetNoteInfoForSpellCheck()
         {
-            throw new NotImplementedException();
+            return QueryRows("SELECT ID, NoteText FROM Note ORDER BY ID")
+                .Select(row => Tuple.Create(SQLiteValues.ToInt64(row[0]), row[1] as string)).ToList();
         }
-
-        #endregion
     }
 }

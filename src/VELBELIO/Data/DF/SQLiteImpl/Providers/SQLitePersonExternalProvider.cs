@@ -17,18 +17,16 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
         {
         }
 
-        #region Pending
-
+        /// <summary>Writes reach the file at once, so no row of the external provider is pending.</summary>
         public void Flush(int providerId)
         {
-            throw new NotImplementedException();
+            Commit();
         }
 
+        /// <summary>The person's id at the external provider; null when none is stored.</summary>
         public string GetExternalId(int providerId, int personId)
         {
-            throw new NotImplementedException();
+            return QueryScalar("SELECT ExternalID FROM PersonExternal WHERE ProviderID = ? AND PersonID = ? ORDER BY ID LIMIT 1", providerId, personId) as string;
         }
-
-        #endregion
     }
 }

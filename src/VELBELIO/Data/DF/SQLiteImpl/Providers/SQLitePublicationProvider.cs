@@ -17,13 +17,11 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
         {
         }
 
-        #region Pending
-
+        /// <summary>The id of the oldest publication with the name; null when there is none.</summary>
         public long? FindByName(string name)
         {
-            throw new NotImplementedException();
+            object id = QueryScalar("SELECT ID FROM Publication WHERE Name = ? ORDER BY ID LIMIT 1", name);
+            return id == null ? (long?)null : SQLiteValues.ToInt64(id);
         }
-
-        #endregion
     }
 }

@@ -17,13 +17,9 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
         {
         }
 
-        #region Pending
-
         public IEnumerable<long> GetAllIDs()
         {
-            throw new NotImplementedException();
+            return QueryIds("SELECT ID FROM Repository ORDER BY ID");
         }
-
-        #endregion
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using VELBELIO.Data.DB;
@@ -17,18 +18,23 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
         {
         }
 
-        #region Pending
-
         public IEnumerable<IDataObject> GetLinksForFactsAndSource(ISet<long> factIds, int sourceId)
         {
-            throw new NotImplementedException();
+            if (factIds == null || factIds.Count == 0)
+            {
+                return new List<IDataObject>();
+            }
+            var parameters = new List<object> { sourceId, (int)NextDbUtil.TableID.Fact };
+            parameters.AddRange(factIds.Cast<object>());
+            return QueryObjects("SourceID = ? AND LinkTableID = ? AND LinkID IN (" + string.Join(", ", factIds.Select(f => "?")) + ") ORDER BY ID", parameters.ToArray());
         }
 
         public void ProcessUniqueSourceIDs(Action<long> action, string filter, params object[] parameters)
         {
-            throw new NotImplementedException();
+            foreach (long sourceId in QueryIds("SELECT DISTINCT SourceID FROM SourceLink" + Where(filter), parameters))
+            {
+                action(sourceId);
+            }
         }
-
-        #endregion
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using VELBELIO.Data.DB;
@@ -17,23 +18,29 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
         {
         }
 
-        #region Pending
-
+        /// <summary>
+        /// People with live (not deleted) notes; completed notes count only when archived ones are
+        /// included, and 0 stands for the notes of no person when unassigned ones are included.
+        /// </summary>
         public IList<long> GetStickyNotePersonIDs(bool includeArchived, bool includeUnassigned)
         {
-            throw new NotImplementedException();
+            string archived = includeArchived ? string.Empty : " AND ProcessingStatus <> " + (int)ProcessingStatus.Completed;
+            string unassigned = includeUnassigned ? string.Empty : " AND IFNULL(PersonID, 0) <> 0";
+            return QueryIds("SELECT DISTINCT IFNULL(PersonID, 0) AS PID FROM StickyNote WHERE IsDeleted = 0" + archived + unassigned + " ORDER BY PID");
         }
 
+        /// <summary>Every creator e-mail once (compared without case), in the spelling of its first note.</summary>
         public IList<string> GetAllCreatorEmails()
         {
-            throw new NotImplementedException();
+            return QueryRows("SELECT CreatorEmail FROM StickyNote WHERE IFNULL(CreatorEmail, '') <> '' GROUP BY CreatorEmail COLLATE NOCASE HAVING ID = MIN(ID) ORDER BY CreatorEmail COLLATE NOCASE")
+                .Select(row => (string)row[0]).ToList();
         }
 
+        /// <summary>When the creator (e-mail without case) made the latest note; null when none.</summary>
         public DateTime? GetLastSNCreationDate(string creatorEmail)
         {
-            throw new NotImplementedException();
+            object latest = QueryScalar("SELECT MAX(CreateDate) FROM StickyNote WHERE CreatorEmail = ? COLLATE NOCASE", creatorEmail);
+            return latest == null ? (DateTime?)null : (DateTime)SQLiteValues.FromDb(latest, ColumnType.DateTime);
         }
-
-        #endregion
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using VELBELIO.Data.DB;
@@ -17,18 +18,16 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
         {
         }
 
-        #region Pending
-
         public IEnumerable<long> GetTaskIdsByTagId(int tagId)
         {
-            throw new NotImplementedException();
+            return QueryIds("SELECT DISTINCT LinkID FROM TagLink WHERE TagID = ? AND LinkTableID = ? ORDER BY LinkID", tagId, (int)NextDbUtil.TableID.Task);
         }
 
+        /// <summary>(ID, TaskText) of every task.</summary>
         public IEnumerable<Tuple<long, string>> GetTaskInfoForSpellCheck()
         {
-            throw new NotImplementedException();
+            return QueryRows("SELECT ID, TaskText FROM Task ORDER BY ID")
+                .Select(row => Tuple.Create(SQLiteValues.ToInt64(row[0]), row[1] as string)).ToList();
         }
-
-        #endregion
     }
 }

@@ -1,0 +1,190 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Ancestry.Facts.Date;
+using Ancestry.PersonModel;
+using TaldaTor.Shared;
+using VELBELIO.Data.DB;
+using VELBELIO.Data.NextDB.Merge;
+using VELBELIO.Services.FamilySearch;
+using Xunit;
+
+namespace VELBELIO.Data.NextDB.Tests
+{
+    /// <summary>The merge of a person-model container into a tree, through the library's start on a temporary file.</summary>
+    public class MergeTests : IDisposable
+    {
+        // The merge knows event types by number: 11 is a birth, 24 a death, 47 a marriage, 19 has no fact type.
+        private const EventType BirthEvent = (EventType)11;
+
+        private readonly string _file = Path.Combine(Path.GetTempPath(), "merge-" + Guid.NewGuid().ToString("N") + ".db");
+        private readonly IVelbelioDatabaseNext _db;
+
+        public MergeTests()
+        {
+            DbProviderFactory factory = DbProviderFactory.GetFactoryForFile(_file);
+            _db = factory.CreateDataProvider(factory.CreateStorageProvider(_file), true);
+        }
+
+        public void Dispose()
+        {
+            _db.Close();
+            File.Delete(_file);
+        }
+
+        private static FsPerson Person(string gid, string given, string surname, GenderType gender, int birthYear,
+            params FamilyRelation[] family)
+        {
+            FsPerson person = new FsPerson { Gid = new GID(gid) };
+            person.Names.Add(new Name { Given = given, Surname = surname });
+            person.Genders.Add(new Gender { Value = gender });
+            person.Events.Add(new Event { Type = BirthEvent, NormalizedDate = new NormalizedDate { Year = birthYear } });
+            person.Family.AddRange(family);
+            return person;
+        }
+
+        private static FamilyRelation Rel(FamilyRelationType type, string targetGid)
+        {
+            return new FamilyRelation { Type = type, TargetGid = new GID(targetGid) };
+        }
+
+        /// <summary>
+        /// Father, mother and child. The couple comes from the partners' own relations (Adopted: the
+        /// person is the first partner; Child: the target is), the child link from the child's
+        /// Father and Mother relations.
+        /// </summary>
+        private static Container Family()
+        {
+            Container container = new Container();
+            container.Persons.Add(Person("1", "John", "Smith", GenderType.Male, 1900, Rel(FamilyRelationType.Adopted, "2")));
+            container.Persons.Add(Person("2", "Mary", "Jones", GenderType.Female, 1902, Rel(FamilyRelationType.Child, "1")));
+            container.Persons.Add(Person("3", "Tom", "Smith", GenderType.Male, 1930,
+                Rel(FamilyRelationType.Father, "1"), Rel(FamilyRelationType.Mother, "2")));
+            container.Trees.Add(new Tree { Members = { new TreeMember { RootPersonGid = new GID("3") } } });
+            return container;
+        }
+
+        private IList<IDbChildRelationship> ChildLinks()
+        {
+            return _db.DbRelationshipManager.GetAll().SelectMany(r => r.ChildRelationships).ToList();
+        }
+
+        [Fact]
+        public void ImportContainerMakesTheFamily()
+        {
+            PM3toVelbelioMerge merge = new PM3toVelbelioMerge();
+            int processed = 0;
+            merge.PersonProcessed += (s, e) => processed++;
+            merge.ImportContainer(_db, Family());
+
+            Assert.Equal((3, 3, 3), (_db.DbPersonManager.PersonCount, merge.NewPersons.Count, processed));
+            IDbPerson father = _db.DbPersonManager.Get((int)merge.NewPersons[0]);
+            IDbPerson mother = _db.DbPersonManager.Get((int)merge.NewPersons[1]);
+            IDbPerson child = _db.DbPersonManager.Get((int)merge.NewPersons[2]);
+            IDbRelationship couple = Assert.Single(_db.DbRelationshipManager.GetAll());
+            Assert.Equal((father.ID, mother.ID), (couple.Person1ID, couple.Person2ID));
+            Assert.Equal(child.ID, Assert.Single(ChildLinks()).PersonId);
+            Assert.Equal(("Mary Jones", "1"), (mother.FullName, mother.GetFactPreferred(FactTypeData.Sex).Text));
+            Assert.Equal(1930, DateExtensions.DecodeDate(child.GetFactPreferred(FactTypeData.Birth).Date).Year);
+            Assert.Equal((child.ID, child.ID), (_db.DbSettingsManager.HomePerson, _db.DbSettingsManager.CurrentPerson));
+
+            // Import marks everything new again: the same container adds a second family.
+            PM3toVelbelioMerge again = new PM3toVelbelioMerge();
+            again.ImportContainer(_db, Family());
+            Assert.Equal((6, 2, 2), (_db.DbPersonManager.PersonCount, _db.DbRelationshipManager.GetAll().Count, ChildLinks().Count));
+            Assert.Equal((int)again.NewPersons[2], _db.DbSettingsManager.HomePerson);
+        }
+
+        [Theory]
+        [InlineData(null, 3, 0, 1930)]
+        [InlineData(UpdateStateEnum.Modified, 3, 1, 1931)]
+        [InlineData(UpdateStateEnum.Deleted, 2, 1, 0)]
+        public void MergeFindsExistingPeopleByTheirIdAsGid(UpdateStateEnum? state, int people, int processed, int birthYear)
+        {
+            PM3toVelbelioMerge import = new PM3toVelbelioMerge();
+            import.ImportContainer(_db, Family());
+            IDbPerson child = _db.DbPersonManager.Get((int)import.NewPersons[2]);
+            IDbFact birth = child.GetFactPreferred(FactTypeData.Birth);
+            Container update = new Container();
+            FsPerson pmChild = new FsPerson { Gid = new GID(child.ID.ToString()), UpdateState = state };
+            pmChild.Events.Add(new Event
+            {
+                Id = birth.ID.ToString(), Type = BirthEvent, UpdateState = UpdateStateEnum.Modified,
+                NormalizedDate = new NormalizedDate { Year = 1931 }
+            });
+            update.Persons.Add(pmChild);
+
+            PM3toVelbelioMerge merge = new PM3toVelbelioMerge();
+            int events = 0;
+            merge.PersonProcessed += (s, e) => events++;
+            merge.MergeContainer(_db, update);
+
+            Assert.Equal((people, processed, 0), (_db.DbPersonManager.PersonCount, events, merge.NewPersons.Count));
+            IDbFact stored = _db.DbFactManager.Get(birth.ID);
+            Assert.Equal(birthYear, stored == null ? 0 : DateExtensions.DecodeDate(stored.Date).Year);
+        }
+
+        /// <summary>Couples come only from Adopted/Child relations; a child link needs its couple, except for one parent.</summary>
+        [Theory]
+        [InlineData("spouses", 0, 0)]
+        [InlineData("parentsWithoutCouple", 0, 0)]
+        [InlineData("motherOnly", 1, 1)]
+        public void MergeBuildsRelationshipsFromTheFamilyRelations(string shape, int couples, int childLinks)
+        {
+            Container container = new Container();
+            container.Persons.Add(Person("1", "John", "Smith", GenderType.Male, 1900,
+                shape == "spouses" ? new[] { Rel(FamilyRelationType.Spouse, "2") } : new FamilyRelation[0]));
+            container.Persons.Add(Person("2", "Mary", "Jones", GenderType.Female, 1902));
+            container.Persons.Add(Person("3", "Tom", "Smith", GenderType.Male, 1930,
+                shape == "parentsWithoutCouple" ? new[] { Rel(FamilyRelationType.Father, "1"), Rel(FamilyRelationType.Mother, "2") }
+                : shape == "motherOnly" ? new[] { Rel(FamilyRelationType.Mother, "2") } : new FamilyRelation[0]));
+
+            PM3toVelbelioMerge merge = new PM3toVelbelioMerge();
+            merge.ImportContainer(_db, container);
+
+            Assert.Equal((couples, childLinks), (_db.DbRelationshipManager.GetAll().Count, ChildLinks().Count));
+            if (shape == "motherOnly")
+            {
+                IDbRelationship rel = _db.DbRelationshipManager.GetAll()[0];
+                Assert.Equal((0, (int)merge.NewPersons[1]), (rel.Person1ID, rel.Person2ID));
+            }
+        }
+
+        [Fact]
+        public void MergeRemovesOnePartnerRelationshipsThatHoldNothing()
+        {
+            IDbPerson single = _db.DbPersonManager.CreatePerson(0, Guid.Empty);
+            _db.DbRelationshipManager.CreateRelationship(single, null);
+
+            new PM3toVelbelioMerge().MergeContainer(_db, new Container());
+
+            Assert.Empty(_db.DbRelationshipManager.GetAll());
+        }
+
+        [Fact]
+        public void MergePutsEachFactWhereItsTypeBelongs()
+        {
+            Container container = Family();
+            FsPerson father = (FsPerson)container.Persons[0];
+            father.Events[0].Place = "Boston";
+            father.Events.Add(new Event { Type = BirthEvent, Date = "3 Mar 1899", Place = "Boston", Priority = 1 });
+            father.Events.Add(new Event { Type = (EventType)24, Date = "1970", Place = "Boston" });
+            father.Events.Add(new Event { Type = (EventType)19, Date = "1950" });
+            father.Events.Add(new Event { Type = (EventType)47, Date = "1925", TargetGid = new GID("2") });
+            father.Identifiers.Add(new Identifier { Type = IdentifierType.Ancestry, Value = "A-17" });
+
+            PM3toVelbelioMerge merge = new PM3toVelbelioMerge();
+            merge.ImportContainer(_db, container);
+
+            IDbPerson person = _db.DbPersonManager.Get((int)merge.NewPersons[0]);
+            Assert.Equal(new[] { FactTypeData.Name, FactTypeData.Birth, FactTypeData.Birth, FactTypeData.Death, FactTypeData.Sex, 53 },
+                person.Facts.Select(f => f.FactTypeId).OrderBy(t => t));
+            Assert.Equal("A-17", person.GetFactPreferred(53).Text);
+            Assert.Equal(1899, DateExtensions.DecodeDate(person.GetFactPreferred(FactTypeData.Birth).Date).Year);
+            Assert.Single(person.Facts.Select(f => f.PlaceID).Where(id => id != 0).Distinct());
+            IDbFact marriage = Assert.Single(_db.DbRelationshipManager.GetAll()[0].Facts);
+            Assert.Equal((FactTypeData.Marriage, 1925), (marriage.FactTypeId, DateExtensions.DecodeDate(marriage.Date).Year));
+        }
+    }
+}
