@@ -186,5 +186,15 @@ namespace VELBELIO.Data.NextDB.Tests
             IDbFact marriage = Assert.Single(_db.DbRelationshipManager.GetAll()[0].Facts);
             Assert.Equal((FactTypeData.Marriage, 1925), (marriage.FactTypeId, DateExtensions.DecodeDate(marriage.Date).Year));
         }
+
+        [Fact]
+        public void PlaceMigrationCountsTheTreesPlaces()
+        {
+            _db.DbPlaceManager.CreatePlace("Boston");
+            _db.DbPlaceManager.CreatePlace("Salem");
+            _db.DbPlaceManager.CreatePlace("Boston");
+
+            Assert.Equal(2, new VELBELIO.Data.NextDB.Migration.DFPlaceProvider(_db.DbPlaceManager).GetCount());
+        }
     }
 }

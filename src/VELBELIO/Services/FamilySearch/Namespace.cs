@@ -1,4 +1,0 @@
-namespace VELBELIO.Services.FamilySearch
-{
-    // Declares the namespace that files import; no type of it is used here.
-}
