@@ -1000,9 +1000,9 @@ namespace VELBELIO.Data.NextDB
             if (deletes != null)
                 changeEntries.AddRange(deletes);
 
-            // Both bounds are strict. With begin 10 and end 20, a LatestSyncVersion of 20 produces
-            // no settings entry. The settings change is keyed by the home person ID.
-            if (nextDb.DbSettingsManager.LatestSyncVersion > begin && nextDb.DbSettingsManager.LatestSyncVersion < end)
+            // The window (begin, end] of the records, so a home person set at the latest version is
+            // reported. The settings change is keyed by the home person ID.
+            if (nextDb.DbSettingsManager.LatestSyncVersion > begin && nextDb.DbSettingsManager.LatestSyncVersion <= end)
                 changeEntries.Add(new DataChangeEntry()
                 {
                     ItemID = nextDb.DbSettingsManager.HomePerson,
@@ -1055,7 +1055,8 @@ namespace VELBELIO.Data.NextDB
                 // date even when every table is empty. The manager fields are read directly, not
                 // through the lazy properties. If one of them has not been created yet, the null
                 // reference lands in the catch, and the 1970 value is returned without updating
-                // the cache.
+                // the cache. Reading DbManagersList first creates them all.
+                _ = DbManagersList;
                 DateTime value = new[] { new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc),
                    _dbPersonManager.GetMaxDateTime("UpdateDate"),
                    _dbCitationManager.GetMaxDateTime("UpdateDate"),
@@ -1087,7 +1088,9 @@ namespace VELBELIO.Data.NextDB
             {
                 // Only the person manager is dereferenced without a null check. If it has not been
                 // created yet, the exception is swallowed and 1 is returned. Any other manager
-                // that has not been created counts as version 0.
+                // that has not been created counts as version 0. Reading DbManagersList first
+                // creates them all.
+                _ = DbManagersList;
                 long value = (new long[] {
                     _dbPersonManager.GetMaxVersion(),
                     _dbCitationManager?.GetMaxVersion() ?? 0,

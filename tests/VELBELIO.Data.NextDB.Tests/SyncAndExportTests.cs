@@ -83,6 +83,10 @@ namespace VELBELIO.Data.NextDB.Tests
             IDbPerson added = AddPerson(db, "Ann", "Smith");
             Rename(db, edited, "Jack");
             Assert.True(repository.Remove());
+            ((IDbManagersProvider)db).DbSettingsManager.HomePerson = added.ID;
+            db.Close();
+
+            db = Open(_file);
             long v1 = db.GetLatestVersion();
 
             var changes = db.GetChanges(v0, v1).Select(c => (c.ItemID, c.ItemType.Name, c.Operation)).ToList();
@@ -90,6 +94,7 @@ namespace VELBELIO.Data.NextDB.Tests
             Assert.Contains((added.ID, nameof(IDbPerson), DataOperation.Add), changes);
             Assert.Contains((edited.ID, nameof(IDbPerson), DataOperation.Update), changes);
             Assert.Contains(changes, c => c.ItemID == repository.ID && c.Operation == DataOperation.Delete);
+            Assert.Contains((added.ID, nameof(IDbSetting), DataOperation.Update), changes);
             db.Close();
         }
 
@@ -100,6 +105,9 @@ namespace VELBELIO.Data.NextDB.Tests
             IDbPerson person = AddPerson(db, "John", "Smith");
             DateTime before = DateTime.UtcNow.AddSeconds(-1);
             Rename(db, person, "Jack");
+            db.Close();
+
+            db = Open(_file);
             Assert.True(db.HasChanged(before));
             Assert.False(db.HasChanged(DateTime.UtcNow.AddSeconds(1)));
             db.Close();
@@ -111,6 +119,7 @@ namespace VELBELIO.Data.NextDB.Tests
             IVelbelioDatabaseNext db = Open(_file);
             AddPerson(db, "John", "Smith");
             AddPerson(db, "Mary", "Jones");
+            Assert.True(AddPerson(db, "Ann", "Smith").Remove());
             string xml = Other("export");
             Assert.True(db.ExportXml(xml));
             db.Close();
@@ -120,6 +129,7 @@ namespace VELBELIO.Data.NextDB.Tests
             XmlElement root = doc.DocumentElement;
             Assert.Equal(2, root["people"].ChildNodes.Count);
             Assert.Equal(2, root["facts"].ChildNodes.Count);
+            Assert.Equal(1, root["deleted"].ChildNodes.Count);
             Assert.Equal(0, root["facttypes"].ChildNodes.Count);
         }
 
@@ -282,11 +292,11 @@ namespace VELBELIO.Data.NextDB.Tests
         {
             IVelbelioDatabaseNext db = Open(_file);
             AddPerson(db, "John", "Smith");
-            long version = db.GetLatestVersion();
+            Assert.Equal(1, db.GetLatestVersion());
             db.SuspendUpdateOperations();
             ((IDbManagersProvider)db).SyncVersionManager.Version = 7;
             AddPerson(db, "Ann", "Smith");
-            Assert.Equal((1L, version), (version, db.GetLatestVersion()));
+            Assert.Equal(1, db.GetLatestVersion());
             db.ResumeUpdateOperations();
             Assert.Equal(7, db.GetLatestVersion());
             db.Close();
