@@ -55,6 +55,22 @@ namespace VELBELIO.Data.NextDB.Tests
         }
 
         [Fact]
+        public void AnalyzeAndExportAClosedTreeFile()
+        {
+            IVelbelioDatabaseNext db = Open();
+            AddPerson(db, "John", "Smith");
+            db.Close();
+            string xml = _file + ".xml";
+
+            DbProviderFactory factory = DbProviderFactory.GetFactoryForFile(_file);
+            Assert.True(factory.CreateAnalyzer(true).Analyze(_file));
+            Assert.False(factory.CreateAnalyzer(false).Analyze(xml));
+            Assert.True(factory.CreateDataExportProvider(_file).ExportXml(xml));
+            Assert.Contains("John", File.ReadAllText(xml));
+            File.Delete(xml);
+        }
+
+        [Fact]
         public void InsertGetSaveAndRemoveARecord()
         {
             IVelbelioDatabaseNext db = Open();

@@ -47,16 +47,14 @@ namespace VELBELIO.Data.DF.SQLiteImpl
             return new SQLiteStorage(filename, FileDescriptor, true);
         }
 
-        /// <summary>IDbAnalyzer declares no members and nothing calls this, so there is no analysis to offer.</summary>
         public override IDbAnalyzer CreateAnalyzer(bool extended)
         {
-            throw new NotSupportedException("IDbAnalyzer declares no members; SQLite tree files are checked by CompactAndRepairDatabase.");
+            return new SQLiteAnalyzer(extended);
         }
 
-        /// <summary>IDataExportProvider declares no members and nothing calls this; the tree exports through IVelbelioDatabaseNext.ExportXml.</summary>
         public override IDataExportProvider CreateDataExportProvider(string filename)
         {
-            throw new NotSupportedException("IDataExportProvider declares no members; trees export through IVelbelioDatabaseNext.ExportXml.");
+            return new SQLiteDataExportProvider(this, filename);
         }
 
         /// <summary>The file format version stored in the file; null when it is not a SQLite file.</summary>
