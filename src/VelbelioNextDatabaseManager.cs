@@ -20,6 +20,15 @@ namespace VELBELIO.Data.NextDB
         public VelbelioNextDatabaseManager(IVelbelioFileDatabase storage)
             : base(storage)
         {
+            // The home-person picture setting asks ImageUtils for a cropped picture by person id:
+            // the person's preferred media file, cut to the person's crop.
+            VELBELIO.Shared.ImageUtils.HomePersonThumbnailProvider = personId =>
+            {
+                IDbPerson person = ((IDbManagersProvider)this).DbPersonManager.Get(personId);
+                IDbMediaFile media = person?.PreferredMediaFile;
+                var picture = media == null ? null : VELBELIO.Shared.ImageUtils.CreateThumbnail(media.FileName, person.PreferredMediaFileCrop as CropRect) as System.Drawing.Bitmap;
+                return picture == null ? null : new System.IO.MemoryStream(VELBELIO.Shared.ImageUtils.SaveThumbnail(picture));
+            };
         }
 
         /// <summary>Rebuilds the file and checks its integrity; false when the check still fails after re-indexing.</summary>

@@ -16,37 +16,28 @@ using Xunit;
 namespace VELBELIO.Data.NextDB.Tests
 {
     /// <summary>The media jobs, each through the library's start on a temporary tree file and small images the tests make.</summary>
-    public class MediaTests : IDisposable
+    public class MediaTests : TestTree
     {
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "media-" + Guid.NewGuid().ToString("N"));
-        private readonly string _file;
+        private readonly string _dir;
         private readonly string _mediaDir;
-        private IVelbelioDatabaseNext _db;
 
-        public MediaTests()
+        public MediaTests() : base(FileInANewFolder())
         {
-            Directory.CreateDirectory(_dir);
-            _file = Path.Combine(_dir, "tree.db");
-            _mediaDir = StorageProvider.GetMediaDirectory(_file);
-            _db = Open();
+            _dir = Path.GetDirectoryName(TreeFile);
+            _mediaDir = StorageProvider.GetMediaDirectory(TreeFile);
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
-            _db.Close();
+            base.Dispose();
             Directory.Delete(_dir, true);
         }
 
-        private IVelbelioDatabaseNext Open()
+        private static string FileInANewFolder()
         {
-            DbProviderFactory factory = DbProviderFactory.GetFactoryForFile(_file);
-            return factory.CreateDataProvider(factory.CreateStorageProvider(_file), true);
-        }
-
-        private void Reopen()
-        {
-            _db.Close();
-            _db = Open();
+            string dir = Path.Combine(Path.GetTempPath(), "media-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return Path.Combine(dir, "tree.db");
         }
 
         /// <summary>A width x height image of one colour at the path (folders made), PNG or JPEG by its extension.</summary>
@@ -64,19 +55,9 @@ namespace VELBELIO.Data.NextDB.Tests
             return path;
         }
 
-        private IDbPerson AddPerson(string given, string surname)
-        {
-            IDbPerson person = _db.DbPersonManager.CreatePerson(0, Guid.Empty);
-            IDbFact name = person.CreateFact(0, FactTypeData.Name);
-            name.Text = PersonName.Encode(given, surname, null);
-            name.Save();
-            person.SetFactPreferred(name);
-            return person;
-        }
-
         private IDbMediaFile AddMedia(IDbDataObject owner, string path, int order = -1)
         {
-            return _db.DbMediaFileManager.CreateMediaFile(owner, new MediaData { Filename = path }, order);
+            return Db.DbMediaFileManager.CreateMediaFile(owner, new MediaData { Filename = path }, order);
         }
 
         [Fact]
@@ -91,15 +72,15 @@ namespace VELBELIO.Data.NextDB.Tests
             Assert.True(birth.AddMediaFile(first));
             Reopen();
 
-            person = _db.DbPersonManager.Get(person.ID);
+            person = Db.DbPersonManager.Get(person.ID);
             Assert.Equal(new[] { second.ID, first.ID }, person.MediaFiles.Select(m => m.ID));
-            IDbMediaFile stored = _db.DbMediaFileManager.Get(first.ID);
+            IDbMediaFile stored = Db.DbMediaFileManager.Get(first.ID);
             Assert.Equal((png, true, "a"), (stored.FileName, stored.IsInMediaDirectory, stored.Caption));
-            Assert.Equal(new[] { first.ID }, _db.DbMediaFileManager.GetMediaByFileName("~\\photos\\a.png"));
-            Assert.Equal(first.ID, _db.DbMediaFileManager.GetMediaFileIdByFileName(png, false));
-            Assert.Equal(jpeg, _db.DbMediaFileManager.Get(second.ID).FileName);
+            Assert.Equal(new[] { first.ID }, Db.DbMediaFileManager.GetMediaByFileName("~\\photos\\a.png"));
+            Assert.Equal(first.ID, Db.DbMediaFileManager.GetMediaFileIdByFileName(png, false));
+            Assert.Equal(jpeg, Db.DbMediaFileManager.Get(second.ID).FileName);
             Assert.Equal(2, person.GetMediaLink(first.ID).FileOrder);
-            Assert.Equal(new[] { first.ID }, _db.DbFactManager.Get(birth.ID).MediaFiles.Select(m => m.ID));
+            Assert.Equal(new[] { first.ID }, Db.DbFactManager.Get(birth.ID).MediaFiles.Select(m => m.ID));
             Assert.Equal(2, ((IDbMediaCounter)person).MediaDirectlyLinkedCount);
         }
 
@@ -113,7 +94,7 @@ namespace VELBELIO.Data.NextDB.Tests
             Assert.True(person.Save());
             Reopen();
 
-            person = _db.DbPersonManager.Get(person.ID);
+            person = Db.DbPersonManager.Get(person.ID);
             Assert.Equal(media.ID, person.PreferredMediaFile.ID);
             var crop = (CropRect)person.PreferredMediaFileCrop;
             using (var thumbnail = (Bitmap)ImageUtils.CreateThumbnail(person.PreferredMediaFile.FileName, crop))
@@ -121,9 +102,17 @@ namespace VELBELIO.Data.NextDB.Tests
                 Assert.Equal((0.5, 100, 100), (crop.X, thumbnail.Width, thumbnail.Height));
             }
 
+            // The home person's picture setting follows a new thumbnail of that picture, cut to the crop.
+            Db.DbSettingsManager.HomePerson = person.ID;
+            Db.DbSettingsManager.HomePersonPicture = new Bitmap(4, 4);
+            IDbMediaFile picture = person.PreferredMediaFile;
+            picture.Thumbnail = (Bitmap)ImageUtils.CreateThumbnail(picture.FileName);
+            picture.Save();
+            Assert.Equal(new Size(100, 100), Db.DbSettingsManager.HomePersonPicture.Size);
+
             person.Remove(person.PreferredMediaFile);
             Reopen();
-            person = _db.DbPersonManager.Get(person.ID);
+            person = Db.DbPersonManager.Get(person.ID);
             Assert.Equal((0, null), (person.PreferredMediaFileId, person.PreferredMediaFileCrop));
         }
 
@@ -137,7 +126,7 @@ namespace VELBELIO.Data.NextDB.Tests
             Assert.True(media.Save());
             Reopen();
 
-            media = _db.DbMediaFileManager.Get(media.ID);
+            media = Db.DbMediaFileManager.Get(media.ID);
             Assert.Equal(new Size(150, 75), media.Thumbnail.Size);
             Assert.Equal(new DateTime(2037, 12, 31), media.FileModifiedTime);
         }
@@ -154,12 +143,12 @@ namespace VELBELIO.Data.NextDB.Tests
             birth.AddMediaFile(shared);
             AddMedia(birth, MakeImage(Path.Combine(_mediaDir, "u.png"), 8, 8, Color.Red));
 
-            IDbMediaLinkManager links = _db.DbMediaLinkManager;
+            IDbMediaLinkManager links = Db.DbMediaLinkManager;
             Assert.Equal(3, links.GetMediaLinks(shared.ID).Count);
             Assert.Equal(2, links.GetCountForSpecificObject(john).Result);
             Assert.Equal(4, links.GetCountOfAllMediaLinksForObject(john).Result);
             Assert.Equal(3, links.GetCountOfAllMediaLinksForObject(john, distinct: true).Result);
-            Assert.Equal(3, _db.DbMediaFileManager.GetCountOfAllMediaLinkedToObject(john, CancellationToken.None));
+            Assert.Equal(3, Db.DbMediaFileManager.GetCountOfAllMediaLinkedToObject(john, CancellationToken.None));
             using (var list = links.GetSortedForSpecificObjectBySortOrder(MediaFileSortOrder.FileName, CancellationToken.None, john).Result)
             {
                 Assert.Equal(new[] { 1, 2 }, Enumerable.Range(0, list.Count).Select(i => list[i].FileOrder));
@@ -174,50 +163,26 @@ namespace VELBELIO.Data.NextDB.Tests
         }
 
         [Fact]
-        public void PeopleWithMedia()
-        {
-            IDbPerson withMedia = AddPerson("John", "Smith");
-            AddPerson("Mary", "Jones");
-            AddMedia(withMedia, MakeImage(Path.Combine(_mediaDir, "a.png"), 8, 8, Color.Red));
-            AddMedia(null, MakeImage(Path.Combine(_mediaDir, "b.png"), 8, 8, Color.Red));
-
-            Assert.Equal(new[] { withMedia.ID }, _db.DbPersonManager.AllPeopleWithMedia.Select(p => p.ID));
-            Assert.Single(_db.DbMediaFileManager.MediaLinkedToAnyPerson);
-            Assert.Equal(1, _db.DbMediaFileManager.GetSortedUnlinkedPersonMedia(MediaFileSortOrder.Caption).Result.Count);
-        }
-
-        [Fact]
-        public void OriginalOfAnEditedMediaFileKeepsItsHash()
-        {
-            string path = MakeImage(Path.Combine(_mediaDir, "edit.png"), 10, 10, Color.Red);
-            IDbMediaFile media = AddMedia(null, path);
-            IMediaHashService hashes = _db.DbMediaFileManager.GetHashService(media.ID);
-            string before = hashes.CalculateFileHash();
-            hashes.UpdateFileHash();
-            _db.DbMediaFileOriginalManager.Insert(media.ID, before);
-
-            MakeImage(path, 10, 10, Color.Black);
-            hashes.UpdateFileHash();
-            Reopen();
-
-            Assert.NotEqual(before, _db.DbMediaFileManager.Get(media.ID).FileHash);
-            Assert.Equal(before, ((NextDbMediaFileOriginal)_db.DbMediaFileOriginalManager.GetByMediaFileId(media.ID)).FileHash);
-        }
-
-        [Fact]
-        public void HashAndPathServicesOfAMediaFile()
+        public void HashPathAndOriginalOfAnEditedMediaFile()
         {
             string path = MakeImage(Path.Combine(_mediaDir, "h.png"), 10, 10, Color.Red);
             IDbMediaFile media = AddMedia(null, path);
-            IMediaPathService paths = _db.DbMediaFileManager.GetPathService(media.ID);
-            IMediaHashService hashes = _db.DbMediaFileManager.GetHashService(media.ID);
+            IMediaPathService paths = Db.DbMediaFileManager.GetPathService(media.ID);
+            IMediaHashService hashes = Db.DbMediaFileManager.GetHashService(media.ID);
+            string before = hashes.CalculateFileHash();
             hashes.UpdateFileHash();
+            Db.DbMediaFileOriginalManager.Insert(media.ID, before);
 
             Assert.Equal((path, path), (paths.GetReadPath(), paths.GetWritePath()));
             Assert.Equal(64, media.FileHash.Length);
-            Assert.Equal((true, media.FileHash), (hashes.IsEqual(path), hashes.CalculateFileHash()));
+            Assert.Equal((true, before), (hashes.IsEqual(path), media.FileHash));
             MakeImage(path, 10, 10, Color.Black);
             Assert.False(hashes.IsEqual(path));
+            hashes.UpdateFileHash();
+            Reopen();
+
+            Assert.NotEqual(before, Db.DbMediaFileManager.Get(media.ID).FileHash);
+            Assert.Equal(before, ((NextDbMediaFileOriginal)Db.DbMediaFileOriginalManager.GetByMediaFileId(media.ID)).FileHash);
         }
 
         [Fact]
@@ -225,16 +190,16 @@ namespace VELBELIO.Data.NextDB.Tests
         {
             IDbMediaFile image = AddMedia(null, MakeImage(Path.Combine(_mediaDir, "g.png"), 30, 60, Color.Red));
             IDbMediaFile missing = AddMedia(null, Path.Combine(_mediaDir, "gone.png"));
-            _db.GenerateAllMediaThumbnailsThreaded();
-            var stored = ((DbMediaFileManager)_db.DbMediaFileManager).MediaFileProvider;
+            Db.GenerateAllMediaThumbnailsThreaded();
+            var stored = ((DbMediaFileManager)Db.DbMediaFileManager).MediaFileProvider;
             for (int i = 0; i < 100 && stored.GetObject(image.ID, new[] { "Thumbnail" })["Thumbnail"] == null; i++)
             {
                 Thread.Sleep(100);
             }
             Reopen();
 
-            Assert.Equal(new Size(30, 60), _db.DbMediaFileManager.Get(image.ID).Thumbnail.Size);
-            Assert.Null(_db.DbMediaFileManager.Get(missing.ID).Thumbnail);
+            Assert.Equal(new Size(30, 60), Db.DbMediaFileManager.Get(image.ID).Thumbnail.Size);
+            Assert.Null(Db.DbMediaFileManager.Get(missing.ID).Thumbnail);
         }
 
         [Fact]
@@ -244,13 +209,13 @@ namespace VELBELIO.Data.NextDB.Tests
             IDbMediaFile outside = AddMedia(null, MakeImage(Path.Combine(_dir, "elsewhere", "c.png"), 8, 8, Color.Blue));
             IDbMediaFile inside = AddMedia(null, Path.Combine(_mediaDir, "c.png"));
 
-            Assert.Equal(1, _db.CreateMediaConsolidator().Consolidate());
+            Assert.Equal(1, Db.CreateMediaConsolidator().Consolidate());
             Reopen();
 
-            outside = _db.DbMediaFileManager.Get(outside.ID);
+            outside = Db.DbMediaFileManager.Get(outside.ID);
             Assert.Equal((true, Path.Combine(_mediaDir, "c (1).png")), (outside.IsInMediaDirectory, outside.FileName));
             Assert.True(File.Exists(outside.FileName));
-            Assert.Equal(new[] { inside.ID }, _db.DbMediaFileManager.GetMediaByFileName("~\\c.png"));
+            Assert.Equal(new[] { inside.ID }, Db.DbMediaFileManager.GetMediaByFileName("~\\c.png"));
         }
 
         [Fact]
@@ -266,18 +231,18 @@ namespace VELBELIO.Data.NextDB.Tests
                 IDbMediaFile media = AddMedia(person, path);
                 person.PreferredMediaFile = media;
                 person.Save();
-                _db.DbMediaFileOriginalManager.Insert(media.ID, "hash");
+                Db.DbMediaFileOriginalManager.Insert(media.ID, "hash");
 
                 Assert.True(media.DeleteLocalCopy());
-                Assert.True(_db.DbMediaFileManager.RemoveObject(media));
+                Assert.True(Db.DbMediaFileManager.RemoveObject(media));
                 Reopen();
 
                 Assert.False(File.Exists(path));
                 Assert.True(File.Exists(Path.Combine(trash, "Trash", "files", "r.png")));
-                Assert.Null(_db.DbMediaFileManager.Get(media.ID));
-                Assert.Empty(_db.DbMediaLinkManager.GetMediaLinks(media.ID));
-                Assert.Null(_db.DbMediaFileOriginalManager.GetByMediaFileId(media.ID));
-                person = _db.DbPersonManager.Get(person.ID);
+                Assert.Null(Db.DbMediaFileManager.Get(media.ID));
+                Assert.Empty(Db.DbMediaLinkManager.GetMediaLinks(media.ID));
+                Assert.Null(Db.DbMediaFileOriginalManager.GetByMediaFileId(media.ID));
+                person = Db.DbPersonManager.Get(person.ID);
                 Assert.Equal((0, 0), (((IDbMediaCounter)person).MediaLinkedCount, person.PreferredMediaFileId));
             }
             finally
@@ -296,23 +261,26 @@ namespace VELBELIO.Data.NextDB.Tests
         {
             string path = _mediaDir + tail;
             IDbMediaFile created = AddMedia(null, path);
-            IDbMediaFile set = _db.DbMediaFileManager.CreateMediaFile();
+            IDbMediaFile set = Db.DbMediaFileManager.CreateMediaFile();
             set.FileName = path;
             set.Save();
 
-            Assert.Equal(new[] { created.ID, set.ID }, _db.DbMediaFileManager.GetMediaByFileName(stored ?? path));
+            Assert.Equal(new[] { created.ID, set.ID }, Db.DbMediaFileManager.GetMediaByFileName(stored ?? path));
             Assert.Equal(stored == null ? path : Path.Combine(_mediaDir, "a", "b.jpg"), set.FileName);
         }
 
         [Fact]
-        public void SortedMediaListsChooseTheirFiles()
+        public void PeopleWithMediaAndTheSortedMediaListsChooseTheirFiles()
         {
             IDbPerson person = AddPerson("John", "Smith");
+            AddPerson("Mary", "Jones");
             IDbMediaFile photo = AddMedia(person, MakeImage(Path.Combine(_mediaDir, "p.png"), 8, 8, Color.Red));
             IDbMediaFile story = AddMedia(null, Path.Combine(_mediaDir, "story.txt"));
-            _db.DbMediaFileManager.CreateMediaFolder("Folder");
-            IDbMediaFileManager files = _db.DbMediaFileManager;
+            Db.DbMediaFileManager.CreateMediaFolder("Folder");
+            IDbMediaFileManager files = Db.DbMediaFileManager;
 
+            Assert.Equal(new[] { person.ID }, Db.DbPersonManager.AllPeopleWithMedia.Select(p => p.ID));
+            Assert.Equal(new[] { photo.ID }, files.MediaLinkedToAnyPerson.Select(m => m.ID));
             Assert.Equal(new[] { photo.ID }, Ids(files.GetSortedPhotosMedia(MediaFileSortOrder.Caption).Result));
             Assert.Equal(new[] { story.ID }, Ids(files.GetSortedStoriesMedia(MediaFileSortOrder.Caption).Result));
             Assert.Equal(new[] { photo.ID }, Ids(files.GetSortedAllMediaForObject(MediaFileSortOrder.FileName, person).Result));
@@ -334,7 +302,7 @@ namespace VELBELIO.Data.NextDB.Tests
         {
             string path = Path.Combine(_mediaDir, "later.png");
             IDbMediaFile media = AddMedia(null, path);
-            IMediaHashService hashes = _db.DbMediaFileManager.GetHashService(media.ID);
+            IMediaHashService hashes = Db.DbMediaFileManager.GetHashService(media.ID);
             hashes.UpdateFileHash();
             Assert.Equal((false, null, ""), (hashes.IsEnabled, hashes.CalculateFileHash(), media.FileHash));
 

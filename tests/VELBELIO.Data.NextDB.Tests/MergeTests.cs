@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Ancestry.Facts.Date;
 using Ancestry.PersonModel;
@@ -13,25 +12,10 @@ using Xunit;
 namespace VELBELIO.Data.NextDB.Tests
 {
     /// <summary>The merge of a person-model container into a tree, through the library's start on a temporary file.</summary>
-    public class MergeTests : IDisposable
+    public class MergeTests : TestTree
     {
         // The merge knows event types by number: 11 is a birth, 24 a death, 47 a marriage, 19 has no fact type.
         private const EventType BirthEvent = (EventType)11;
-
-        private readonly string _file = Path.Combine(Path.GetTempPath(), "merge-" + Guid.NewGuid().ToString("N") + ".db");
-        private readonly IVelbelioDatabaseNext _db;
-
-        public MergeTests()
-        {
-            DbProviderFactory factory = DbProviderFactory.GetFactoryForFile(_file);
-            _db = factory.CreateDataProvider(factory.CreateStorageProvider(_file), true);
-        }
-
-        public void Dispose()
-        {
-            _db.Close();
-            File.Delete(_file);
-        }
 
         private static FsPerson Person(string gid, string given, string surname, GenderType gender, int birthYear,
             params FamilyRelation[] family)
@@ -67,7 +51,7 @@ namespace VELBELIO.Data.NextDB.Tests
 
         private IList<IDbChildRelationship> ChildLinks()
         {
-            return _db.DbRelationshipManager.GetAll().SelectMany(r => r.ChildRelationships).ToList();
+            return Db.DbRelationshipManager.GetAll().SelectMany(r => r.ChildRelationships).ToList();
         }
 
         [Fact]
@@ -76,24 +60,24 @@ namespace VELBELIO.Data.NextDB.Tests
             PM3toVelbelioMerge merge = new PM3toVelbelioMerge();
             int processed = 0;
             merge.PersonProcessed += (s, e) => processed++;
-            merge.ImportContainer(_db, Family());
+            merge.ImportContainer(Db, Family());
 
-            Assert.Equal((3, 3, 3), (_db.DbPersonManager.PersonCount, merge.NewPersons.Count, processed));
-            IDbPerson father = _db.DbPersonManager.Get((int)merge.NewPersons[0]);
-            IDbPerson mother = _db.DbPersonManager.Get((int)merge.NewPersons[1]);
-            IDbPerson child = _db.DbPersonManager.Get((int)merge.NewPersons[2]);
-            IDbRelationship couple = Assert.Single(_db.DbRelationshipManager.GetAll());
+            Assert.Equal((3, 3, 3), (Db.DbPersonManager.PersonCount, merge.NewPersons.Count, processed));
+            IDbPerson father = Db.DbPersonManager.Get((int)merge.NewPersons[0]);
+            IDbPerson mother = Db.DbPersonManager.Get((int)merge.NewPersons[1]);
+            IDbPerson child = Db.DbPersonManager.Get((int)merge.NewPersons[2]);
+            IDbRelationship couple = Assert.Single(Db.DbRelationshipManager.GetAll());
             Assert.Equal((father.ID, mother.ID), (couple.Person1ID, couple.Person2ID));
             Assert.Equal(child.ID, Assert.Single(ChildLinks()).PersonId);
             Assert.Equal(("Mary Jones", "1"), (mother.FullName, mother.GetFactPreferred(FactTypeData.Sex).Text));
             Assert.Equal(1930, DateExtensions.DecodeDate(child.GetFactPreferred(FactTypeData.Birth).Date).Year);
-            Assert.Equal((child.ID, child.ID), (_db.DbSettingsManager.HomePerson, _db.DbSettingsManager.CurrentPerson));
+            Assert.Equal((child.ID, child.ID), (Db.DbSettingsManager.HomePerson, Db.DbSettingsManager.CurrentPerson));
 
             // Import marks everything new again: the same container adds a second family.
             PM3toVelbelioMerge again = new PM3toVelbelioMerge();
-            again.ImportContainer(_db, Family());
-            Assert.Equal((6, 2, 2), (_db.DbPersonManager.PersonCount, _db.DbRelationshipManager.GetAll().Count, ChildLinks().Count));
-            Assert.Equal((int)again.NewPersons[2], _db.DbSettingsManager.HomePerson);
+            again.ImportContainer(Db, Family());
+            Assert.Equal((6, 2, 2), (Db.DbPersonManager.PersonCount, Db.DbRelationshipManager.GetAll().Count, ChildLinks().Count));
+            Assert.Equal((int)again.NewPersons[2], Db.DbSettingsManager.HomePerson);
         }
 
         [Theory]
@@ -103,8 +87,8 @@ namespace VELBELIO.Data.NextDB.Tests
         public void MergeFindsExistingPeopleByTheirIdAsGid(UpdateStateEnum? state, int people, int processed, int birthYear)
         {
             PM3toVelbelioMerge import = new PM3toVelbelioMerge();
-            import.ImportContainer(_db, Family());
-            IDbPerson child = _db.DbPersonManager.Get((int)import.NewPersons[2]);
+            import.ImportContainer(Db, Family());
+            IDbPerson child = Db.DbPersonManager.Get((int)import.NewPersons[2]);
             IDbFact birth = child.GetFactPreferred(FactTypeData.Birth);
             Container update = new Container();
             FsPerson pmChild = new FsPerson { Gid = new GID(child.ID.ToString()), UpdateState = state };
@@ -118,10 +102,10 @@ namespace VELBELIO.Data.NextDB.Tests
             PM3toVelbelioMerge merge = new PM3toVelbelioMerge();
             int events = 0;
             merge.PersonProcessed += (s, e) => events++;
-            merge.MergeContainer(_db, update);
+            merge.MergeContainer(Db, update);
 
-            Assert.Equal((people, processed, 0), (_db.DbPersonManager.PersonCount, events, merge.NewPersons.Count));
-            IDbFact stored = _db.DbFactManager.Get(birth.ID);
+            Assert.Equal((people, processed, 0), (Db.DbPersonManager.PersonCount, events, merge.NewPersons.Count));
+            IDbFact stored = Db.DbFactManager.Get(birth.ID);
             Assert.Equal(birthYear, stored == null ? 0 : DateExtensions.DecodeDate(stored.Date).Year);
         }
 
@@ -141,12 +125,12 @@ namespace VELBELIO.Data.NextDB.Tests
                 : shape == "motherOnly" ? new[] { Rel(FamilyRelationType.Mother, "2") } : new FamilyRelation[0]));
 
             PM3toVelbelioMerge merge = new PM3toVelbelioMerge();
-            merge.ImportContainer(_db, container);
+            merge.ImportContainer(Db, container);
 
-            Assert.Equal((couples, childLinks), (_db.DbRelationshipManager.GetAll().Count, ChildLinks().Count));
+            Assert.Equal((couples, childLinks), (Db.DbRelationshipManager.GetAll().Count, ChildLinks().Count));
             if (shape == "motherOnly")
             {
-                IDbRelationship rel = _db.DbRelationshipManager.GetAll()[0];
+                IDbRelationship rel = Db.DbRelationshipManager.GetAll()[0];
                 Assert.Equal((0, (int)merge.NewPersons[1]), (rel.Person1ID, rel.Person2ID));
             }
         }
@@ -154,12 +138,12 @@ namespace VELBELIO.Data.NextDB.Tests
         [Fact]
         public void MergeRemovesOnePartnerRelationshipsThatHoldNothing()
         {
-            IDbPerson single = _db.DbPersonManager.CreatePerson(0, Guid.Empty);
-            _db.DbRelationshipManager.CreateRelationship(single, null);
+            IDbPerson single = Db.DbPersonManager.CreatePerson(0, Guid.Empty);
+            Db.DbRelationshipManager.CreateRelationship(single, null);
 
-            new PM3toVelbelioMerge().MergeContainer(_db, new Container());
+            new PM3toVelbelioMerge().MergeContainer(Db, new Container());
 
-            Assert.Empty(_db.DbRelationshipManager.GetAll());
+            Assert.Empty(Db.DbRelationshipManager.GetAll());
         }
 
         [Fact]
@@ -175,26 +159,26 @@ namespace VELBELIO.Data.NextDB.Tests
             father.Identifiers.Add(new Identifier { Type = IdentifierType.Ancestry, Value = "A-17" });
 
             PM3toVelbelioMerge merge = new PM3toVelbelioMerge();
-            merge.ImportContainer(_db, container);
+            merge.ImportContainer(Db, container);
 
-            IDbPerson person = _db.DbPersonManager.Get((int)merge.NewPersons[0]);
+            IDbPerson person = Db.DbPersonManager.Get((int)merge.NewPersons[0]);
             Assert.Equal(new[] { FactTypeData.Name, FactTypeData.Birth, FactTypeData.Birth, FactTypeData.Death, FactTypeData.Sex, 53 },
                 person.Facts.Select(f => f.FactTypeId).OrderBy(t => t));
             Assert.Equal("A-17", person.GetFactPreferred(53).Text);
             Assert.Equal(1899, DateExtensions.DecodeDate(person.GetFactPreferred(FactTypeData.Birth).Date).Year);
             Assert.Single(person.Facts.Select(f => f.PlaceID).Where(id => id != 0).Distinct());
-            IDbFact marriage = Assert.Single(_db.DbRelationshipManager.GetAll()[0].Facts);
+            IDbFact marriage = Assert.Single(Db.DbRelationshipManager.GetAll()[0].Facts);
             Assert.Equal((FactTypeData.Marriage, 1925), (marriage.FactTypeId, DateExtensions.DecodeDate(marriage.Date).Year));
         }
 
         [Fact]
         public void PlaceMigrationCountsTheTreesPlaces()
         {
-            _db.DbPlaceManager.CreatePlace("Boston");
-            _db.DbPlaceManager.CreatePlace("Salem");
-            _db.DbPlaceManager.CreatePlace("Boston");
+            Db.DbPlaceManager.CreatePlace("Boston");
+            Db.DbPlaceManager.CreatePlace("Salem");
+            Db.DbPlaceManager.CreatePlace("Boston");
 
-            Assert.Equal(2, new VELBELIO.Data.NextDB.Migration.DFPlaceProvider(_db.DbPlaceManager).GetCount());
+            Assert.Equal(2, new VELBELIO.Data.NextDB.Migration.DFPlaceProvider(Db.DbPlaceManager).GetCount());
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Dynamic;
-using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -18,18 +17,12 @@ using Xunit;
 namespace VELBELIO.Data.NextDB.Tests
 {
     /// <summary>A tree file opened through the library's start, with helpers that add people, couples and filters.</summary>
-    public sealed class FilterTree : IDisposable
+    public sealed class FilterTree : TestTree
     {
-        private readonly string _file = Path.Combine(Path.GetTempPath(), "lists-" + Guid.NewGuid().ToString("N") + ".db");
-
         public FilterTree()
         {
-            DbProviderFactory factory = DbProviderFactory.GetFactoryForFile(_file);
-            Db = factory.CreateDataProvider(factory.CreateStorageProvider(_file), true);
             Filters = Db.DbDynamicFilterManager;
         }
-
-        public IVelbelioDatabaseNext Db { get; }
 
         /// <summary>Made first, so it hears the saves that follow.</summary>
         public IDbDynamicFilterManager Filters { get; }
@@ -38,35 +31,14 @@ namespace VELBELIO.Data.NextDB.Tests
 
         public IDbPerson Add(string given, string surname, string birth = null, string place = null)
         {
-            IDbPerson person = Db.DbPersonManager.CreatePerson(0, Guid.Empty);
-            IDbFact name = person.CreateFact(0, FactTypeData.Name);
-            name.Text = PersonName.Encode(given, surname, null);
-            name.Save();
-            person.SetFactPreferred(name);
+            IDbPerson person = AddPerson(given, surname);
             if (birth != null)
             {
-                IDbFact fact = person.CreateFact(0, FactTypeData.Birth);
-                fact.Date = ((Date)new DateAuthority().ParseDate(birth)).EncodeDate();
-                if (place != null)
-                {
-                    fact.Place = Db.DbPlaceManager.CreatePlace(place);
-                }
-                fact.Save();
-                person.SetFactPreferred(fact);
+                AddFact(person, FactTypeData.Birth, birth, place);
             }
             person.Save();
             People[given] = person;
             return person;
-        }
-
-        public IDbRelationship Marry(IDbPerson husband, IDbPerson wife)
-        {
-            IDbRelationship couple = Db.DbRelationshipManager.CreateRelationship(husband, wife);
-            husband.SetPreferredRelationship(couple, null);
-            husband.Save();
-            wife.SetPreferredRelationship(couple, null);
-            wife.Save();
-            return couple;
         }
 
         public void AddChild(IDbRelationship couple, IDbPerson child)
@@ -106,12 +78,6 @@ namespace VELBELIO.Data.NextDB.Tests
         public string Names(IEnumerable<long> ids)
         {
             return string.Join(" ", ids.Distinct().Select(id => People.First(p => p.Value.ID == id).Key).OrderBy(n => n, StringComparer.Ordinal));
-        }
-
-        public void Dispose()
-        {
-            Db.Close();
-            File.Delete(_file);
         }
     }
 
@@ -215,17 +181,6 @@ namespace VELBELIO.Data.NextDB.Tests
         }
 
         [Fact]
-        public void EmptyFilterValueComparesWithDateZero()
-        {
-            _tree.Add("Dated", "A", "1950");
-            _tree.Add("Undated", "B");
-
-            int filter = _tree.AddFilter("{Type: 5, FactType: 2, FactTypeInfo: 1, Conditions: 3, Value: ''}");
-
-            Assert.Equal("Dated", _tree.Names(_tree.Filters.GetDynamicFilterPersons(filter)));
-        }
-
-        [Fact]
         public void PersonInACustomGroupHasItsColour()
         {
             long p1 = _tree.Add("Ann", "Red").ID;
@@ -311,6 +266,7 @@ namespace VELBELIO.Data.NextDB.Tests
         [InlineData("{Type: 5, FactType: 2, FactTypeInfo: 1, Conditions: 3, Value: '1860'}", "Ann Kid")]
         [InlineData("{Type: 5, FactType: 2, FactTypeInfo: 1, Conditions: 2, Value: '1852'}", "John")]
         [InlineData("{Type: 5, FactType: 2, FactTypeInfo: 1, Conditions: 1, Value: '1850'}", "Ann Kid Lone Mary Tom")]
+        [InlineData("{Type: 5, FactType: 2, FactTypeInfo: 1, Conditions: 3, Value: ''}", "Ann John Kid Mary")]
         [InlineData("{Type: 5, FactType: 2, FactTypeInfo: 1, Conditions: 7}", "Ann John Kid Mary")]
         [InlineData("{Type: 5, FactType: 2, FactTypeInfo: 1, Conditions: 4, Value: 'Mar'}", "Mary")]
         [InlineData("{Type: 5, FactType: 2, FactTypeInfo: 1, Conditions: 9, Value: '1850'}", "")]

@@ -14,51 +14,29 @@ using Xunit;
 namespace VELBELIO.Data.NextDB.Tests
 {
     /// <summary>The database-wide jobs (sync changes, export, backup, copies, import), each through the library's start.</summary>
-    public class SyncAndExportTests : IDisposable
+    public class SyncAndExportTests : TestTree
     {
-        private readonly string _file = Temp("tree");
         private readonly List<string> _others = new List<string>();
 
-        public void Dispose()
+        public override void Dispose()
         {
-            foreach (string file in _others.Concat(new[] { _file }))
+            base.Dispose();
+            foreach (string file in _others)
             {
                 File.Delete(file);
             }
         }
 
-        private static string Temp(string kind)
-        {
-            return Path.Combine(Path.GetTempPath(), kind + "-" + Guid.NewGuid().ToString("N") + ".db");
-        }
-
         private string Other(string kind)
         {
-            string file = Temp(kind);
+            string file = NewFile(kind);
             _others.Add(file);
             return file;
         }
 
-        /// <summary>The host's start: config "data" section, factory for the file, storage, database.</summary>
-        private static IVelbelioDatabaseNext Open(string file)
+        private void Rename(IDbPerson person, string given)
         {
-            DbProviderFactory factory = DbProviderFactory.GetFactoryForFile(file);
-            return factory.CreateDataProvider(factory.CreateStorageProvider(file), true);
-        }
-
-        private static IDbPerson AddPerson(IVelbelioDatabaseNext db, string given, string surname)
-        {
-            IDbPerson person = db.DbPersonManager.CreatePerson(0, Guid.Empty);
-            IDbFact name = person.CreateFact(0, FactTypeData.Name);
-            name.Text = PersonName.Encode(given, surname, null);
-            name.Save();
-            person.SetFactPreferred(name);
-            return person;
-        }
-
-        private static void Rename(IVelbelioDatabaseNext db, IDbPerson person, string given)
-        {
-            IDbFact name = db.DbFactManager.GetAllFactsOfType(FactTypeData.Name).First(f => f.LinkId == person.ID);
+            IDbFact name = Db.DbFactManager.GetAllFactsOfType(FactTypeData.Name).First(f => f.LinkId == person.ID);
             name.Text = PersonName.Encode(given, "Smith", null);
             name.Save();
             person.Save();
@@ -74,56 +52,50 @@ namespace VELBELIO.Data.NextDB.Tests
         [Fact]
         public void ChangesBetweenTwoSyncVersions()
         {
-            IVelbelioDatabaseNext db = Open(_file);
-            IDbPerson edited = AddPerson(db, "John", "Smith");
-            IDbRepository repository = db.DbRepositoryManager.CreateRepository("Archive");
-            long v0 = db.GetLatestVersion();
-            ((IDbManagersProvider)db).SyncVersionManager.Version = v0 + 1;
+            IDbPerson edited = AddPerson("John", "Smith");
+            IDbRepository repository = Db.DbRepositoryManager.CreateRepository("Archive");
+            long v0 = Db.GetLatestVersion();
+            ((IDbManagersProvider)Db).SyncVersionManager.Version = v0 + 1;
 
-            IDbPerson added = AddPerson(db, "Ann", "Smith");
-            Rename(db, edited, "Jack");
+            IDbPerson added = AddPerson("Ann", "Smith");
+            Rename(edited, "Jack");
             Assert.True(repository.Remove());
-            ((IDbManagersProvider)db).DbSettingsManager.HomePerson = added.ID;
-            db.Close();
+            ((IDbManagersProvider)Db).DbSettingsManager.HomePerson = added.ID;
 
-            db = Open(_file);
-            long v1 = db.GetLatestVersion();
+            Reopen();
+            long v1 = Db.GetLatestVersion();
 
-            var changes = db.GetChanges(v0, v1).Select(c => (c.ItemID, c.ItemType.Name, c.Operation)).ToList();
+            var changes = Db.GetChanges(v0, v1).Select(c => (c.ItemID, c.ItemType.Name, c.Operation)).ToList();
             Assert.Equal(v0 + 1, v1);
             Assert.Contains((added.ID, nameof(IDbPerson), DataOperation.Add), changes);
             Assert.Contains((edited.ID, nameof(IDbPerson), DataOperation.Update), changes);
             Assert.Contains(changes, c => c.ItemID == repository.ID && c.Operation == DataOperation.Delete);
             Assert.Contains((added.ID, nameof(IDbSetting), DataOperation.Update), changes);
-            db.Close();
         }
 
         [Fact]
         public void HasChangedSinceATime()
         {
-            IVelbelioDatabaseNext db = Open(_file);
-            IDbPerson person = AddPerson(db, "John", "Smith");
+            IDbPerson person = AddPerson("John", "Smith");
             DateTime before = DateTime.UtcNow.AddSeconds(-1);
-            Rename(db, person, "Jack");
-            db.Close();
+            Rename(person, "Jack");
 
-            db = Open(_file);
-            Assert.True(db.HasChanged(before));
-            Assert.False(db.HasChanged(DateTime.UtcNow.AddSeconds(1)));
-            db.Close();
+            Reopen();
+            Assert.True(Db.HasChanged(before));
+            Assert.False(Db.HasChanged(DateTime.UtcNow.AddSeconds(1)));
         }
 
         [Fact]
-        public void ExportXmlWritesEachTableGroupWithItsRows()
+        public void ExportXmlOfAClosedTreeFileWritesEachTableGroupWithItsRows()
         {
-            IVelbelioDatabaseNext db = Open(_file);
-            AddPerson(db, "John", "Smith");
-            AddPerson(db, "Mary", "Jones");
-            Assert.True(AddPerson(db, "Ann", "Smith").Remove());
+            AddPerson("John", "Smith");
+            AddPerson("Mary", "Jones");
+            Assert.True(AddPerson("Ann", "Smith").Remove());
+            Db.Close();
             string xml = Other("export");
-            Assert.True(db.ExportXml(xml));
-            db.Close();
+            Assert.True(DbProviderFactory.GetFactoryForFile(TreeFile).CreateDataExportProvider(TreeFile).ExportXml(xml));
 
+            Assert.Contains("John", File.ReadAllText(xml));
             var doc = new XmlDocument();
             doc.Load(xml);
             XmlElement root = doc.DocumentElement;
@@ -136,53 +108,48 @@ namespace VELBELIO.Data.NextDB.Tests
         [Fact]
         public void BackupHasTheSamePeopleAndReopens()
         {
-            IVelbelioDatabaseNext db = Open(_file);
-            AddPerson(db, "John", "Smith");
-            AddPerson(db, "Mary", "Jones");
+            AddPerson("John", "Smith");
+            AddPerson("Mary", "Jones");
             string backup = Other("backup");
             var progress = new List<int>();
-            IVelbelioFileDatabase copy = db.FullBackupTo(backup, p => { progress.Add(p); return false; });
+            IVelbelioFileDatabase copy = Db.FullBackupTo(backup, p => { progress.Add(p); return false; });
             Assert.True(copy.IsOpen);
             copy.Close();
-            string[] names = Names(db);
-            db.Close();
+            string[] names = Names(Db);
+            Db.Close();
 
             Assert.Equal(100, progress.Last());
-            db = Open(backup);
-            Assert.Equal(names, Names(db));
-            db.Close();
+            IVelbelioDatabaseNext reopened = Open(backup);
+            Assert.Equal(names, Names(reopened));
+            reopened.Close();
         }
 
         [Fact]
         public void SyncCopyReopens()
         {
-            IVelbelioDatabaseNext db = Open(_file);
-            AddPerson(db, "John", "Smith");
+            AddPerson("John", "Smith");
             string copy = Other("sync");
-            db.CopySyncDbTo(copy);
-            db.Close();
+            Db.CopySyncDbTo(copy);
+            Db.Close();
 
-            db = Open(copy);
-            Assert.Equal(new[] { "1 John Smith" }, Names(db));
-            db.Close();
+            IVelbelioDatabaseNext reopened = Open(copy);
+            Assert.Equal(new[] { "1 John Smith" }, Names(reopened));
+            reopened.Close();
         }
 
         [Fact]
         public void CancelledImportLeavesNoTrace()
         {
-            IVelbelioDatabaseNext db = Open(_file);
-            AddPerson(db, "John", "Smith");
-            db.Importing = true;
-            IDbPerson imported = AddPerson(db, "Ann", "Import");
-            db.CancelImport();
-            Assert.False(db.Importing);
-            Assert.Null(db.DbPersonManager.Get(imported.ID));
-            db.Close();
+            AddPerson("John", "Smith");
+            Db.Importing = true;
+            IDbPerson imported = AddPerson("Ann", "Import");
+            Db.CancelImport();
+            Assert.False(Db.Importing);
+            Assert.Null(Db.DbPersonManager.Get(imported.ID));
 
-            db = Open(_file);
-            Assert.Equal(new[] { "1 John Smith" }, Names(db));
-            Assert.Equal(1, db.DbFactManager.GetAllFactsOfType(FactTypeData.Name).Count);
-            db.Close();
+            Reopen();
+            Assert.Equal(new[] { "1 John Smith" }, Names(Db));
+            Assert.Equal(1, Db.DbFactManager.GetAllFactsOfType(FactTypeData.Name).Count);
         }
 
         #endregion
@@ -196,24 +163,21 @@ namespace VELBELIO.Data.NextDB.Tests
         [InlineData(2, 2, 0, 0)]
         public void SyncWindowsSplitAddsFromUpdates(long begin, long end, int adds, int updates)
         {
-            IVelbelioDatabaseNext db = Open(_file);
-            IDbPerson first = AddPerson(db, "John", "Smith");
-            ((IDbManagersProvider)db).SyncVersionManager.Version = 2;
-            AddPerson(db, "Ann", "Smith");
-            Rename(db, first, "Jack");
+            IDbPerson first = AddPerson("John", "Smith");
+            ((IDbManagersProvider)Db).SyncVersionManager.Version = 2;
+            AddPerson("Ann", "Smith");
+            Rename(first, "Jack");
 
-            var people = db.GetChanges(begin, end).Where(c => c.ItemType == typeof(IDbPerson)).ToList();
+            var people = Db.GetChanges(begin, end).Where(c => c.ItemType == typeof(IDbPerson)).ToList();
             Assert.Equal(adds, people.Count(c => c.Operation == DataOperation.Add));
             Assert.Equal(updates, people.Count(c => c.Operation == DataOperation.Update));
-            db.Close();
         }
 
         [Fact]
         public void DeletesCarryTheCurrentSyncVersionAndDateUntilUndone()
         {
-            IVelbelioDatabaseNext db = Open(_file);
-            IDbPerson person = AddPerson(db, "John", "Smith");
-            var managers = (IDbManagersProvider)db;
+            IDbPerson person = AddPerson("John", "Smith");
+            var managers = (IDbManagersProvider)Db;
             managers.SyncVersionManager.Version = 5;
             var deleteDate = new DateTime(2020, 1, 2, 3, 4, 5, DateTimeKind.Utc);
             managers.DbDeletedManager.SetCustomDefaultDateTimeForDeleteDate(deleteDate);
@@ -228,12 +192,11 @@ namespace VELBELIO.Data.NextDB.Tests
             Assert.Single(managers.DbDeletedManager.GetDeletesBetweenSyncVersion(4, 5));
             Assert.Single(managers.DbDeletedManager.GetDeletesBetweenDate(deleteDate, deleteDate));
             Assert.Equal("John Smith", managers.DbDeletedManager.GetTitleFromDeletedItem(person.ID.ToString(), NextDbUtil.TableID.Person));
-            Assert.Equal(5, db.GetLatestVersion());
+            Assert.Equal(5, Db.GetLatestVersion());
 
             undo.Undo();
-            Assert.Equal("John Smith", db.DbPersonManager.Get(person.ID).FullName);
+            Assert.Equal("John Smith", Db.DbPersonManager.Get(person.ID).FullName);
             Assert.Empty(managers.DbDeletedManager.GetDeletesBetweenSyncVersion(0, 9));
-            db.Close();
         }
 
         /// <summary>While importing, saves raise no events (unless syncing); ending the import keeps its rows.</summary>
@@ -242,96 +205,82 @@ namespace VELBELIO.Data.NextDB.Tests
         [InlineData(true, 1)]
         public void ImportSuppressesSaveEvents(bool syncing, int events)
         {
-            IVelbelioDatabaseNext db = Open(_file);
             int saved = 0;
-            db.DbPersonManager.Saved += (s, e) => saved++;
-            db.Importing = true;
-            db.Syncing = syncing;
-            db.DbPersonManager.CreatePerson(0, Guid.Empty);
+            Db.DbPersonManager.Saved += (s, e) => saved++;
+            Db.Importing = true;
+            Db.Syncing = syncing;
+            Db.DbPersonManager.CreatePerson(0, Guid.Empty);
             Assert.Equal(events, saved);
-            db.Importing = false;
-            db.Syncing = false;
-            db.DbPersonManager.CreatePerson(0, Guid.Empty);
+            Db.Importing = false;
+            Db.Syncing = false;
+            Db.DbPersonManager.CreatePerson(0, Guid.Empty);
             Assert.Equal(events + 1, saved);
-            db.Close();
 
-            db = Open(_file);
-            Assert.Equal(2, db.DbPersonManager.PersonCount);
-            db.Close();
+            Reopen();
+            Assert.Equal(2, Db.DbPersonManager.PersonCount);
         }
 
         [Fact]
         public void SortedPeopleKeepTheirOrderWithProgress()
         {
-            IVelbelioDatabaseNext db = Open(_file);
-            int first = AddPerson(db, "John", "Smith").ID;
-            int second = AddPerson(db, "Ann", "Smith").ID;
+            int first = AddPerson("John", "Smith").ID;
+            int second = AddPerson("Ann", "Smith").ID;
             var progress = new List<int>();
-            db.SaveSortedPeople(new PersonID[] { second, first }, (s, e) => progress.Add(e.ProgressPercentage), null);
-            db.Close();
+            Db.SaveSortedPeople(new PersonID[] { second, first }, (s, e) => progress.Add(e.ProgressPercentage), null);
 
-            db = Open(_file);
+            Reopen();
             Assert.Equal(new[] { 50, 100 }, progress);
             Assert.Equal(new[] { 2L, 1L }, new[] { first, second }.Select(id => Convert.ToInt64(
-                ((NextDbRecord)db.DbPersonManager.Get(id)).GetData<object>(NextDbPersonMetaData.ColumnSequence))));
-            db.Close();
+                ((NextDbRecord)Db.DbPersonManager.Get(id)).GetData<object>(NextDbPersonMetaData.ColumnSequence))));
         }
 
         [Fact]
         public void CancelledBackupLeavesNoFile()
         {
-            IVelbelioDatabaseNext db = Open(_file);
             string backup = Other("backup");
-            Assert.Null(db.FullBackupTo(backup, p => true));
+            Assert.Null(Db.FullBackupTo(backup, p => true));
             Assert.False(File.Exists(backup));
-            db.Close();
         }
 
         [Fact]
         public void SuspendedUpdatesKeepTheLatestVersionUntilResumed()
         {
-            IVelbelioDatabaseNext db = Open(_file);
-            AddPerson(db, "John", "Smith");
-            Assert.Equal(1, db.GetLatestVersion());
-            db.SuspendUpdateOperations();
-            ((IDbManagersProvider)db).SyncVersionManager.Version = 7;
-            AddPerson(db, "Ann", "Smith");
-            Assert.Equal(1, db.GetLatestVersion());
-            db.ResumeUpdateOperations();
-            Assert.Equal(7, db.GetLatestVersion());
-            db.Close();
+            AddPerson("John", "Smith");
+            Assert.Equal(1, Db.GetLatestVersion());
+            Db.SuspendUpdateOperations();
+            ((IDbManagersProvider)Db).SyncVersionManager.Version = 7;
+            AddPerson("Ann", "Smith");
+            Assert.Equal(1, Db.GetLatestVersion());
+            Db.ResumeUpdateOperations();
+            Assert.Equal(7, Db.GetLatestVersion());
         }
 
         [Fact]
         public void LoggingWritesStatementsUntilStopped()
         {
-            IVelbelioDatabaseNext db = Open(_file);
             var log = new Log();
-            db.StartLogging(log, "test");
-            AddPerson(db, "John", "Smith");
-            db.StopLogging("done");
+            Db.StartLogging(log, "test");
+            AddPerson("John", "Smith");
+            Db.StopLogging("done");
             int lines = log.Lines.Count;
-            AddPerson(db, "Ann", "Smith");
+            AddPerson("Ann", "Smith");
             Assert.Equal(lines, log.Lines.Count);
             Assert.Contains(log.Lines, l => l.StartsWith("INSERT INTO \"Person\"", StringComparison.Ordinal));
-            db.Close();
         }
 
         [Fact]
         public void WalModeLastsUntilDisposedAndCleaningKeepsPeople()
         {
-            IVelbelioDatabaseNext db = Open(_file);
-            using (db.EnableWalMode())
+            using (Db.EnableWalMode())
             {
-                AddPerson(db, "John", "Smith");
-                Assert.True(File.Exists(_file + "-wal"));
-                db.SaveAllChanges();
+                AddPerson("John", "Smith");
+                Assert.True(File.Exists(TreeFile + "-wal"));
+                Db.SaveAllChanges();
             }
-            Assert.False(File.Exists(_file + "-wal"));
-            db.CleanDatabase();
-            ((VelbelioNextDatabaseManagerBase)db).ForceCleanup();
-            Assert.Equal(new[] { "1 John Smith" }, Names(db));
-            db.Close();
+            Assert.False(File.Exists(TreeFile + "-wal"));
+            Db.CleanDatabase();
+            ((VelbelioNextDatabaseManagerBase)Db).ForceCleanup();
+            Assert.Equal(new[] { "1 John Smith" }, Names(Db));
         }
 
         private sealed class Log : ILogStream
