@@ -10,8 +10,9 @@ namespace FamilyTreeExample
 {
     /// <summary>
     /// Writes a small family into a tree file through the library's managers and records, closes
-    /// the file, opens it again and prints every person with facts, spouse and children.
-    /// Usage: FamilyTreeExample.exe tree-file
+    /// the file, opens it again and prints every person with facts, spouse and children; with a
+    /// job before the file (check, fix, compact, convert) it runs that file job instead.
+    /// Usage: FamilyTreeExample.exe tree-file | check|fix|compact tree-file | convert tree-file from to
     /// </summary>
     internal static class Program
     {

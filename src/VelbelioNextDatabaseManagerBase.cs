@@ -1053,9 +1053,9 @@ namespace VELBELIO.Data.NextDB
             {
                 // The 1970-01-01 UTC entry sets a floor, so the result is never earlier than that
                 // date even when every table is empty. The manager fields are read directly, not
-                // through the lazy properties. If one of them has not been created yet, the null
-                // reference lands in the catch, and the 1970 value is returned without updating
-                // the cache. Reading DbManagersList first creates them all.
+                // through the lazy properties; reading DbManagersList first creates them all. A
+                // failure lands in the catch, and the 1970 value is returned without updating the
+                // cache.
                 _ = DbManagersList;
                 DateTime value = new[] { new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc),
                    _dbPersonManager.GetMaxDateTime("UpdateDate"),
@@ -1086,10 +1086,8 @@ namespace VELBELIO.Data.NextDB
             }
             try
             {
-                // Only the person manager is dereferenced without a null check. If it has not been
-                // created yet, the exception is swallowed and 1 is returned. Any other manager
-                // that has not been created counts as version 0. Reading DbManagersList first
-                // creates them all.
+                // The manager fields are read directly, not through the lazy properties; reading
+                // DbManagersList first creates them all. A failure is swallowed and 1 is returned.
                 _ = DbManagersList;
                 long value = (new long[] {
                     _dbPersonManager.GetMaxVersion(),

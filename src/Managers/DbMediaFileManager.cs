@@ -453,8 +453,9 @@ namespace VELBELIO.Data.NextDB.Managers
         /// <summary>
         /// Stores files inside the media directory as "~\" plus the relative path. Example: with
         /// MediaDirectory "C:\Media", "C:\Media\a\b.jpg" becomes "~\a\b.jpg". The match must start
-        /// at position 0 and include the backslash, so "C:\MediaOld\x.jpg" is left unchanged. A
-        /// null name and paths outside the folder are returned as given.
+        /// at position 0 and include the separator (a backslash or the system's, stored as a
+        /// backslash), so "C:\MediaOld\x.jpg" is left unchanged. A null name and paths outside the
+        /// folder are returned as given.
         /// </summary>
         private string GetMediaFileName(string fileName)
         {

@@ -195,9 +195,9 @@ namespace VELBELIO.Data.NextDB.Managers
         public IDbPlace GetPlace(string name)
         {
             IDbPlace place = null;
-            // Outside an import this is an exact match on the Name column. During an import only
-            // the in-memory index is searched, by decoded text. Places that existed before the
-            // import are not found there.
+            // Outside an import this is an exact match of the trimmed name on the Name column.
+            // During an import only the in-memory index is searched, by decoded text. Places that
+            // existed before the import are not found there.
             if (_importCreatedPlaces == null)
             {
                 place = GetObjectByFilter<IDbPlace>("Name = ?", new object[] { name?.Trim() });

@@ -36,8 +36,6 @@ namespace TaldaTor.Shared
         /// <summary>The packed value: (Julian day number &lt;&lt; 9) | flags.</summary>
         public uint Encoded { get; }
 
-        public int JulianDay => (int)(Encoded >> 9);
-
         public override int? Year => _year;
 
         public override int? Month => (Encoded & NoMonthFlag) != 0 ? (int?)null : _month;

@@ -36,8 +36,6 @@ namespace VELBELIO.Shared.Commands
 
         public bool CanUndo => _undo.Count > 0;
 
-        public bool CanRedo => _redo.Count > 0;
-
         /// <summary>
         /// Adds the command to the open boundary (or a new one) and runs it. A command that throws
         /// is taken out again.

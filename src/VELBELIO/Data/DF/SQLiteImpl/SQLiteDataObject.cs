@@ -23,9 +23,6 @@ namespace VELBELIO.Data.DF.SQLiteImpl
         /// <summary>The SQLite row id; equal to ID in tables that have an ID column.</summary>
         public long RowId { get; }
 
-        /// <summary>The provider of the table the row belongs to.</summary>
-        public SQLiteDataObjectProvider Provider => _provider;
-
         long IReadonlyDataObject.ID => MetaData.IndexOf("ID") < 0 ? RowId : ID;
 
         protected override void WriteChanges(IDictionary<string, object> changes)

@@ -16,7 +16,7 @@ namespace VELBELIO.Data.DF.SQLiteImpl
     /// placeholders, run as "SELECT ... FROM Table WHERE fragment", so they may carry ORDER BY,
     /// LIMIT and sub-selects; a fragment that starts with ORDER BY, GROUP BY or LIMIT is appended
     /// without WHERE. Writes go to the file at once, so Commit has nothing to flush. Every failure
-    /// surfaces as DataIsNotAvailableException.
+    /// of the file surfaces as DataIsNotAvailableException.
     ///
     /// Helpers for the table-specific providers (all take '?' parameters):
     /// <list type="bullet">
@@ -26,7 +26,9 @@ namespace VELBELIO.Data.DF.SQLiteImpl
     /// <item><see cref="QueryScalar"/>(sql, ...): the first column of the first row (null when none).</item>
     /// <item><see cref="Execute"/>(sql, ...): a statement; the number of rows changed.</item>
     /// <item><see cref="QueryRows"/>(sql, ...): raw rows as object[] (stored values, NULL as null).</item>
+    /// <item><see cref="NoteOwnerIds"/>, <see cref="TaggedIds"/>: ids of the records a note belongs to or a tag is on.</item>
     /// <item><see cref="Where"/>(filter): the filter as " WHERE ..." text; <see cref="Q"/>(name): a quoted identifier.</item>
+    /// <item><see cref="IdList(IEnumerable{long})"/>(ids): the one parameter of "IN (SELECT value FROM json_each(?))".</item>
     /// </list>
     /// </summary>
     public class SQLiteDataObjectProvider : IDataObjectProvider
@@ -228,6 +230,12 @@ namespace VELBELIO.Data.DF.SQLiteImpl
             {
                 action(row);
             }
+        }
+
+        /// <summary>The ids of every row, ascending.</summary>
+        public IEnumerable<long> GetAllIDs()
+        {
+            return QueryIds("SELECT " + KeyColumn + " FROM " + QuotedTable + " ORDER BY " + KeyColumn);
         }
 
         /// <summary>Every row in id order, read lazily a page at a time; with columns, only those columns.</summary>
@@ -443,6 +451,18 @@ namespace VELBELIO.Data.DF.SQLiteImpl
             return QueryRows(sql, parameters).Where(row => row[0] != null).Select(row => SQLiteValues.ToInt64(row[0])).ToList();
         }
 
+        /// <summary>Ids of the records of table linkTableId the note belongs to.</summary>
+        protected IList<long> NoteOwnerIds(int noteId, int linkTableId)
+        {
+            return QueryIds("SELECT LinkID FROM Note WHERE ID = ? AND LinkTableID = ?", noteId, linkTableId);
+        }
+
+        /// <summary>Ids of the records of table linkTableId tagged with the tag, ascending; at most limit when it is positive.</summary>
+        protected IList<long> TaggedIds(int tagId, int linkTableId, int limit = 0)
+        {
+            return QueryIds("SELECT DISTINCT LinkID FROM TagLink WHERE TagID = ? AND LinkTableID = ? ORDER BY LinkID LIMIT ?", tagId, linkTableId, limit > 0 ? limit : -1);
+        }
+
         protected object QueryScalar(string sql, params object[] parameters)
         {
             return Storage.ExecuteScalar(sql, parameters);
@@ -456,6 +476,17 @@ namespace VELBELIO.Data.DF.SQLiteImpl
         protected List<object[]> QueryRows(string sql, params object[] parameters)
         {
             return Storage.QueryRows(sql, parameters);
+        }
+
+        /// <summary>Ids as a JSON array, the one parameter of "IN (SELECT value FROM json_each(?))".</summary>
+        internal static string IdList(IEnumerable<long> ids)
+        {
+            return "[" + string.Join(",", (ids ?? new long[0]).Select(id => id.ToString(System.Globalization.CultureInfo.InvariantCulture))) + "]";
+        }
+
+        internal static string IdList(IEnumerable<int> ids)
+        {
+            return IdList(ids?.Select(id => (long)id));
         }
 
         /// <summary>" WHERE filter", or " filter" when it starts with ORDER BY, GROUP BY or LIMIT; empty for no filter.</summary>

@@ -246,32 +246,33 @@ namespace VELBELIO.Data.DF.SQLiteImpl
                 Regex regex = Regexes.GetOrAdd("ulike\u0001" + escape + "\u0001" + pattern, k => LikeRegex(pattern, string.IsNullOrEmpty(escape) ? (char?)null : escape[0]));
                 return regex.IsMatch(value) ? 1L : 0L;
             }
+        }
 
-            private static Regex LikeRegex(string pattern, char? escape)
+        /// <summary>A LIKE pattern ('%' any run, '_' one character, escape before a literal one) as a whole-text, case-insensitive regular expression.</summary>
+        internal static Regex LikeRegex(string pattern, char? escape)
+        {
+            var text = new System.Text.StringBuilder("^");
+            for (int i = 0; i < pattern.Length; i++)
             {
-                var text = new System.Text.StringBuilder("^");
-                for (int i = 0; i < pattern.Length; i++)
+                char c = pattern[i];
+                if (escape.HasValue && c == escape.Value && i + 1 < pattern.Length)
                 {
-                    char c = pattern[i];
-                    if (escape.HasValue && c == escape.Value && i + 1 < pattern.Length)
-                    {
-                        text.Append(Regex.Escape(pattern[++i].ToString()));
-                    }
-                    else if (c == '%')
-                    {
-                        text.Append(".*");
-                    }
-                    else if (c == '_')
-                    {
-                        text.Append('.');
-                    }
-                    else
-                    {
-                        text.Append(Regex.Escape(c.ToString()));
-                    }
+                    text.Append(Regex.Escape(pattern[++i].ToString()));
                 }
-                return new Regex(text.Append('$').ToString(), RegexOptions.IgnoreCase | RegexOptions.CultureInvariant | RegexOptions.Singleline);
+                else if (c == '%')
+                {
+                    text.Append(".*");
+                }
+                else if (c == '_')
+                {
+                    text.Append('.');
+                }
+                else
+                {
+                    text.Append(Regex.Escape(c.ToString()));
+                }
             }
+            return new Regex(text.Append('$').ToString(), RegexOptions.IgnoreCase | RegexOptions.CultureInvariant | RegexOptions.Singleline);
         }
 
         /// <summary>GetTextFromRtf(text): the plain text of RTF note text; other text unchanged, NULL stays NULL.</summary>

@@ -74,8 +74,8 @@ namespace VELBELIO.Data.DF.SQLiteImpl
         public ISearcheServiceHint GetFamilySearchHintProvider() => Get("FamilySearchHint", () => new SQLiteSearchServiceHintProvider(_storage, FamilySearchService));
         public ISearcheServiceHint GetFindMyPastHintProvider() => Get("FindMyPastHint", () => new SQLiteSearchServiceHintProvider(_storage, FindMyPastService));
         public IUndoProvider GetUndoProvider() => Get("Undo", () => new SQLiteUndoProvider(_storage));
-        public IJournalProvider GetJournalProvider() => Get("Journal", () => new SQLiteJournalProvider(_storage));
-        public ITreeVaultJournalProvider GetTreeVaultJournalProvider() => Get("TreeVaultJournal", () => new SQLiteTreeVaultJournalProvider(_storage));
+        public IJournalProvider GetJournalProvider() => Get("Journal", () => new SQLiteJournalProvider());
+        public ITreeVaultJournalProvider GetTreeVaultJournalProvider() => Get("TreeVaultJournal", () => new SQLiteTreeVaultJournalProvider());
         public IChangeCommandProvider GetChangeCommandProvider() => Get("ChangeCommand", () => new SQLiteChangeCommandProvider(_storage));
         public IChangeMacroCommandProvider GetChangeMacroCommandProvider() => Get("ChangeMacroCommand", () => new SQLiteChangeMacroCommandProvider(_storage));
         public IStickyNoteProvider GetStickyNoteProvider() => Get("StickyNote", () => new SQLiteStickyNoteProvider(_storage));

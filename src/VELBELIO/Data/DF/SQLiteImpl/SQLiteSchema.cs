@@ -14,7 +14,7 @@ namespace VELBELIO.Data.DF.SQLiteImpl
     /// groups), the tables whose providers the managers use without metadata (change log, undo
     /// snapshots, search-service hints), their DDL, and the rows a new tree starts with.
     /// Every index is a plain one: the metadata marks UpdateDate and name columns Unique, which
-    /// real data does not satisfy, so the only key is "ID INTEGER PRIMARY KEY" (the row id).
+    /// real data does not satisfy, so the only key is "ID INTEGER PRIMARY KEY AUTOINCREMENT" (the row id).
     /// </summary>
     public static class SQLiteSchema
     {
@@ -219,7 +219,7 @@ namespace VELBELIO.Data.DF.SQLiteImpl
                     id, data.Label, data.Label, string.Empty, 0, (int)data.Info, string.Empty, null, now, now, 1, string.Empty);
             }
             storage.ExecuteNonQuery(
-                "INSERT INTO Setting (ID, Name, StringValue, CreateDate, UpdateDate, UID) VALUES (1, 'SyncVersion', '1', ?, ?, '')", now, now);
+                "INSERT INTO Setting (ID, Name, StringValue, CreateDate, UpdateDate, UID) VALUES (?, ?, ?, ?, ?, ?)", 1, "SyncVersion", "1", now, now, string.Empty);
         }
 
         private static string DefaultLiteral(ColumnType type)

@@ -114,7 +114,7 @@ namespace VELBELIO.Data.DF.SQLiteImpl
                             transaction.Commit();
                         }
                     }
-                    else if (ExecuteScalar("SELECT 1 FROM sqlite_master WHERE type = 'table' AND name = 'Person'") == null)
+                    else if (ExecuteScalar("SELECT 1 FROM sqlite_master WHERE type = ? AND name = ?", "table", "Person") == null)
                     {
                         throw new DataIsNotAvailableException("Not a tree file: " + FileName);
                     }

@@ -46,14 +46,14 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
         /// <summary>Sets IsHidden of the entry; false when there is no such entry.</summary>
         public bool SetIsHidden(int id, bool isHidden)
         {
-            return Execute("UPDATE ChangeMacroCommand SET IsHidden = ? WHERE ID = ?", isHidden ? 1 : 0, id) > 0;
+            return Execute("UPDATE ChangeMacroCommand SET IsHidden = ? WHERE ID = ?", isHidden, id) > 0;
         }
 
         /// <summary>Marks deleted the oldest entries that are not yet deleted, keeping the newest <paramref name="keepCount"/>.</summary>
         public void SetDeletedMultipleFromFirst(long keepCount)
         {
-            Execute("UPDATE ChangeMacroCommand SET Deleted = 1 WHERE (Deleted IS NULL OR Deleted = 0) AND ID NOT IN " +
-                "(SELECT ID FROM ChangeMacroCommand WHERE Deleted IS NULL OR Deleted = 0 ORDER BY ID DESC LIMIT ?)", Math.Max(0, keepCount));
+            Execute("UPDATE ChangeMacroCommand SET Deleted = ? WHERE (Deleted IS NULL OR Deleted = 0) AND ID NOT IN " +
+                "(SELECT ID FROM ChangeMacroCommand WHERE Deleted IS NULL OR Deleted = 0 ORDER BY ID DESC LIMIT ?)", true, Math.Max(0, keepCount));
         }
     }
 }

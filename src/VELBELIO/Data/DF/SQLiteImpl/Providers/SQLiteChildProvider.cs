@@ -21,7 +21,7 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
         /// <summary>Puts every child back in creation order: ChildOrder 0 everywhere.</summary>
         public void ClearChildSortOrder()
         {
-            Execute("UPDATE ChildRelationship SET ChildOrder = 0 WHERE IFNULL(ChildOrder, 0) <> 0");
+            Execute("UPDATE ChildRelationship SET ChildOrder = ? WHERE IFNULL(ChildOrder, 0) <> 0", 0);
         }
 
         public void IterateChildRelationship(Action<long, long> callback, bool syncInProcess)
@@ -39,8 +39,8 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
                 return new List<long>();
             }
             IList<long> changed = QueryIds("SELECT ID FROM ChildRelationship WHERE PersonID = ? AND ID = ?", personId, childRelationshipId);
-            Execute("UPDATE ChildRelationship SET Preferred = 1, UpdateDate = ? WHERE PersonID = ? AND ID = ?",
-                SQLiteValues.ToDb(updateDate, ColumnType.DateTime), personId, childRelationshipId);
+            Execute("UPDATE ChildRelationship SET Preferred = ?, UpdateDate = ? WHERE PersonID = ? AND ID = ?",
+                true, SQLiteValues.ToDb(updateDate, ColumnType.DateTime), personId, childRelationshipId);
             return changed;
         }
 
@@ -79,7 +79,7 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
             {
                 Dictionary<long, object[]> rows = _children.QueryRows(
                     "SELECT \"ChildRelationship\".ID, pp.ID, c.FullName, pp.FullName, ? FROM " + From + " WHERE \"ChildRelationship\".ID IN (SELECT value FROM json_each(?))",
-                    _nature, _nature, SQLitePersonProvider.IdList(ids)).ToDictionary(r => SQLiteValues.ToInt64(r[0]));
+                    _nature, _nature, IdList(ids)).ToDictionary(r => SQLiteValues.ToInt64(r[0]));
                 return ids.Where(rows.ContainsKey).Select(id => (IDataObject)new Row(Layout, rows[id])).ToList();
             }
         }

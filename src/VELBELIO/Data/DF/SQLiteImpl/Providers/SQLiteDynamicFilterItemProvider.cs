@@ -71,7 +71,15 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
         /// <summary>The stored members of the filter, by person id.</summary>
         public IEnumerable<long> GetDynamicFilterPersons(int filterId)
         {
-            return QueryIds("SELECT DISTINCT PersonID FROM DynamicFilterPersons WHERE FilterID = ? AND PersonID IS NOT NULL ORDER BY PersonID", filterId);
+            return DynamicFilterPersons(this, filterId);
+        }
+
+        /// <summary>The stored members of a filter by person id, read through any provider of the file.</summary>
+        internal static IList<long> DynamicFilterPersons(SQLiteDataObjectProvider provider, int filterId)
+        {
+            return provider.Storage.QueryRows("SELECT DISTINCT PersonID FROM DynamicFilterPersons WHERE FilterID = ? AND PersonID IS NOT NULL ORDER BY PersonID", filterId)
+                .Select(r => SQLiteValues.ToInt64(r[0]))
+                .ToList();
         }
 
         /// <summary>The JSON text of the filter's first item; null when it has none.</summary>

@@ -50,12 +50,12 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
         public int InvalidateFilters(long tableMask, bool includeColorFilters)
         {
             string byItems = "ID IN (SELECT FilterID FROM DynamicFilterItem WHERE (TableDependencyMask & ?) <> 0)";
-            return Execute("UPDATE DynamicFilters SET ResultSetIsReady = 0 WHERE ResultSetIsReady <> 0 AND " +
+            return Execute("UPDATE DynamicFilters SET ResultSetIsReady = ? WHERE ResultSetIsReady <> 0 AND " +
                 (includeColorFilters ? "(" + byItems + " OR (Type IN (?, ?, ?, ?, ?) AND NOT " + NoColors + "))" : byItems + " AND " + NoColors),
                 includeColorFilters
-                    ? new object[] { tableMask, (int)DynamicFilterType.Ancestors, (int)DynamicFilterType.Descendants, (int)DynamicFilterType.AncestorsAndDescendants,
+                    ? new object[] { false, tableMask, (int)DynamicFilterType.Ancestors, (int)DynamicFilterType.Descendants, (int)DynamicFilterType.AncestorsAndDescendants,
                         (int)DynamicFilterType.FourColors, (int)DynamicFilterType.AncestorsDescendants }
-                    : new object[] { tableMask });
+                    : new object[] { false, tableMask });
         }
 
         /// <summary>Id of the first colored filter that is not ready; null when none.</summary>
@@ -104,7 +104,7 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
         /// <summary>The stored members of the filter, by person id.</summary>
         public IEnumerable<long> GetDynamicFilterPersons(int filterId)
         {
-            return QueryIds("SELECT DISTINCT PersonID FROM DynamicFilterPersons WHERE FilterID = ? AND PersonID IS NOT NULL ORDER BY PersonID", filterId);
+            return SQLiteDynamicFilterItemProvider.DynamicFilterPersons(this, filterId);
         }
 
         /// <summary>

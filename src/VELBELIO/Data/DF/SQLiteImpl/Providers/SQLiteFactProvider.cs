@@ -30,7 +30,7 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
             IList<long> ids = QueryIds("SELECT ID FROM Fact WHERE " + filter, parameters);
             if (ids.Count > 0)
             {
-                Execute("UPDATE Fact SET Preferred = 0 WHERE " + filter, parameters);
+                Execute("UPDATE Fact SET Preferred = ? WHERE " + filter, new object[] { false }.Concat(parameters).ToArray());
             }
             return ids;
         }
@@ -43,7 +43,7 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
 
         public void SetPreferredFlag(int factId)
         {
-            Execute("UPDATE Fact SET Preferred = 1 WHERE ID = ?", factId);
+            Execute("UPDATE Fact SET Preferred = ? WHERE ID = ?", true, factId);
         }
 
         /// <summary>The people with an alternate name: a Name fact that is not preferred.</summary>
@@ -67,11 +67,11 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
         private IDictionary<int, IList<IDataObject>> FactsOf(int linkTable, IList<int> ownerIds, IList<int> factTypeIds, bool onlyPreferred)
         {
             string filter = "LinkTableID = ? AND LinkID IN (SELECT value FROM json_each(?))";
-            var parameters = new List<object> { linkTable, Json(ownerIds) };
+            var parameters = new List<object> { linkTable, IdList(ownerIds) };
             if (factTypeIds != null && factTypeIds.Count > 0)
             {
                 filter += " AND FactTypeID IN (SELECT value FROM json_each(?))";
-                parameters.Add(Json(factTypeIds));
+                parameters.Add(IdList(factTypeIds));
             }
             if (onlyPreferred)
             {
@@ -98,7 +98,7 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
         public long GetFactCountAssociatedWithPersons(List<long> personIds)
         {
             return SQLiteValues.ToInt64(QueryScalar("SELECT COUNT(*) FROM Fact WHERE LinkTableID = ? AND LinkID IN (SELECT value FROM json_each(?))",
-                PersonTable, SQLitePersonProvider.IdList(personIds)));
+                PersonTable, IdList(personIds)));
         }
 
         public bool HasFactsWithPlacesLinkedToObject(int linkId, int linkTableId)
@@ -119,7 +119,7 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
         /// <summary>(PersonID, FactID) of the people's facts at the places, and of their couples' facts there (one row per partner).</summary>
         public IEnumerable<Tuple<long, long>> GetPeopleAndFactsForPlace(IEnumerable<long> placeIds)
         {
-            string places = SQLitePersonProvider.IdList(placeIds);
+            string places = IdList(placeIds);
             return QueryRows(
                 "SELECT f.LinkID, f.ID FROM Fact f WHERE f.LinkTableID = ? AND f.PlaceID IN (SELECT value FROM json_each(?)) " +
                 "UNION SELECT p.ID, f.ID FROM Fact f JOIN Relationship r ON r.ID = f.LinkID JOIN Person p ON p.ID IN (r.Person1ID, r.Person2ID) " +
@@ -135,7 +135,7 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
 
         public IEnumerable<long> GetFactIdsByNoteId(int noteId)
         {
-            return QueryIds("SELECT LinkID FROM Note WHERE ID = ? AND LinkTableID = ?", noteId, FactTable);
+            return NoteOwnerIds(noteId, FactTable);
         }
 
         public IEnumerable<Tuple<long, string>> GetFactInfoForSpellCheck()
@@ -147,24 +147,24 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
 
         public IEnumerable<Tuple<long, long, long>> FindFactAndCitationsForPeople(List<long> peopleIds, bool amongPreferredFactsOnly, bool useMainDb)
         {
-            return QueryRows(
-                "SELECT f.ID, l.SourceID, f.LinkID FROM Fact f JOIN SourceLink l ON l.LinkID = f.ID AND l.LinkTableID = ? " +
-                "WHERE f.LinkTableID = ? AND f.LinkID IN (SELECT value FROM json_each(?))" + (amongPreferredFactsOnly ? " AND f.Preferred <> 0" : string.Empty) + " ORDER BY f.LinkID, f.ID, l.ID",
-                FactTable, PersonTable, SQLitePersonProvider.IdList(peopleIds)).Select(Triple).ToList();
+            return FactsAndCitations(PersonTable, peopleIds, amongPreferredFactsOnly);
         }
 
         /// <summary>(FactID, CitationID, RelationshipID) of the cited facts of the relationships.</summary>
         public IEnumerable<Tuple<long, long, long>> FindFactAndCitationsForRelationships(List<long> relationshipIds, bool amongPreferredFactsOnly, bool useMainDb)
         {
+            return FactsAndCitations(RelationshipTable, relationshipIds, amongPreferredFactsOnly);
+        }
+
+        /// <summary>(FactID, CitationID, OwnerID) of the cited facts of the owners, records of table ownerTable.</summary>
+        private IEnumerable<Tuple<long, long, long>> FactsAndCitations(int ownerTable, List<long> ownerIds, bool amongPreferredFactsOnly)
+        {
             return QueryRows(
                 "SELECT f.ID, l.SourceID, f.LinkID FROM Fact f JOIN SourceLink l ON l.LinkID = f.ID AND l.LinkTableID = ? " +
                 "WHERE f.LinkTableID = ? AND f.LinkID IN (SELECT value FROM json_each(?))" + (amongPreferredFactsOnly ? " AND f.Preferred <> 0" : string.Empty) + " ORDER BY f.LinkID, f.ID, l.ID",
-                FactTable, RelationshipTable, SQLitePersonProvider.IdList(relationshipIds)).Select(Triple).ToList();
-        }
-
-        private static Tuple<long, long, long> Triple(object[] row)
-        {
-            return Tuple.Create(SQLiteValues.ToInt64(row[0]), SQLiteValues.ToInt64(row[1]), SQLiteValues.ToInt64(row[2]));
+                FactTable, ownerTable, IdList(ownerIds))
+                .Select(r => Tuple.Create(SQLiteValues.ToInt64(r[0]), SQLiteValues.ToInt64(r[1]), SQLiteValues.ToInt64(r[2])))
+                .ToList();
         }
 
         /// <summary>The first fact, from row id rowId on, whose text matches the regular expression: (fact id, row id); null when none.</summary>
@@ -180,13 +180,8 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
             return QueryObjects(
                     "LinkTableID = ? AND LinkID IN (SELECT value FROM json_each(?))" + (preferredOnly ? " AND Preferred <> 0" : string.Empty) +
                     " AND NOT EXISTS (SELECT 1 FROM SourceLink l WHERE l.LinkID = Fact.ID AND l.LinkTableID = ?) ORDER BY LinkID, ID",
-                    PersonTable, Json(personIds.ToList()), FactTable)
+                    PersonTable, IdList(personIds), FactTable)
                 .Select(f => Tuple.Create((int)SQLiteValues.ToInt64(f["LinkID"]), f)).ToList();
-        }
-
-        private static string Json(IEnumerable<int> ids)
-        {
-            return SQLitePersonProvider.IdList(ids.Select(i => (long)i));
         }
     }
 }

@@ -78,7 +78,7 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
             }
             sort.Add(new SortDescriptor("FullName", _sort == null || _sort.IsAscending, SortDescriptorSortOrder.Default, "NOCASE"));
             return new SQLiteSortedDataProvider(_people, "\"Person\".rowid", "\"Person\"", "\"Person\".ID IN (SELECT value FROM json_each(?))",
-                new object[] { SQLitePersonProvider.IdList(members) }, sort);
+                new object[] { SQLiteDataObjectProvider.IdList(members) }, sort);
         }
 
         public Task SetFamilyCircleLevel(int level)
@@ -100,7 +100,7 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
         {
             Dictionary<long, object[]> rows = _people.Storage.QueryRows(
                 "SELECT \"Person\".ID, \"Person\".FullName, " + Age + " FROM Person AS \"Person\" WHERE \"Person\".ID IN (SELECT value FROM json_each(?))",
-                SQLitePersonProvider.IdList(ids)).ToDictionary(r => SQLiteValues.ToInt64(r[0]));
+                SQLiteDataObjectProvider.IdList(ids)).ToDictionary(r => SQLiteValues.ToInt64(r[0]));
             return ids.Where(rows.ContainsKey)
                 .Select(id => (IDataObject)new Row(RowLayout, rows[id][0], rows[id][1], rows[id][2] == null ? null : (object)(int)SQLiteValues.ToInt64(rows[id][2])))
                 .ToList();

@@ -23,11 +23,6 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
             return GetCount();
         }
 
-        public IEnumerable<long> GetAllIDs()
-        {
-            return QueryIds("SELECT ID FROM MasterSource ORDER BY ID");
-        }
-
         /// <summary>Ids of the master sources whose citations have the media file linked to them.</summary>
         public IList<long> GetAssociatedSourceObjectIDsWhichContainsMedia(int mediaFileId)
         {

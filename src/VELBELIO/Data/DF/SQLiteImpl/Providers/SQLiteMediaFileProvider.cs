@@ -28,11 +28,6 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
         {
         }
 
-        public IEnumerable<long> GetAllIDs()
-        {
-            return QueryIds("SELECT ID FROM MediaFile ORDER BY ID");
-        }
-
         /// <summary>Media files linked to the object in link order; private links and files only with includePrivate.</summary>
         public IList<long> GetMediaFilesIdsLinkedToObject(int objectId, int linkTableId, bool includePrivate)
         {
@@ -49,12 +44,12 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
         /// <summary>The media file the note belongs to.</summary>
         public IEnumerable<long> GetMediaIdsByNoteId(int noteId)
         {
-            return QueryIds("SELECT LinkID FROM Note WHERE ID = ? AND LinkTableID = ?", noteId, MediaFileTable);
+            return NoteOwnerIds(noteId, MediaFileTable);
         }
 
         public IEnumerable<long> GetMediaIdsByTagId(int tagId, int limit)
         {
-            return QueryIds("SELECT DISTINCT LinkID FROM TagLink WHERE TagID = ? AND LinkTableID = ? ORDER BY LinkID LIMIT ?", tagId, MediaFileTable, limit > 0 ? limit : -1);
+            return TaggedIds(tagId, MediaFileTable, limit);
         }
 
         /// <summary>Media files whose stored FileName is the name (a "~\" path for files in the media directory).</summary>
@@ -70,15 +65,13 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
 
         public IList<long> GetLinkTableObjectIDsWhichContainsMedia(int mediaFileId, int linkTableId)
         {
-            return QueryIds("SELECT DISTINCT LinkID FROM MediaLink WHERE MediaFileID = ? AND LinkTableID = ? ORDER BY LinkID", mediaFileId, linkTableId);
+            return GetObjectsIDLinkedToMediaFile(mediaFileId, linkTableId);
         }
 
         /// <summary>Distinct media files reachable from the object (see SQLiteMediaLinkProvider).</summary>
         public long GetCountOfAllMediaLinkedToObject(int objectId, int linkTableId, CancellationToken token)
         {
-            var parameters = new List<object>();
-            string condition = SQLiteMediaLinkProvider.ReachableLinks(objectId, linkTableId, parameters);
-            return SQLiteValues.ToInt64(QueryScalar("SELECT COUNT(DISTINCT MediaFileID) FROM MediaLink WHERE " + condition, parameters.ToArray()));
+            return SQLiteMediaLinkProvider.CountReachable(Storage, objectId, linkTableId, true);
         }
 
         public IEnumerable<Tuple<long, string, string>> GetMediaInfoForSpellCheck()

@@ -50,6 +50,7 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
             };
             add("(LinkTableID = ? AND LinkID = ?)", new object[] { linkTableId, objectId });
             object[] one = { objectId };
+            Func<int, object[], object[]> with = (table, values) => new object[] { table }.Concat(values).ToArray();
             string relationships = null;
             object[] relationshipValues = null;
             string facts = null;
@@ -59,42 +60,42 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
                 case PersonTable:
                     relationships = "SELECT ID FROM Relationship WHERE Person1ID = ? OR Person2ID = ?";
                     relationshipValues = new object[] { objectId, objectId };
-                    facts = "SELECT ID FROM Fact WHERE (LinkTableID = " + PersonTable + " AND LinkID = ?) OR (LinkTableID = " + RelationshipTable + " AND LinkID IN (" + relationships + "))";
-                    factValues = one.Concat(relationshipValues).ToArray();
-                    add("(LinkTableID = " + RelationshipTable + " AND LinkID IN (" + relationships + "))", relationshipValues);
-                    add("(LinkTableID = " + FactTable + " AND LinkID IN (" + facts + "))", factValues);
+                    facts = "SELECT ID FROM Fact WHERE (LinkTableID = ? AND LinkID = ?) OR (LinkTableID = ? AND LinkID IN (" + relationships + "))";
+                    factValues = new object[] { PersonTable, objectId, RelationshipTable }.Concat(relationshipValues).ToArray();
+                    add("(LinkTableID = ? AND LinkID IN (" + relationships + "))", with(RelationshipTable, relationshipValues));
+                    add("(LinkTableID = ? AND LinkID IN (" + facts + "))", with(FactTable, factValues));
                     break;
                 case RelationshipTable:
                     relationships = "SELECT ?";
                     relationshipValues = one;
-                    facts = "SELECT ID FROM Fact WHERE LinkTableID = " + RelationshipTable + " AND LinkID = ?";
-                    factValues = one;
-                    add("(LinkTableID = " + FactTable + " AND LinkID IN (" + facts + "))", factValues);
+                    facts = "SELECT ID FROM Fact WHERE LinkTableID = ? AND LinkID = ?";
+                    factValues = new object[] { RelationshipTable, objectId };
+                    add("(LinkTableID = ? AND LinkID IN (" + facts + "))", with(FactTable, factValues));
                     break;
                 case FactTable:
                     facts = "SELECT ?";
                     factValues = one;
                     break;
                 case MasterSourceTable:
-                    add("(LinkTableID = " + CitationTable + " AND LinkID IN (SELECT ID FROM Source WHERE MasterSourceID = ?))", one);
+                    add("(LinkTableID = ? AND LinkID IN (SELECT ID FROM Source WHERE MasterSourceID = ?))", with(CitationTable, one));
                     break;
             }
             if (facts != null)
             {
                 // The citations of the object, of its facts and of its relationships.
-                var cited = new List<string> { "(LinkTableID = " + FactTable + " AND LinkID IN (" + facts + "))" };
-                var citedValues = new List<object>(factValues);
+                var cited = new List<string> { "(LinkTableID = ? AND LinkID IN (" + facts + "))" };
+                var citedValues = new List<object>(with(FactTable, factValues));
                 if (linkTableId == PersonTable)
                 {
-                    cited.Add("(LinkTableID = " + PersonTable + " AND LinkID = ?)");
-                    citedValues.Add(objectId);
+                    cited.Add("(LinkTableID = ? AND LinkID = ?)");
+                    citedValues.AddRange(new object[] { PersonTable, objectId });
                 }
                 if (relationships != null)
                 {
-                    cited.Add("(LinkTableID = " + RelationshipTable + " AND LinkID IN (" + relationships + "))");
-                    citedValues.AddRange(relationshipValues);
+                    cited.Add("(LinkTableID = ? AND LinkID IN (" + relationships + "))");
+                    citedValues.AddRange(with(RelationshipTable, relationshipValues));
                 }
-                add("(LinkTableID = " + CitationTable + " AND LinkID IN (SELECT SourceID FROM SourceLink WHERE " + string.Join(" OR ", cited) + "))", citedValues.ToArray());
+                add("(LinkTableID = ? AND LinkID IN (SELECT SourceID FROM SourceLink WHERE " + string.Join(" OR ", cited) + "))", with(CitationTable, citedValues.ToArray()));
             }
             return "(" + string.Join(" OR ", owners) + ")";
         }
@@ -112,12 +113,12 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
         /// <summary>Links reachable from the object; with distinct, media files reached through them.</summary>
         public Task<long> GetCountOfAllMediaLinksLinkedToObject(int objectId, int linkTableId, bool distinct, MediaFileFilter filter, CancellationToken ct)
         {
-            return Task.Run(() => CountReachable(objectId, linkTableId, distinct), ct);
+            return Task.Run(() => CountReachable(Storage, objectId, linkTableId, distinct), ct);
         }
 
         public Task<long> GetCountOfMediaLinksLinkedToMasterSource(int masterSourceId, bool distinct, MediaFileFilter filter, CancellationToken ct)
         {
-            return Task.Run(() => CountReachable(masterSourceId, MasterSourceTable, distinct), ct);
+            return Task.Run(() => CountReachable(Storage, masterSourceId, MasterSourceTable, distinct), ct);
         }
 
         public long GetNumberOfMediaIndirectlyLinkedToMasterSource(int masterSourceId, int sourceLinkTableId)
@@ -183,28 +184,30 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
         {
             string name = personNameFormat == "R" ? "FullNameReversed" : "FullName";
             string owners =
-                "SELECT l.ID AS ID, CASE WHEN l.LinkTableID = " + FactTable + " THEN f.LinkID ELSE l.LinkID END AS LinkID, " +
-                "CASE WHEN l.LinkTableID = " + FactTable + " THEN f.LinkTableID ELSE l.LinkTableID END AS LinkTableID, " +
-                "CASE WHEN l.LinkTableID = " + FactTable + " THEN f.ID END AS FactID " +
-                "FROM MediaLink AS l LEFT JOIN Fact AS f ON l.LinkTableID = " + FactTable + " AND f.ID = l.LinkID WHERE l.MediaFileID = ?";
+                "SELECT l.ID AS ID, CASE WHEN l.LinkTableID = ? THEN f.LinkID ELSE l.LinkID END AS LinkID, " +
+                "CASE WHEN l.LinkTableID = ? THEN f.LinkTableID ELSE l.LinkTableID END AS LinkTableID, " +
+                "CASE WHEN l.LinkTableID = ? THEN f.ID END AS FactID " +
+                "FROM MediaLink AS l LEFT JOIN Fact AS f ON l.LinkTableID = ? AND f.ID = l.LinkID WHERE l.MediaFileID = ?";
             string sql =
                 "SELECT o.ID, o.LinkID, o.LinkTableID, o.FactID, CASE o.LinkTableID " +
-                "WHEN " + PersonTable + " THEN (SELECT " + name + " FROM Person WHERE ID = o.LinkID) " +
-                "WHEN " + RelationshipTable + " THEN (SELECT IFNULL(p1." + name + ", '') || ' & ' || IFNULL(p2." + name + ", '') FROM Relationship AS r " +
+                "WHEN ? THEN (SELECT " + name + " FROM Person WHERE ID = o.LinkID) " +
+                "WHEN ? THEN (SELECT IFNULL(p1." + name + ", '') || ' & ' || IFNULL(p2." + name + ", '') FROM Relationship AS r " +
                     "LEFT JOIN Person AS p1 ON p1.ID = r.Person1ID LEFT JOIN Person AS p2 ON p2.ID = r.Person2ID WHERE r.ID = o.LinkID) " +
-                "WHEN " + CitationTable + " THEN (SELECT m.Title FROM Source AS s JOIN MasterSource AS m ON m.ID = s.MasterSourceID WHERE s.ID = o.LinkID) " +
-                "WHEN " + MasterSourceTable + " THEN (SELECT Title FROM MasterSource WHERE ID = o.LinkID) " +
-                "WHEN " + PlaceTable + " THEN (SELECT FORMAT_PLACE_NAME_SIMPLE(Name) FROM Place WHERE ID = o.LinkID) END AS TextRepres, " +
-                "CASE WHEN o.LinkTableID = " + PersonTable + " THEN (SELECT Sex FROM Person WHERE ID = o.LinkID) END AS PersonSex " +
+                "WHEN ? THEN (SELECT m.Title FROM Source AS s JOIN MasterSource AS m ON m.ID = s.MasterSourceID WHERE s.ID = o.LinkID) " +
+                "WHEN ? THEN (SELECT Title FROM MasterSource WHERE ID = o.LinkID) " +
+                "WHEN ? THEN (SELECT FORMAT_PLACE_NAME_SIMPLE(Name) FROM Place WHERE ID = o.LinkID) END AS TextRepres, " +
+                "CASE WHEN o.LinkTableID = ? THEN (SELECT Sex FROM Person WHERE ID = o.LinkID) END AS PersonSex " +
                 "FROM (" + owners + ") AS o";
-            return Task.Run<IIndexCustomDataProvider>(() => new OwnerRows(this, sql, mediaFileId), ct);
+            object[] parameters = { PersonTable, RelationshipTable, CitationTable, MasterSourceTable, PlaceTable, PersonTable, FactTable, FactTable, FactTable, FactTable, mediaFileId };
+            return Task.Run<IIndexCustomDataProvider>(() => new OwnerRows(this, sql, parameters), ct);
         }
 
-        private long CountReachable(int objectId, int linkTableId, bool distinct)
+        /// <summary>The links reachable from the object; with distinct, the media files reached through them.</summary>
+        internal static long CountReachable(SQLiteStorage storage, int objectId, int linkTableId, bool distinct)
         {
             var parameters = new List<object>();
             string condition = ReachableLinks(objectId, linkTableId, parameters);
-            return SQLiteValues.ToInt64(QueryScalar("SELECT COUNT(" + (distinct ? "DISTINCT MediaFileID" : "*") + ") FROM MediaLink WHERE " + condition, parameters.ToArray()));
+            return SQLiteValues.ToInt64(storage.ExecuteScalar("SELECT COUNT(" + (distinct ? "DISTINCT MediaFileID" : "*") + ") FROM MediaLink WHERE " + condition, parameters.ToArray()));
         }
 
         /// <summary>Links reachable from the object; with distinct, the first link of each media file among them.</summary>
@@ -225,14 +228,14 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
         {
             private readonly SQLiteMediaLinkProvider _provider;
             private readonly string _sql;
-            private readonly int _mediaFileId;
+            private readonly object[] _parameters;
             private List<Dictionary<string, object>> _rows = new List<Dictionary<string, object>>();
 
-            public OwnerRows(SQLiteMediaLinkProvider provider, string sql, int mediaFileId)
+            public OwnerRows(SQLiteMediaLinkProvider provider, string sql, object[] parameters)
             {
                 _provider = provider;
                 _sql = sql;
-                _mediaFileId = mediaFileId;
+                _parameters = parameters;
                 Load();
             }
 
@@ -245,7 +248,7 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
 
             public long FindFirstIndexByCondition(string condition)
             {
-                IList<long> ids = _provider.QueryIds("SELECT ID FROM (" + _sql + ") WHERE " + condition, _mediaFileId);
+                IList<long> ids = _provider.QueryIds("SELECT ID FROM (" + _sql + ") WHERE " + condition, _parameters);
                 return ids.Count == 0 ? -1 : _rows.FindIndex(row => ids.Contains(SQLiteValues.ToInt64(row["ID"])));
             }
 
@@ -262,7 +265,7 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
             private void Load()
             {
                 string[] names = { "ID", "LinkID", "LinkTableID", "FactID", "TextRepres", "PersonSex" };
-                _rows = _provider.QueryRows("SELECT * FROM (" + _sql + ") ORDER BY TextRepres COLLATE NOCASE, ID", _mediaFileId)
+                _rows = _provider.QueryRows("SELECT * FROM (" + _sql + ") ORDER BY TextRepres COLLATE NOCASE, ID", _parameters)
                     .Select(row => Enumerable.Range(0, names.Length).ToDictionary(i => names[i], i => row[i]))
                     .ToList();
             }

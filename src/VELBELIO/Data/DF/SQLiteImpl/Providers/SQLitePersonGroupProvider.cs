@@ -95,8 +95,7 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
 
         public void GetGroupsForFourColor(long rootPerson, List<long> groupFFIDs, List<long> groupFMIDs, List<long> groupMFIDs, List<long> groupMMIDs)
         {
-            foreach (long group in QueryIds("SELECT g.ID FROM PersonGroup g WHERE g.RootPersonID = ? AND g.Type = ? AND IFNULL(g.SubgroupFFID, 0) <> 0 AND " + Live + " ORDER BY g.ID",
-                rootPerson, (int)PersonGroupType.FourColors))
+            foreach (long group in FourColorGroups(rootPerson))
             {
                 long[] quarters = QuarterIds(group);
                 groupFFIDs.Add(quarters[0]);
@@ -145,11 +144,18 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
             return groups;
         }
 
+        /// <summary>The live four-colour groups of the root person, by id.</summary>
+        private IList<long> FourColorGroups(long rootPersonID)
+        {
+            return QueryIds("SELECT g.ID FROM PersonGroup g WHERE g.RootPersonID = ? AND g.Type = ? AND IFNULL(g.SubgroupFFID, 0) <> 0 AND " + Live + " ORDER BY g.ID",
+                rootPersonID, (int)PersonGroupType.FourColors);
+        }
+
+        /// <summary>The newest live four-colour group of the root person; 0 when there is none.</summary>
         private long FourColorGroup(long rootPersonID)
         {
-            IList<long> ids = QueryIds("SELECT g.ID FROM PersonGroup g WHERE g.RootPersonID = ? AND g.Type = ? AND IFNULL(g.SubgroupFFID, 0) <> 0 AND " + Live + " ORDER BY g.ID DESC LIMIT 1",
-                rootPersonID, (int)PersonGroupType.FourColors);
-            return ids.Count == 0 ? 0 : ids[0];
+            IList<long> ids = FourColorGroups(rootPersonID);
+            return ids.Count == 0 ? 0 : ids[ids.Count - 1];
         }
 
         private long[] QuarterIds(long group)
@@ -310,7 +316,7 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
                 {
                     if (QueryScalar("SELECT 1 FROM PersonGroupMember WHERE GroupID = ? AND PersonID IS NULL", group) == null)
                     {
-                        Execute("INSERT INTO PersonGroupMember (GroupID, PersonID, GroupType, DeletionID) VALUES (?, NULL, 0, ?)", group, deletionID);
+                        Execute("INSERT INTO PersonGroupMember (GroupID, PersonID, GroupType, DeletionID) VALUES (?, NULL, ?, ?)", group, 0, deletionID);
                     }
                 }
                 return 0;
@@ -369,7 +375,7 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
             {
                 if (clearCustomGroupDescriptions)
                 {
-                    Execute("UPDATE PersonGroup SET Name = '' WHERE Type = ? AND ID IN (SELECT GroupID FROM PersonGroupMember WHERE DeletionID = ?)", (int)PersonGroupType.Custom, deletionID);
+                    Execute("UPDATE PersonGroup SET Name = ? WHERE Type = ? AND ID IN (SELECT GroupID FROM PersonGroupMember WHERE DeletionID = ?)", string.Empty, (int)PersonGroupType.Custom, deletionID);
                 }
                 Execute("DELETE FROM PersonGroupMember WHERE PersonID IS NULL AND DeletionID = ?", deletionID);
                 Execute("UPDATE PersonGroupMember SET DeletionID = NULL WHERE DeletionID = ?", deletionID);
@@ -383,7 +389,7 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
             Write(() =>
             {
                 DeleteMembers("PersonID IN (SELECT value FROM json_each(?)) AND GroupID IN (SELECT ID FROM PersonGroup WHERE Type = ?)", deletionID,
-                    SQLitePersonProvider.IdList(deletedPersons), (int)PersonGroupType.Custom);
+                    IdList(deletedPersons), (int)PersonGroupType.Custom);
                 foreach (long group in QueryIds("SELECT g.ID FROM PersonGroup g WHERE g.Type = ? AND " + Live + " AND NOT EXISTS (SELECT 1 FROM PersonGroupMember m WHERE m.GroupID = g.ID AND m.DeletionID IS NULL)",
                     (int)PersonGroupType.Custom))
                 {

@@ -21,7 +21,7 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
     public class SQLitePersonProvider : SQLiteDataObjectProvider, IPersonProvider, IPersonProviderExtended, IPersonProviderForReports
     {
         /// <summary>Fact types that mean a person has died besides the death fact itself (DbFactManager).</summary>
-        private const string DeathRelatedFactTypes = "20, 13, 31, 57";
+        private static readonly object[] DeathRelatedFactTypes = { 20, 13, 31, 57 };
 
         private const int EmailFactType = 50;
 
@@ -38,11 +38,6 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
         }
 
         private static int PersonTable => (int)NextDbUtil.TableID.Person;
-
-        public IEnumerable<long> GetAllIDs()
-        {
-            return QueryIds("SELECT ID FROM Person ORDER BY ID");
-        }
 
         /// <summary>The lowest person id not ignored; 0 when there is none.</summary>
         public long GetFirstPerson(long[] ignoreIds)
@@ -93,18 +88,18 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
 
         public IEnumerable<long> GetIsLivingPersonIds()
         {
-            return QueryIds("SELECT ID FROM Person p WHERE " + Living("p") + " ORDER BY ID", LivingParameters());
+            return QueryIds("SELECT ID FROM Person p WHERE " + Living + " ORDER BY ID", LivingParameters());
         }
 
         public IEnumerable<long> GetIsLivingAdultOrHasEmailPersonIds()
         {
-            return QueryIds("SELECT ID FROM Person p WHERE " + Living("p") + " AND (" + Adult("p") + " OR " + HasEmail("p") + ") ORDER BY ID",
+            return QueryIds("SELECT ID FROM Person p WHERE " + Living + " AND (" + Adult + " OR " + HasEmail + ") ORDER BY ID",
                 LivingParameters().Concat(new object[] { AdultYear(), PersonTable, EmailFactType }).ToArray());
         }
 
         public IEnumerable<long> GetIsLivingAdultPersonIds()
         {
-            return QueryIds("SELECT ID FROM Person p WHERE " + Living("p") + " AND " + Adult("p") + " ORDER BY ID",
+            return QueryIds("SELECT ID FROM Person p WHERE " + Living + " AND " + Adult + " ORDER BY ID",
                 LivingParameters().Concat(new object[] { AdultYear() }).ToArray());
         }
 
@@ -113,34 +108,28 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
             return Tuple.Create((IList<long>)GetIsLivingAdultOrHasEmailPersonIds().ToList(), (IList<long>)GetIsLivingPersonIds().ToList());
         }
 
-        /// <summary>The condition on alias a; its parameters are LivingParameters().</summary>
-        private static string Living(string a)
-        {
-            return "IFNULL(" + a + ".DeathDate, '') = '' AND IFNULL(" + a + ".DeathPlaceID, 0) = 0 AND IFNULL(" + a + ".BirthDateYear, 0) > ? " +
-                   "AND (IFNULL(" + a + ".MarriageDateYear, 0) = 0 OR " + a + ".MarriageDateYear > ?) " +
-                   "AND NOT EXISTS (SELECT 1 FROM Fact d WHERE d.LinkID = " + a + ".ID AND d.LinkTableID = ? AND d.FactTypeID IN (" + DeathRelatedFactTypes + "))";
-        }
+        /// <summary>The condition on the person p; its parameters are LivingParameters().</summary>
+        private const string Living =
+            "IFNULL(p.DeathDate, '') = '' AND IFNULL(p.DeathPlaceID, 0) = 0 AND IFNULL(p.BirthDateYear, 0) > ? " +
+            "AND (IFNULL(p.MarriageDateYear, 0) = 0 OR p.MarriageDateYear > ?) " +
+            "AND NOT EXISTS (SELECT 1 FROM Fact d WHERE d.LinkID = p.ID AND d.LinkTableID = ? AND d.FactTypeID IN (?, ?, ?, ?))";
 
         private static object[] LivingParameters()
         {
             int year = DateTime.UtcNow.Year;
-            return new object[] { year - 120, year - 100, PersonTable };
+            return new object[] { year - 120, year - 100, PersonTable }.Concat(DeathRelatedFactTypes).ToArray();
         }
 
-        private static string Adult(string a)
-        {
-            return a + ".BirthDateYear <= ?";
-        }
+        /// <summary>The condition on the person p; its parameter is AdultYear().</summary>
+        private const string Adult = "p.BirthDateYear <= ?";
 
         private static int AdultYear()
         {
             return DateTime.UtcNow.Year - AdultAge;
         }
 
-        private static string HasEmail(string a)
-        {
-            return "EXISTS (SELECT 1 FROM Fact e WHERE e.LinkID = " + a + ".ID AND e.LinkTableID = ? AND e.FactTypeID = ? AND IFNULL(e.Text, '') <> '')";
-        }
+        /// <summary>The condition on the person p; its parameters are the person table id and EmailFactType.</summary>
+        private const string HasEmail = "EXISTS (SELECT 1 FROM Fact e WHERE e.LinkID = p.ID AND e.LinkTableID = ? AND e.FactTypeID = ? AND IFNULL(e.Text, '') <> '')";
 
         #endregion
 
@@ -370,7 +359,7 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
 
         public IEnumerable<long> GetPersonIdsByTagId(int tagId)
         {
-            return QueryIds("SELECT DISTINCT LinkID FROM TagLink WHERE TagID = ? AND LinkTableID = ? ORDER BY LinkID", tagId, PersonTable);
+            return TaggedIds(tagId, PersonTable);
         }
 
         public IEnumerable<long> GetPersonIdsByPreferedMediaID(int mediaId)
@@ -502,11 +491,5 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
         }
 
         #endregion
-
-        /// <summary>Ids as a JSON array, the one parameter of "IN (SELECT value FROM json_each(?))".</summary>
-        internal static string IdList(IEnumerable<long> ids)
-        {
-            return "[" + string.Join(",", (ids ?? new long[0]).Select(id => id.ToString(System.Globalization.CultureInfo.InvariantCulture))) + "]";
-        }
     }
 }

@@ -133,7 +133,7 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
             {
                 rows = filteredIds.Concat(_people.Storage.QueryRows(
                         "SELECT -ID FROM Fact WHERE LinkTableID = ? AND FactTypeID = ? AND Preferred = 0 AND LinkID IN (SELECT value FROM json_each(?))",
-                        (int)NextDbUtil.TableID.Person, TaldaTor.Shared.FactTypeData.Name, SQLitePersonProvider.IdList(filteredIds))
+                        (int)NextDbUtil.TableID.Person, TaldaTor.Shared.FactTypeData.Name, SQLiteDataObjectProvider.IdList(filteredIds))
                     .Select(r => SQLiteValues.ToInt64(r[0]))).ToList();
             }
             return _sorted.SetFilteredIds(rows, filterMode, emptyIdsListResetsFilter);

@@ -18,11 +18,6 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
         {
         }
 
-        public IEnumerable<long> GetAllIDs()
-        {
-            return QueryIds("SELECT ID FROM Place ORDER BY ID");
-        }
-
         /// <summary>The places of the person's facts and of the facts of the person's relationships.</summary>
         public IEnumerable<long> GetPlacesAssociatedWithPerson(int personId)
         {
@@ -55,7 +50,7 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
         /// </summary>
         public IEnumerable<(long ID, string Name, IEnumerable<long> FactIds, long TotalUsageCount, string PlaceCoordinates, string PlaceOwnerName, bool HasUnknown)> GetPlaceDataForPlaceUsageReport(IEnumerable<long> personIds)
         {
-            string ids = SQLitePersonProvider.IdList(personIds);
+            string ids = IdList(personIds);
             List<object[]> rows = QueryRows(
                 "SELECT f.PlaceID, f.ID FROM Fact f WHERE f.LinkTableID = ? AND f.LinkID IN (SELECT value FROM json_each(?)) AND IFNULL(f.PlaceID, 0) <> 0 " +
                 "UNION SELECT f.PlaceID, f.ID FROM Fact f JOIN Relationship r ON r.ID = f.LinkID WHERE f.LinkTableID = ? AND IFNULL(f.PlaceID, 0) <> 0 " +

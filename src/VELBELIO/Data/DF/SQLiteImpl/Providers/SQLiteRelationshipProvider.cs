@@ -25,8 +25,8 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
         /// </summary>
         public void FixRelationShips()
         {
-            Execute("UPDATE Relationship SET Person1ID = 0 WHERE IFNULL(Person1ID, 0) <> 0 AND Person1ID NOT IN (SELECT ID FROM Person)");
-            Execute("UPDATE Relationship SET Person2ID = 0 WHERE IFNULL(Person2ID, 0) <> 0 AND Person2ID NOT IN (SELECT ID FROM Person)");
+            Execute("UPDATE Relationship SET Person1ID = ? WHERE IFNULL(Person1ID, 0) <> 0 AND Person1ID NOT IN (SELECT ID FROM Person)", 0);
+            Execute("UPDATE Relationship SET Person2ID = ? WHERE IFNULL(Person2ID, 0) <> 0 AND Person2ID NOT IN (SELECT ID FROM Person)", 0);
             Execute("UPDATE Relationship SET Person1ID = Person2ID, Person2ID = Person1ID, Order1 = Order2, Order2 = Order1 " +
                     "WHERE (SELECT Sex FROM Person WHERE ID = Person1ID) = ? AND (SELECT Sex FROM Person WHERE ID = Person2ID) = ?",
                 ((int)TaldaTor.Shared.Interfaces.Sex.Female).ToString(), ((int)TaldaTor.Shared.Interfaces.Sex.Male).ToString());
@@ -52,7 +52,7 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
         /// <summary>The relationships of the people, in the husbands' spouse order (Order1) or the wives' (Order2).</summary>
         public IEnumerable<IDataObject> GetReleatedRelationships(IList<int> personIds, bool isSortedByWife)
         {
-            string ids = Json(personIds);
+            string ids = IdList(personIds);
             return QueryObjects("(Person1ID IN (SELECT value FROM json_each(?)) OR Person2ID IN (SELECT value FROM json_each(?))) ORDER BY " +
                                 (isSortedByWife ? "Person2ID, Order2, ID" : "Person1ID, Order1, ID"), ids, ids);
         }
@@ -61,7 +61,7 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
         public IDictionary<int, IDataObject> GetPreferredRelationships(IList<int> personIds)
         {
             var result = new Dictionary<int, IDataObject>();
-            foreach (object[] row in QueryRows("SELECT p.ID, p.PreferredRelID FROM Person p JOIN Relationship r ON r.ID = p.PreferredRelID WHERE p.ID IN (SELECT value FROM json_each(?))", Json(personIds)))
+            foreach (object[] row in QueryRows("SELECT p.ID, p.PreferredRelID FROM Person p JOIN Relationship r ON r.ID = p.PreferredRelID WHERE p.ID IN (SELECT value FROM json_each(?))", IdList(personIds)))
             {
                 IDataObject relationship = GetObject(SQLiteValues.ToInt64(row[1]));
                 if (relationship != null)
@@ -91,18 +91,13 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
 
         public IEnumerable<int> GetRelationshipIdsByNoteId(int noteId)
         {
-            return QueryIds("SELECT LinkID FROM Note WHERE ID = ? AND LinkTableID = ?", noteId, (int)NextDbUtil.TableID.Relationship).Select(id => (int)id).ToList();
+            return NoteOwnerIds(noteId, (int)NextDbUtil.TableID.Relationship).Select(id => (int)id).ToList();
         }
 
         /// <summary>The relationship ids of each person (people without any are left out).</summary>
         public IDictionary<int, IEnumerable<int>> GetRelationshipsByPersonID(IList<int> personIds)
         {
             return GetPeopleRelationships(personIds).ToDictionary(p => p.Key, p => (IEnumerable<int>)p.Value.Select(r => (int)r.ID).ToList());
-        }
-
-        private static string Json(IEnumerable<int> ids)
-        {
-            return SQLitePersonProvider.IdList(ids.Select(i => (long)i));
         }
     }
 }

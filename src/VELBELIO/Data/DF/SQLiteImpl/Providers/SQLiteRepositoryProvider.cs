@@ -16,10 +16,5 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
             : base(storage, ((IDbDataObjectMetaData)NextDbUtil.Repository).Table)
         {
         }
-
-        public IEnumerable<long> GetAllIDs()
-        {
-            return QueryIds("SELECT ID FROM Repository ORDER BY ID");
-        }
     }
 }

@@ -107,8 +107,8 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
             _sorted?.Dispose();
         }
 
-        /// <summary>A read-only row of query results.</summary>
-        protected sealed class Row : DataObject
+        /// <summary>A read-only row of query results or of a list held in memory.</summary>
+        internal sealed class Row : DataObject
         {
             public Row(DataObjectMetaData layout, params object[] values)
                 : base(layout, values, DataObjectState.Added)
@@ -117,12 +117,12 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
 
             protected override void WriteChanges(IDictionary<string, object> changes)
             {
-                throw new NotSupportedException("These rows are read-only query results.");
+                throw new NotSupportedException("These rows are read-only.");
             }
 
             protected override void DeleteRow()
             {
-                throw new NotSupportedException("These rows are read-only query results.");
+                throw new NotSupportedException("These rows are read-only.");
             }
         }
     }

@@ -168,12 +168,12 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
 
             public IDataObject GetObjectByIndex(int index)
             {
-                return index < 0 || index >= _rows.Count ? null : new Row(_rows[index]);
+                return index < 0 || index >= _rows.Count ? null : Row(_rows[index]);
             }
 
             public IList<IDataObject> FetchRange(int startIndex, int count)
             {
-                return _rows.Skip(Math.Max(startIndex, 0)).Take(Math.Max(count, 0)).Select(p => (IDataObject)new Row(p)).ToList();
+                return _rows.Skip(Math.Max(startIndex, 0)).Take(Math.Max(count, 0)).Select(Row).ToList();
             }
 
             public long GetIndexByObjectId(int objectId)
@@ -219,8 +219,7 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
             /// <summary>A SQL LIKE pattern (% and _, case-insensitive) as a regular expression.</summary>
             private static Regex Like(string pattern)
             {
-                string body = Regex.Escape(pattern ?? string.Empty).Replace("%", ".*").Replace("_", ".");
-                return new Regex("^" + body + "$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                return SQLiteFunctions.LikeRegex(pattern ?? string.Empty, null);
             }
 
             private long Find(Regex regex, int start, int step)
@@ -236,22 +235,9 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
             }
 
             /// <summary>One prepared text; it exists only in the list, so it cannot be written.</summary>
-            private sealed class Row : DataObject
+            private static IDataObject Row(KeyValuePair<int, string> pair)
             {
-                public Row(KeyValuePair<int, string> pair)
-                    : base(Layout, new object[] { (long)pair.Key, pair.Value }, DataObjectState.Added)
-                {
-                }
-
-                protected override void WriteChanges(IDictionary<string, object> changes)
-                {
-                    throw new NotSupportedException("Prepared citation texts are read-only.");
-                }
-
-                protected override void DeleteRow()
-                {
-                    throw new NotSupportedException("Prepared citation texts are read-only.");
-                }
+                return new SQLiteRowsSortedProvider.Row(Layout, (long)pair.Key, pair.Value);
             }
         }
     }

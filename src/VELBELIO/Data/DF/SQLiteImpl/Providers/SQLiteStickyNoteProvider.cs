@@ -24,9 +24,8 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
         /// </summary>
         public IList<long> GetStickyNotePersonIDs(bool includeArchived, bool includeUnassigned)
         {
-            string archived = includeArchived ? string.Empty : " AND ProcessingStatus <> " + (int)ProcessingStatus.Completed;
-            string unassigned = includeUnassigned ? string.Empty : " AND IFNULL(PersonID, 0) <> 0";
-            return QueryIds("SELECT DISTINCT IFNULL(PersonID, 0) AS PID FROM StickyNote WHERE IsDeleted = 0" + archived + unassigned + " ORDER BY PID");
+            return QueryIds("SELECT DISTINCT IFNULL(PersonID, 0) AS PID FROM StickyNote WHERE IsDeleted = 0 AND (? OR ProcessingStatus <> ?) AND (? OR IFNULL(PersonID, 0) <> 0) ORDER BY PID",
+                includeArchived, (int)ProcessingStatus.Completed, includeUnassigned);
         }
 
         /// <summary>Every creator e-mail once (compared without case), in the spelling of its first note.</summary>

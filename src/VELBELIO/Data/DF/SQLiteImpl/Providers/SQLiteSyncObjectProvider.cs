@@ -34,8 +34,8 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
         public IEnumerable<long> GetCreatedObjectsIdBetweenSyncVersions(long begin, long end)
         {
             object lastOfBegin = LastSaveUpTo(begin);
-            object started = Storage.ExecuteScalar("SELECT UpdateDate FROM Setting WHERE Name = 'SyncVersion' AND StringValue = ? ORDER BY ID LIMIT 1",
-                (begin + 1).ToString(CultureInfo.InvariantCulture));
+            object started = Storage.ExecuteScalar("SELECT UpdateDate FROM Setting WHERE Name = ? AND StringValue = ? ORDER BY ID LIMIT 1",
+                "SyncVersion", (begin + 1).ToString(CultureInfo.InvariantCulture));
             return Storage.QueryRows("SELECT ID FROM " + SQLiteSchema.Quote(Table.TableName) +
                     " WHERE SyncVersion > ? AND SyncVersion <= ? AND (? IS NULL OR CreateDate > ?) AND (? IS NULL OR CreateDate >= ?) ORDER BY ID",
                     begin, end, lastOfBegin, lastOfBegin, started, started)

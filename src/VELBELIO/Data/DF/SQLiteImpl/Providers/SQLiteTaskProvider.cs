@@ -20,7 +20,7 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
 
         public IEnumerable<long> GetTaskIdsByTagId(int tagId)
         {
-            return QueryIds("SELECT DISTINCT LinkID FROM TagLink WHERE TagID = ? AND LinkTableID = ? ORDER BY LinkID", tagId, (int)NextDbUtil.TableID.Task);
+            return TaggedIds(tagId, (int)NextDbUtil.TableID.Task);
         }
 
         /// <summary>(ID, TaskText) of every task.</summary>
