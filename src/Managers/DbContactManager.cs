@@ -5,6 +5,7 @@ using VELBELIO.Data.DB;
 using VELBELIO.Data.DF.DataObjects;
 using VELBELIO.Data.DF.DataObjectProvider;
 using VELBELIO.Data.NextDB.Objects;
+using VELBELIO.Data.NextDB.Managers.Data;
 
 namespace VELBELIO.Data.NextDB.Managers
 {

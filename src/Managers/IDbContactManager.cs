@@ -3,6 +3,7 @@ using TaldaTor.Shared.Contacts;
 using System;
 using System.Collections.Generic;
 using TaldaTor.Shared;
+using VELBELIO.Data.NextDB.Managers.Data;
 
 namespace VELBELIO.Data.NextDB.Managers
 {

@@ -6,6 +6,7 @@ namespace VELBELIO.Data.NextDB.Objects
     using VELBELIO.Data.DF.DataObjects;
     using VELBELIO.Data.DF.Utils;
     using VELBELIO.Data.NextDB.Managers;
+    using VELBELIO.Data.NextDB.Managers.Data;
 
     /// <summary>
     /// Record wrapper for an invited contact. Most properties go through the column indices in

@@ -9,6 +9,7 @@ using VELBELIO.Data.DB;
 using VELBELIO.Data.DF.DataObjectProvider;
 using VELBELIO.Data.NextDB;
 using VELBELIO.Data.NextDB.Managers;
+using VELBELIO.Data.NextDB.Managers.Data;
 using VELBELIO.Data.NextDB.Managers.Extended;
 using Xunit;
 

@@ -1,4 +1,4 @@
-namespace VELBELIO.Data.NextDB.Managers
+namespace VELBELIO.Data.NextDB.Managers.Data
 {
     public enum InvitationStatus
     {

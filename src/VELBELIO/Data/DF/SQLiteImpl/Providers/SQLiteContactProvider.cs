@@ -8,6 +8,7 @@ using VELBELIO.Data.DF.DataObjectProvider;
 using VELBELIO.Data.DF.DataObjects;
 using VELBELIO.Data.NextDB;
 using VELBELIO.Data.NextDB.Managers;
+using VELBELIO.Data.NextDB.Managers.Data;
 
 namespace VELBELIO.Data.DF.SQLiteImpl.Providers
 {
