@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Security;
+using VELBELIO.Data.DB;
 using VELBELIO.Data.NextDB.Converters;
 using Xunit;
 using Action = VELBELIO.Data.NextDB.Converters.FileConverter.ActionBeforeConvert;
@@ -62,6 +64,29 @@ namespace VELBELIO.Data.NextDB.Tests
 
             new CompactConverter().Convert(file, Action.CheckIntegrity);
             Assert.Throws<FileNotFoundException>(() => new CompactConverter().Convert(file, Action.FixFile));
+        }
+
+        [Fact]
+        public void CompactingATreeAfterManyDeletes_ShrinksTheFile_AndKeepsItsPeople()
+        {
+            using (var tree = new Tree())
+            {
+                tree.AddPerson("John", "Smith");
+                foreach (IDbPerson person in Enumerable.Range(0, 200).Select(i => tree.AddPerson(new string('x', 400), "Gone")).ToList())
+                {
+                    Assert.True(person.Remove());
+                }
+                long before = new FileInfo(tree.TreeFile).Length;
+
+                Assert.True(tree.Db.CompactAndRepairDatabase());
+
+                Assert.True(new FileInfo(tree.TreeFile).Length < before);
+                Assert.Equal(new[] { "John Smith" }, tree.Reopen().DbPersonManager.GetAll().Select(p => p.FullName));
+            }
+        }
+
+        private sealed class Tree : TestTree
+        {
         }
 
         /// <summary>Reaches ProcessFileConverter's exit-code mapping without starting convert.exe.</summary>

@@ -73,6 +73,10 @@ namespace VELBELIO.Data.NextDB.Tests
             Assert.Equal(1930, DateExtensions.DecodeDate(child.GetFactPreferred(FactTypeData.Birth).Date).Year);
             Assert.Equal((child.ID, child.ID), (Db.DbSettingsManager.HomePerson, Db.DbSettingsManager.CurrentPerson));
 
+            // Merging the same container again: its people carry no update state, so the tree keeps what it has.
+            new PM3toVelbelioMerge().MergeContainer(Db, Family());
+            Assert.Equal((3, 1, 1), (Db.DbPersonManager.PersonCount, Db.DbRelationshipManager.GetAll().Count, ChildLinks().Count));
+
             // Import marks everything new again: the same container adds a second family.
             PM3toVelbelioMerge again = new PM3toVelbelioMerge();
             again.ImportContainer(Db, Family());

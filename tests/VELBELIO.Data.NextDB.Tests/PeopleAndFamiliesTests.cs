@@ -115,6 +115,7 @@ namespace VELBELIO.Data.NextDB.Tests
         public void PlacesAreCreatedOncePerNameAndRenamesReachThePeople()
         {
             IDbPerson john = Add("John", "Smith", "1900", "Paris");
+            AddFact(john, FactTypeData.Death, "1970", "Paris");
             Add("Ann", "Smith", "1920", "Paris ");
             IDbPlace paris = Db.DbPlaceManager.GetPlace("Paris");
             paris.Name = "Paris, France";
@@ -122,8 +123,8 @@ namespace VELBELIO.Data.NextDB.Tests
             Reopen();
 
             Assert.Equal(1, Db.DbPlaceManager.PlaceCount);
-            Assert.Equal(2, Db.DbPlaceManager.PlaceReferenceCount(Db.DbPlaceManager.Get(paris.ID)));
-            Assert.Equal("Paris, France", Get(john).BirthPlace);
+            Assert.Equal(3, Db.DbPlaceManager.PlaceReferenceCount(Db.DbPlaceManager.Get(paris.ID)));
+            Assert.Equal(("Paris, France", "Paris, France"), (Get(john).BirthPlace, Get(john).DeathPlace));
             Assert.Equal(new[] { paris.ID }, Db.DbPlaceManager.GetPlacesAssociatedWithPerson(john.ID));
         }
 

@@ -130,7 +130,7 @@ namespace VELBELIO.Data.NextDB.Tests
         }
 
         [Fact]
-        public async System.Threading.Tasks.Task ListUpdatesAfterANewPersonIsSaved()
+        public async System.Threading.Tasks.Task ListUpdatesAfterANewPersonIsSavedAndAfterAnEdit()
         {
             _tree.Add("Ann", "Lee");
             _tree.Add("Cid", "Lee");
@@ -143,6 +143,13 @@ namespace VELBELIO.Data.NextDB.Tests
             Assert.Equal("Ann Bob Cid", InOrder(list));
             Assert.Equal(1, list.IndexOf((int)bob));
             Assert.Equal(bob, list[1].ID);
+
+            IDbFact name = _tree.People["Ann"].GetFactPreferred(FactTypeData.Name);
+            name.Text = PersonName.Encode("Dan", "Lee", null);
+            name.Save();
+            _tree.People["Ann"].Save();
+            await list.Update();
+            Assert.Equal("Bob Cid Ann", InOrder(list));
         }
 
         [Fact]

@@ -6,8 +6,11 @@ using System.Xml;
 using TaldaTor.Shared;
 using TaldaTor.Shared.Interfaces;
 using VELBELIO.Data.DB;
+using VELBELIO.Data.DF.DataObjectProvider;
 using VELBELIO.Data.NextDB;
+using VELBELIO.Data.NextDB.Managers;
 using VELBELIO.Data.NextDB.Objects;
+using VELBELIO.Shared;
 using VELBELIO.Shared.Commands;
 using Xunit;
 
@@ -58,6 +61,7 @@ namespace VELBELIO.Data.NextDB.Tests
             ((IDbManagersProvider)Db).SyncVersionManager.Version = v0 + 1;
 
             IDbPerson added = AddPerson("Ann", "Smith");
+            IDbMediaFile folder = Db.DbMediaFileManager.CreateMediaFolder("Photos");
             Rename(edited, "Jack");
             Assert.True(repository.Remove());
             ((IDbManagersProvider)Db).DbSettingsManager.HomePerson = added.ID;
@@ -71,6 +75,7 @@ namespace VELBELIO.Data.NextDB.Tests
             Assert.Contains((edited.ID, nameof(IDbPerson), DataOperation.Update), changes);
             Assert.Contains(changes, c => c.ItemID == repository.ID && c.Operation == DataOperation.Delete);
             Assert.Contains((added.ID, nameof(IDbSetting), DataOperation.Update), changes);
+            Assert.Equal(new[] { (folder.ID, DataOperation.Add) }, Db.GetChangesInMediaOnly(v0, v1).Select(c => (c.ItemID, c.Operation)));
         }
 
         [Fact]
@@ -269,7 +274,7 @@ namespace VELBELIO.Data.NextDB.Tests
         }
 
         [Fact]
-        public void WalModeLastsUntilDisposedAndCleaningKeepsPeople()
+        public void WalModeLastsUntilDisposedAndCleaningDropsUndoDataButKeepsPeople()
         {
             using (Db.EnableWalMode())
             {
@@ -278,9 +283,54 @@ namespace VELBELIO.Data.NextDB.Tests
                 Db.SaveAllChanges();
             }
             Assert.False(File.Exists(TreeFile + "-wal"));
+            IDbPerson removed = AddPerson("Ann", "Smith");
+            using (new CommandBoundary("Delete person", new CommandManager()))
+            {
+                Assert.True(removed.Remove());
+            }
+            Assert.NotNull(Db.DbUndoManager.ReadUndoDataObject((long)NextDbUtil.TableID.Person, removed.ID, false));
             Db.CleanDatabase();
+            Assert.Null(Db.DbUndoManager.ReadUndoDataObject((long)NextDbUtil.TableID.Person, removed.ID, false));
             ((VelbelioNextDatabaseManagerBase)Db).ForceCleanup();
             Assert.Equal(new[] { "1 John Smith" }, Names(Db));
+        }
+
+        /// <summary>The caller's sync manager gets the database's exception notifyee: unavailable artifact data is reported there and answered with defaults.</summary>
+        [Fact]
+        public void CustomSyncManagerReportsUnavailableDataToTheNotifyee()
+        {
+            var managers = (IDbManagersProvider)Db;
+            var errors = new Notifyee();
+            managers.SetExceptionNotifyee(errors);
+            managers.SetCustomSyncManager(new DbSyncManager(Db, new UnavailableSync()));
+
+            Assert.False(managers.DbSyncManager.IsMediaPresentInArtifactMap(1));
+            Assert.Null(managers.DbSyncManager.GetArtifactAmtIdByVelbelioId(1));
+            Assert.Equal(2, errors.Count);
+        }
+
+        private sealed class Notifyee : IExceptionNotifyee
+        {
+            public int Count { get; private set; }
+
+            public void HandleException(Exception exception)
+            {
+                Count += exception is DataIsNotAvailableException ? 1 : 0;
+            }
+        }
+
+        /// <summary>An artifact map whose data is not available.</summary>
+        private sealed class UnavailableSync : ISyncProvider
+        {
+            public bool IsSyncDataAvailable => false;
+
+            public bool IsMediaPresentInArtifactMap(int velbelioId) => throw new DataIsNotAvailableException("offline");
+
+            public bool ChangeVelbelioIdInArtifactMap(int currentVelbelioId, int newVelbelioId) => throw new DataIsNotAvailableException("offline");
+
+            public string GetArtifactAmtIdByVelbelioId(int velbelioId) => throw new DataIsNotAvailableException("offline");
+
+            public void RemoveAllReferencesFromArtifactRef(string amtId) => throw new DataIsNotAvailableException("offline");
         }
 
         private sealed class Log : ILogStream

@@ -111,6 +111,34 @@ namespace VELBELIO.Data.NextDB.Tests
             Assert.Equal(1, Db.DbChangeLogManager.MacroCommandCount);
         }
 
+        [Theory]
+        [InlineData("couple", "Added relationship", "John Smith & Mary Jones")]
+        [InlineData("place", "Added place", "Boston")]
+        [InlineData("delete", "Deleted person", "John Smith")]
+        public void ChangeLogTextNamesTheChangedRecord(string change, string title, string description)
+        {
+            IDbPerson john = Db.DbPersonManager.Get(AddName("John", "Smith").LinkId);
+            IDbPerson mary = Db.DbPersonManager.Get(AddName("Mary", "Jones").LinkId);
+            using (new CommandBoundary("Change", _undo))
+            {
+                if (change == "couple")
+                {
+                    Db.DbRelationshipManager.CreateRelationship(john, mary);
+                }
+                else if (change == "place")
+                {
+                    Db.DbPlaceManager.CreatePlace("Boston");
+                }
+                else
+                {
+                    john.Remove();
+                }
+            }
+
+            long last = Db.DbChangeLogManager.ReadMacroCommandsWithoutCommands().Last().Id.Value;
+            Assert.Contains((title, description), Db.DbChangeLogManager.GetCommandInfoByMacroCommandId((int)last).Select(i => (i.Title, i.Description)));
+        }
+
         [Fact]
         public void UnrollRevertsTheChosenChangeAndAllLaterOnes()
         {
@@ -162,8 +190,11 @@ namespace VELBELIO.Data.NextDB.Tests
             }
             Assert.Equal(before + 1, Db.DbChangeLogManager.MacroCommandCount);
 
+            Assert.True(Db.DbDynamicFilterManager.Get(filter.ID).ResultSetIsReady);
+
             _undo.Undo();
             Assert.Equal(before, Db.DbChangeLogManager.MacroCommandCount);
+            Assert.False(Reopen().DbDynamicFilterManager.Get(filter.ID).ResultSetIsReady);
         }
 
         [Theory]
