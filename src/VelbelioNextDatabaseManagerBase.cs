@@ -893,9 +893,8 @@ namespace VELBELIO.Data.NextDB
 
         protected virtual void Close()
         {
-            // Only managers in the built list are disposed. If DbManagersList was never read,
-            // nothing is disposed here and only the storage is closed.
-            foreach (IDisposable dataManager in _dbManagersList?.OfType<IDisposable>() ?? Enumerable.Empty<IDisposable>())
+            // The managers with background work are disposed whether or not DbManagersList was read.
+            foreach (IDisposable dataManager in (_dbManagersList ?? Enumerable.Empty<IDbDataManager>()).Concat(new IDbDataManager[] { _dbChangeLogManager, _dbDynamicFilterManager }).OfType<IDisposable>().Distinct())
                 dataManager.Dispose();
             _dbStorage.Close();
         }

@@ -14,7 +14,7 @@ using VELBELIO.Shared.Tasks;
 
 namespace VELBELIO.Data.NextDB.Managers
 {
-    public class DbChangeLogManager : DbDataManager, IDbChangeLogManager, IDetailedMicroCommandInfoProvider
+    public class DbChangeLogManager : DbDataManager, IDbChangeLogManager, IDetailedMicroCommandInfoProvider, IDisposable
     {
         private readonly IVelbelioDatabaseNext _nextDb;
         private readonly IEnumerable<string> _commandFields =

@@ -20,7 +20,7 @@ using System.Threading.Tasks;
 
 namespace VELBELIO.Data.NextDB.Managers
 {
-	public class DbDynamicFilterManager : DbDataManager, IDbDynamicFilterManager, IExtendedDbDynamicFilterManager
+	public class DbDynamicFilterManager : DbDataManager, IDbDynamicFilterManager, IExtendedDbDynamicFilterManager, IDisposable
 	{
 		IDynamicFilterProvider _dynamicFilterProvider;
 		IDynamicFilterItemProvider _dynamicFilterItemProvider;

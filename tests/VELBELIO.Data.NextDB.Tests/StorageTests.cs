@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Mono.Data.Sqlite;
 using TaldaTor.Shared;
 using VELBELIO.Data.DB;
@@ -19,9 +20,14 @@ namespace VELBELIO.Data.NextDB.Tests
         [Fact]
         public void CreateAndReopenTree()
         {
+            var errors = new Notifyee();
+            ((IDbManagersProvider)Db).SetExceptionNotifyee(errors);
+            Assert.Equal((0, 0), (Db.DbChangeLogManager.MacroCommandCount, Db.DbDynamicFilterManager.GetAll().Count));
             int id = AddPerson("John", "Smith").ID;
             Db.Close();
             Assert.False(Db.IsOpen);
+            Thread.Sleep(1500);
+            Assert.Equal(0, errors.Count);
 
             DbProviderFactory factory = DbProviderFactory.GetFactoryForFile(TreeFile);
             Assert.IsType<SQLiteDbProviderFactory>(factory);

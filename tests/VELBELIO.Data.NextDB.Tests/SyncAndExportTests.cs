@@ -309,16 +309,6 @@ namespace VELBELIO.Data.NextDB.Tests
             Assert.Equal(2, errors.Count);
         }
 
-        private sealed class Notifyee : IExceptionNotifyee
-        {
-            public int Count { get; private set; }
-
-            public void HandleException(Exception exception)
-            {
-                Count += exception is DataIsNotAvailableException ? 1 : 0;
-            }
-        }
-
         /// <summary>An artifact map whose data is not available.</summary>
         private sealed class UnavailableSync : ISyncProvider
         {

@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using TaldaTor.Shared;
 using VELBELIO.Data.DB;
+using VELBELIO.Data.DF.DataObjectProvider;
+using VELBELIO.Shared;
 
 namespace VELBELIO.Data.NextDB.Tests
 {
@@ -74,6 +76,17 @@ namespace VELBELIO.Data.NextDB.Tests
             wife.SetPreferredRelationship(couple, null);
             wife.Save();
             return couple;
+        }
+
+        /// <summary>Counts the reports that data is not available.</summary>
+        protected sealed class Notifyee : IExceptionNotifyee
+        {
+            public int Count { get; private set; }
+
+            public void HandleException(Exception exception)
+            {
+                Count += exception is DataIsNotAvailableException ? 1 : 0;
+            }
         }
 
         public virtual void Dispose()
