@@ -120,9 +120,10 @@ namespace VELBELIO.Data.NextDB.Tests
             IDbPlace paris = Db.DbPlaceManager.GetPlace("Paris");
             paris.Name = "Paris, France";
             paris.Save();
+            Assert.Equal(Db.DbPlaceManager.CreatePlace("").ID, Db.DbPlaceManager.CreatePlace("").ID);
             Reopen();
 
-            Assert.Equal(1, Db.DbPlaceManager.PlaceCount);
+            Assert.Equal(2, Db.DbPlaceManager.PlaceCount);
             Assert.Equal(3, Db.DbPlaceManager.PlaceReferenceCount(Db.DbPlaceManager.Get(paris.ID)));
             Assert.Equal(("Paris, France", "Paris, France"), (Get(john).BirthPlace, Get(john).DeathPlace));
             Assert.Equal(new[] { paris.ID }, Db.DbPlaceManager.GetPlacesAssociatedWithPerson(john.ID));

@@ -12,7 +12,7 @@ namespace VELBELIO.Data.DB
     {
         private const char Marker = '\u001F';
 
-        /// <summary>The stored text of a place name; null for null.</summary>
+        /// <summary>The stored text of a place name; null for null, empty for a place without text or id.</summary>
         public static string EncodePlaceName(this PlaceName placeName)
         {
             if (placeName == null)
@@ -21,16 +21,16 @@ namespace VELBELIO.Data.DB
             }
             if (placeName.PlaceId == null)
             {
-                return placeName.Text;
+                return placeName.Text ?? string.Empty;
             }
             return (placeName.Text ?? string.Empty) + Marker + string.Format(CultureInfo.InvariantCulture, "{0};{1:R};{2:R}",
                 placeName.PlaceId.Value, placeName.Latitude, placeName.Longitude);
         }
 
-        /// <summary>The place name in stored text; null for null or empty text.</summary>
+        /// <summary>The place name in stored text; null for null.</summary>
         public static PlaceName DecodePlaceName(this string text)
         {
-            if (string.IsNullOrEmpty(text))
+            if (text == null)
             {
                 return null;
             }
