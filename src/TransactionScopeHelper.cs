@@ -24,10 +24,13 @@ namespace VELBELIO.Data.NextDB
       _cachedMaximumTimeout = TransactionManager.MaximumTimeout;
 
       Type trType = typeof(TransactionManager);
-      // Marks the value as cached so the getter will not reload it from configuration over ours.
-      // If a field is absent, the null-conditional calls do nothing.
+      // Marks the value as cached (.NET Framework) or drops the machine settings (Mono) so the getter
+      // will not read configuration over ours. Each runtime has only its own fields; the
+      // null-conditional calls pass over the others.
       trType?.GetField("_cachedMaxTimeout", BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, true);
+      trType?.GetField("machineSettings", BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, null);
       trType?.GetField("_maximumTimeout", BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, maximumTimeout);
+      trType?.GetField("maxTimeout", BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, maximumTimeout);
     }
     #endregion
 
@@ -42,6 +45,7 @@ namespace VELBELIO.Data.NextDB
           // Return the default value
           Type trType = typeof(TransactionManager);
           trType?.GetField("_maximumTimeout", BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, _cachedMaximumTimeout);
+          trType?.GetField("maxTimeout", BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, _cachedMaximumTimeout);
         }
 
         disposedValue = true;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Transactions;
 using Mono.Data.Sqlite;
 using TaldaTor.Shared;
 using VELBELIO.Data.DB;
@@ -151,6 +152,17 @@ namespace VELBELIO.Data.NextDB.Tests
                 Db.DbPersonManager.CreatePerson(0, Guid.Empty);
             }
             Assert.Equal(1, Reopen().DbPersonManager.PersonCount);
+        }
+
+        [Fact]
+        public void TransactionScopeHelperRaisesTheMaximumTimeoutUntilDisposed()
+        {
+            TimeSpan before = TransactionManager.MaximumTimeout;
+            using (new TransactionScopeHelper(TimeSpan.FromHours(2)))
+            {
+                Assert.Equal(TimeSpan.FromHours(2), TransactionManager.MaximumTimeout);
+            }
+            Assert.Equal(before, TransactionManager.MaximumTimeout);
         }
 
         [Fact]
