@@ -21,7 +21,12 @@ namespace VELBELIO.Data.NextDB
             : base(storage)
         {
             // The home-person picture setting asks ImageUtils for a cropped picture by person id:
-            // the person's preferred media file, cut to the person's crop.
+            // the person's preferred media file, cut to the person's crop. A read-only database
+            // (such as the factory's export) saves no setting, so it leaves the provider to the open tree.
+            if (storage.IsReadOnly)
+            {
+                return;
+            }
             VELBELIO.Shared.ImageUtils.HomePersonThumbnailProvider = personId =>
             {
                 IDbPerson person = ((IDbManagersProvider)this).DbPersonManager.Get(personId);

@@ -92,6 +92,8 @@ namespace VELBELIO.Data.NextDB.Tests
             person.PreferredMediaFile = media;
             person.PreferredMediaFileCrop = new CropRect { X = 0.5, Y = 0, Width = 0.5, Height = 1 };
             Assert.True(person.Save());
+            string other = Path.Combine(_dir, "other.db");
+            Open(other).Close();
             Reopen();
 
             person = Db.DbPersonManager.Get(person.ID);
@@ -102,9 +104,11 @@ namespace VELBELIO.Data.NextDB.Tests
                 Assert.Equal((0.5, 100, 100), (crop.X, thumbnail.Width, thumbnail.Height));
             }
 
-            // The home person's picture setting follows a new thumbnail of that picture, cut to the crop.
+            // The home person's picture setting follows a new thumbnail of that picture, cut to the crop,
+            // also after the factory has exported another tree file.
             Db.DbSettingsManager.HomePerson = person.ID;
             Db.DbSettingsManager.HomePersonPicture = new Bitmap(4, 4);
+            Assert.True(DbProviderFactory.GetFactoryForFile(other).CreateDataExportProvider(other).ExportXml(Path.Combine(_dir, "other.xml")));
             IDbMediaFile picture = person.PreferredMediaFile;
             picture.Thumbnail = (Bitmap)ImageUtils.CreateThumbnail(picture.FileName);
             picture.Save();

@@ -148,9 +148,10 @@ namespace VELBELIO.Data.NextDB.Tests
             Reopen();
 
             IDbPersonManager people = Db.DbPersonManager;
-            Assert.Equal(new[] { f[0].ID, f[1].ID, f[2].ID, f[3].ID }, people.GetAncestorsByRootPersonId(f[4].ID).OrderBy(i => i));
-            Assert.Equal(new[] { f[2].ID, f[4].ID }, people.GetDescendantsByRootPersonId(f[0].ID).OrderBy(i => i));
-            Assert.Equal(new[] { f[0].ID }, people.GetFourColorsFFAscendants(f[4].ID, false));
+            // The lists hold the root, as the four-colour group's first quarter does.
+            Assert.Equal(new[] { f[0].ID, f[1].ID, f[2].ID, f[3].ID, f[4].ID }, people.GetAncestorsByRootPersonId(f[4].ID).OrderBy(i => i));
+            Assert.Equal(new[] { f[0].ID, f[2].ID, f[4].ID }, people.GetDescendantsByRootPersonId(f[0].ID).OrderBy(i => i));
+            Assert.Equal(new[] { f[4].ID, f[0].ID }, people.GetFourColorsFFAscendants(f[4].ID, false));
             Assert.Equal(new[] { f[1].ID }, people.GetFourColorsFMAscendants(f[4].ID, false));
         }
 

@@ -221,6 +221,8 @@ namespace VELBELIO.Data.NextDB.Tests
             Assert.True(updated.WaitOne(10000));
             Assert.Contains(_tree.People["Dan"].ID, _tree.Filters.GetDynamicFilterPersons((int)group));
             Assert.Equal(new[] { Color.Blue.ToArgb() }, _tree.Filters.GetColorsForPerson(_tree.People["Dan"].ID).Select(c => c.ToArgb()));
+            // The group holds Gus too; the shown count leaves him out.
+            Assert.Equal(2, _tree.Filters.GetAllGroups(true).Single().PersonsCount);
         }
     }
 

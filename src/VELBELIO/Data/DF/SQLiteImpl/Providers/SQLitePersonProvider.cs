@@ -241,33 +241,35 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
 
         public IEnumerable<long> GetAncestorsByRootPersonId(int rootPersonId)
         {
-            return Ancestors(rootPersonId);
+            return Ancestors(rootPersonId).Prepend(rootPersonId).ToList();
         }
 
         public IEnumerable<long> GetDescendantsByRootPersonId(int rootPersonId)
         {
-            return Descendants(rootPersonId);
+            return Descendants(rootPersonId).Prepend(rootPersonId).ToList();
         }
 
         public IEnumerable<long> GetAncestorsDescendantsByRootPersonId(int rootPersonId)
         {
-            return Ancestors(rootPersonId).Union(Descendants(rootPersonId)).ToList();
+            return Ancestors(rootPersonId).Union(Descendants(rootPersonId)).Prepend(rootPersonId).ToList();
         }
 
         /// <summary>
         /// The grandparent reached by the first two flags (true: through the father, false: the
         /// mother) and that grandparent's ancestors; with includeDescendants also the
-        /// grandparent's descendants other than the root's own line.
+        /// grandparent's descendants other than the root's own line. Without includeDescendants the
+        /// first quarter (father's father) also holds the root person.
         /// </summary>
         public IEnumerable<long> GetFourColorAncestorsByRootPersonId(int rootPersonId, bool firstFather, bool secondFather, bool thirdFather, bool fourthFather, bool includeDescendants)
         {
+            var result = firstFather && secondFather && !includeDescendants ? new List<long> { rootPersonId } : new List<long>();
             long parent = Parent(rootPersonId, firstFather);
             long grandParent = parent == 0 ? 0 : Parent(parent, secondFather);
             if (grandParent == 0)
             {
-                return new List<long>();
+                return result;
             }
-            var result = new List<long> { grandParent };
+            result.Add(grandParent);
             result.AddRange(Ancestors(grandParent));
             if (includeDescendants)
             {
