@@ -155,6 +155,13 @@ namespace VELBELIO.Data.NextDB.Tests
             }
             Assert.Equal("John Smith", NameOf(name.LinkId));
             Assert.Equal(before, Db.DbChangeLogManager.MacroCommandCount);
+
+            Assert.True(_undo.Undo());
+            Assert.Equal("C Smith", NameOf(name.LinkId));
+            Assert.True(_undo.Redo());
+            Assert.Equal("John Smith", NameOf(name.LinkId));
+            _undo.Undo();
+            Assert.Equal("C Smith", Reopen().DbPersonManager.Get(name.LinkId).FullName);
         }
 
         [Fact]
@@ -271,7 +278,7 @@ namespace VELBELIO.Data.NextDB.Tests
                 }
             }
 
-            Assert.Equal(commit, _undo.CanUndo);
+            Assert.Equal((commit, commit ? "Jack Smith" : "John Smith"), (_undo.CanUndo, NameOf(name.LinkId)));
         }
     }
 }

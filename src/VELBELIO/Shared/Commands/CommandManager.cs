@@ -25,7 +25,8 @@ namespace VELBELIO.Shared.Commands
         }
 
         /// <summary>
-        /// True while an undo or redo runs; data managers skip triggers then.
+        /// True while an undo or redo runs; data managers skip triggers then, as the macro holds the
+        /// edits its triggers made. Not while a rollback runs: the change log rebuilt it without them.
         /// </summary>
         public static bool Executing => Volatile.Read(ref _executing) > 0;
 
@@ -76,7 +77,7 @@ namespace VELBELIO.Shared.Commands
             }
 
             var command = _undo.Pop();
-            Replay(command.Unexecute);
+            Replay(command, command.Unexecute);
             _redo.Push(command);
             Fire(command, command.EventsToFireAfterUnexecute);
             return true;
@@ -90,7 +91,7 @@ namespace VELBELIO.Shared.Commands
             }
 
             var command = _redo.Pop();
-            Replay(command.Execute);
+            Replay(command, command.Execute);
             _undo.Push(command);
             Fire(command, command.EventsToFireAfterExecute);
             return true;
@@ -102,16 +103,17 @@ namespace VELBELIO.Shared.Commands
             _redo.Clear();
         }
 
-        private static void Replay(Action action)
+        private static void Replay(MacroCommand command, Action action)
         {
-            Interlocked.Increment(ref _executing);
+            int executing = command.Type == CommandOperationType.Rollback ? 0 : 1;
+            Interlocked.Add(ref _executing, executing);
             try
             {
                 action();
             }
             finally
             {
-                Interlocked.Decrement(ref _executing);
+                Interlocked.Add(ref _executing, -executing);
             }
         }
 

@@ -129,6 +129,16 @@ namespace VELBELIO.Data.DF.DataObjects
         }
 
         /// <summary>
+        /// Takes the values of a row of the same columns as the stored ones; pending changes are dropped.
+        /// </summary>
+        protected void SetStoredValues(IDataObject row)
+        {
+            for (int i = 0; i < _values.Length; i++)
+                _values[i] = _stored[i] = row[i];
+            _changed.Clear();
+        }
+
+        /// <summary>
         /// Stores the changed values (by column name) of this row.
         /// </summary>
         protected abstract void WriteChanges(IDictionary<string, object> changes);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using VELBELIO.Data.DF.DataObjects;
 
 namespace VELBELIO.Data.DF.SQLiteImpl
@@ -28,6 +29,7 @@ namespace VELBELIO.Data.DF.SQLiteImpl
         protected override void WriteChanges(IDictionary<string, object> changes)
         {
             _provider.UpdateRow(RowId, changes);
+            _provider.Storage.NoteWritten(this);
         }
 
         protected override void DeleteRow()
@@ -35,10 +37,18 @@ namespace VELBELIO.Data.DF.SQLiteImpl
             _provider.DeleteRow(RowId);
         }
 
-        /// <summary>Marks the row removed from the table without touching the table (its insert was rolled back).</summary>
-        internal void MarkDeleted()
+        /// <summary>Takes the row's values back from the table after a rollback; a row whose insert was rolled back is marked deleted.</summary>
+        internal void Reload()
         {
-            State = DataObjectState.Deleted;
+            IDataObject stored = _provider.GetObject(RowId, MetaData.Columns.ToArray());
+            if (stored == null)
+            {
+                State = DataObjectState.Deleted;
+            }
+            else
+            {
+                SetStoredValues(stored);
+            }
         }
     }
 }

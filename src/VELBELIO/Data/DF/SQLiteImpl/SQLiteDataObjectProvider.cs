@@ -124,7 +124,7 @@ namespace VELBELIO.Data.DF.SQLiteImpl
             {
                 throw new DataIsNotAvailableException("The row inserted into " + Table.TableName + " cannot be read back.");
             }
-            Storage.NoteInserted(row);
+            Storage.NoteWritten(row);
             Providers.SQLiteDeletedProvider.NoteInserted(this, rowId);
             return row;
         }

@@ -410,14 +410,14 @@ namespace VELBELIO.Data.DF.SQLiteImpl
 
         #region Transactions
 
-        /// <summary>Remembers a row object made inside the open transaction; a rollback marks it deleted.</summary>
-        internal void NoteInserted(SQLiteDataObject dataObject)
+        /// <summary>Remembers a row object made or updated inside the open transaction; a rollback reads it back.</summary>
+        internal void NoteWritten(SQLiteDataObject dataObject)
         {
             lock (_sync)
             {
                 if (_transactions.Count > 0)
                 {
-                    _transactions[_transactions.Count - 1].Inserted.Add(new WeakReference<SQLiteDataObject>(dataObject));
+                    _transactions[_transactions.Count - 1].Written.Add(new WeakReference<SQLiteDataObject>(dataObject));
                 }
             }
         }
@@ -435,7 +435,7 @@ namespace VELBELIO.Data.DF.SQLiteImpl
                 _transactions.RemoveAt(level);
                 if (level > 0)
                 {
-                    _transactions[level - 1].Inserted.AddRange(transaction.Inserted);
+                    _transactions[level - 1].Written.AddRange(transaction.Written);
                 }
             }
         }
@@ -455,12 +455,12 @@ namespace VELBELIO.Data.DF.SQLiteImpl
                     ExecuteNonQuery("RELEASE " + transaction.Name);
                 }
                 _transactions.RemoveAt(level);
-                foreach (WeakReference<SQLiteDataObject> reference in transaction.Inserted)
+                foreach (WeakReference<SQLiteDataObject> reference in transaction.Written)
                 {
                     SQLiteDataObject dataObject;
                     if (reference.TryGetTarget(out dataObject))
                     {
-                        dataObject.MarkDeleted();
+                        dataObject.Reload();
                     }
                 }
             }

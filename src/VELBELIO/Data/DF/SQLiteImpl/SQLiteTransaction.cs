@@ -27,8 +27,8 @@ namespace VELBELIO.Data.DF.SQLiteImpl
 
         internal int? TableId { get; }
 
-        /// <summary>Row objects inserted inside this transaction (weakly held); a rollback marks those still alive deleted.</summary>
-        internal List<WeakReference<SQLiteDataObject>> Inserted { get; } = new List<WeakReference<SQLiteDataObject>>();
+        /// <summary>Row objects inserted or updated inside this transaction (weakly held); a rollback reads those still alive back.</summary>
+        internal List<WeakReference<SQLiteDataObject>> Written { get; } = new List<WeakReference<SQLiteDataObject>>();
 
         public void Commit()
         {
