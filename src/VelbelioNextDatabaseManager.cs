@@ -70,7 +70,7 @@ namespace VELBELIO.Data.NextDB
         /// </summary>
         private sealed class HistoryCommandDescBuilder : IVelbelioHistoryCommandDescBuilder
         {
-            private static readonly string[] Unshown = { "ID", "CreateDate", "UpdateDate", "ModifyDate", "SyncVersion", "UID", "Thumbnail" };
+            private static readonly string[] Unshown = { "ID", "CreateDate", "UpdateDate", "ModifyDate", "SyncVersion", "UID", "Thumbnail", "DateSort1", "DateSort2", "DateModifier1", "DateModifier2" };
             private static readonly string[] NameColumns = { "FullName", "Name", "Title", "FileCaption", "FileName", "Url", "NoteText", "TaskText", "Text" };
 
             private readonly IDbManagersProvider _managers;
@@ -102,7 +102,7 @@ namespace VELBELIO.Data.NextDB
                     oldDataDictionary?.TryGetValue(pair.Key, out old);
                     if (!Unshown.Contains(pair.Key) && Shown(old) != Shown(pair.Value))
                     {
-                        changes.Add(pair.Key + ": " + Shown(old) + " -> " + Shown(pair.Value));
+                        changes.Add(pair.Key + ": " + Shown(Readable(pair.Key, old)) + " -> " + Shown(Readable(pair.Key, pair.Value)));
                     }
                 }
                 string description = Describe(newDataDictionary, obj);
@@ -168,6 +168,20 @@ namespace VELBELIO.Data.NextDB
                 }
                 IDbPerson person = _managers.DbPersonManager.Get(Convert.ToInt32(personId, CultureInfo.InvariantCulture));
                 return person == null ? null : string.IsNullOrWhiteSpace(person.FullName) ? "#" + person.ID.ToString(CultureInfo.InvariantCulture) : person.FullName;
+            }
+
+            /// <summary>A fact's date as its text and a place by its name; other values as stored.</summary>
+            private object Readable(string column, object value)
+            {
+                if (column == "Date")
+                {
+                    return (value as string)?.DecodeDate()?.ToString();
+                }
+                if (column == "PlaceID" && value != null)
+                {
+                    return _managers.DbPlaceManager.Get(Convert.ToInt32(value, CultureInfo.InvariantCulture))?.Name.DecodePlaceName()?.Text;
+                }
+                return value;
             }
 
             private static string Value(IDictionary<string, object> values, string column)

@@ -150,8 +150,7 @@ namespace VELBELIO.Data.NextDB.Managers
                 command.Remove();
             }
 
-            // The macro record is removed here only when it had no child commands.
-            if (macroCommandId.HasValue && commands.Count == 0)
+            if (macroCommandId.HasValue)
             {
                 ChangeMacroCommandProvider.GetObject(macroCommandId.Value)?.Remove();
             }

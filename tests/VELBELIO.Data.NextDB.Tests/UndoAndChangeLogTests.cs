@@ -19,6 +19,7 @@ namespace VELBELIO.Data.NextDB.Tests
         public UndoAndChangeLogTests()
         {
             CommandManager.Current = _undo;
+            Db.TransactionCommandCreator = () => new CommandBoundary("Transaction", CommandManager.Current);
         }
 
         /// <summary>A person with the name; gives the name fact.</summary>
@@ -109,12 +110,16 @@ namespace VELBELIO.Data.NextDB.Tests
             Assert.True(Db.DbChangeLogManager.ReadMacroCommandsWithoutCommands().Last().IsHidden);
             Db.DbChangeLogManager.ReduceChangeLogSize(1, null, CancellationToken.None);
             Assert.Equal(1, Db.DbChangeLogManager.MacroCommandCount);
+            Db.DbChangeLogManager.DeleteCommand(Db.DbChangeLogManager.ReadMacroCommandsWithoutCommands().Single());
+            Assert.Equal(0, Db.DbChangeLogManager.MacroCommandCount);
+            Assert.Empty(Reopen().DbChangeLogManager.ReadMacroCommandsWithoutCommands());
         }
 
         [Theory]
         [InlineData("couple", "Added relationship", "John Smith & Mary Jones")]
         [InlineData("place", "Added place", "Boston")]
         [InlineData("delete", "Deleted person", "John Smith")]
+        [InlineData("fact", "Edited fact", "Birth 1900 (Date: (empty) -> 1900; PlaceID: (empty) -> Boston)")]
         public void ChangeLogTextNamesTheChangedRecord(string change, string title, string description)
         {
             IDbPerson john = Db.DbPersonManager.Get(AddName("John", "Smith").LinkId);
@@ -128,6 +133,10 @@ namespace VELBELIO.Data.NextDB.Tests
                 else if (change == "place")
                 {
                     Db.DbPlaceManager.CreatePlace("Boston");
+                }
+                else if (change == "fact")
+                {
+                    AddFact(john, FactTypeData.Birth, "1900", "Boston");
                 }
                 else
                 {
