@@ -272,7 +272,6 @@ namespace VELBELIO.Data.NextDB.Tests
         public void ATransactionOpensACommandBoundaryThatARollbackDrops(bool commit, bool rollback)
         {
             IDbFact name = AddName("John", "Smith");
-            Db.TransactionCommandCreator = () => new CommandBoundary("Transaction", _undo);
             using (var transaction = Db.BeginTransaction(true))
             {
                 name.Text = PersonName.Encode("Jack", "Smith", null);
