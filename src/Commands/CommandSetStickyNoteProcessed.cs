@@ -32,12 +32,13 @@ namespace VELBELIO.Data.NextDB.Commands
 
         protected override void DoExecute()
         {
-            // Execute leaves ProcessingStatus as it stands. It snapshots, logs and saves the
+            // Execute sets ProcessingStatus to Completed. It snapshots, logs and saves the
             // record.
             if (DbDataManager.GetDataObject(ObjectId) is NextDbRecord obj && obj.DataObject != null)
             {
                 // This snapshot is what undo reinserts if the record no longer exists.
                 _dataDict = obj.AsDictionary();
+                obj.DataObject["ProcessingStatus"] = (int)ProcessingStatus.Completed;
                 base.DoExecute();
                 obj.Save();
             }

@@ -192,6 +192,8 @@ namespace VELBELIO.Data.NextDB.Tests
             _undo.Undo();
             IDbStickyNote undone = notes.GetNotes().Single();
             Assert.Equal((ProcessingStatus.Unread, false), (undone.ProcessingStatus, undone.IsDeleted));
+            _undo.Redo();
+            Assert.Equal(ProcessingStatus.Completed, notes.GetNotes().Concat(notes.GetDeletedNotes()).Single().ProcessingStatus);
         }
 
         [Fact]
