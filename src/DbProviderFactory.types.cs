@@ -58,9 +58,9 @@ namespace VELBELIO.Data.NextDB
             int platform;
             if (!int.TryParse(versions[2], out platform))
                 return false;
-            // The parsed platform is checked but not kept, so "5.2.3" gives a descriptor equal to
-            // 5.2.0.
-            descriptor = new FileDescriptor(majorVersion, minorVersion);
+            // The parsed platform is kept, so "5.2.3" gives a descriptor equal to
+            // 5.2.3.
+            descriptor = new FileDescriptor(majorVersion, minorVersion, platform);
             return true;
         }
 

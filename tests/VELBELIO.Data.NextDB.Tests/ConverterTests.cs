@@ -22,6 +22,13 @@ namespace VELBELIO.Data.NextDB.Tests
             Assert.Null(DbProviderFactory.GetConverter(new FileDescriptor(8, 0), new FileDescriptor(8, 0)));
         }
 
+        [Fact]
+        public void TryParse_KeepsThePlatform()
+        {
+            Assert.True(FileDescriptor.TryParse("8.1.2", out FileDescriptor descriptor));
+            Assert.Equal(new FileDescriptor(8, 1, 2), descriptor);
+        }
+
         [Theory]
         [InlineData(0, null, null)]
         [InlineData(-1, typeof(Exception), "Unknown error converting")]
