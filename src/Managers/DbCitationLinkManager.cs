@@ -169,8 +169,7 @@ namespace VELBELIO.Data.NextDB.Managers
                     ((IDbSourceCounter)dataObject).SourceCount++;
                     foreach (IDbSourceCounter sourceCounter in ((IDbSourceCounter)dataObject).UpLinkedSourceCounterObjects)
                     {
-                        // Null entries in the up-linked list are skipped here. RemoveSource does
-                        // not skip them.
+                        // Null entries in the up-linked list are skipped here, as in RemoveSource.
                         if (sourceCounter != null)
                         {
                             sourceCounter.SourceCount++;
@@ -224,7 +223,10 @@ namespace VELBELIO.Data.NextDB.Managers
                 ((IDbSourceCounter)dataObject).SourceCount--;
                 foreach (IDbSourceCounter sourceCounter in ((IDbSourceCounter)dataObject).UpLinkedSourceCounterObjects)
                 {
-                    sourceCounter.SourceCount--;
+                    if (sourceCounter != null)
+                    {
+                        sourceCounter.SourceCount--;
+                    }
                 }
             }
             RemoveObject(sourceLink);
