@@ -145,7 +145,7 @@ namespace VELBELIO.Data.NextDB.Managers
                 // None- or Invitee-type contact.
                 var ids2 = GetIdOfObjectsByFilter(
                     "InvitationSourceType = ? AND (SELECT cd.GuestID FROM ContactDetail cd WHERE cd.ID = ContactDetailID LIMIT 1) NOT IN " +
-                    "(SELECT DISTINCT cd2.GuestID FROM Contact c2 JOIN ContactDetail cd2 ON c2.ContactDetailID = cd2.ID WHERE (c2.InvitationSourceType = ? OR c2.InvitationSourceType = ?))",
+                    "(SELECT DISTINCT cd2.GuestID FROM Contact c2 JOIN ContactDetail cd2 ON c2.ContactDetailID = cd2.ID WHERE (c2.InvitationSourceType = ? OR c2.InvitationSourceType = ?) AND cd2.GuestID IS NOT NULL)",
                     (int) InvitationSourcesType.Guest, (int) InvitationSourcesType.None,
                     (int) InvitationSourcesType.Invitee);
                 foreach (var id in ids2)

@@ -255,6 +255,19 @@ namespace VELBELIO.Data.NextDB.Tests
         }
 
         [Fact]
+        public void GuestsWhoseGroupNoOtherContactHasAreRemoved()
+        {
+            IDbContactDetail guest = Db.DbContactDetailManager.CreateContactDetail("Lee", "Ann", null, null, "F", null, null, 5, ContactProvider.VelbelioDesktop, "p1", "g1");
+            IDbContactDetail noGroup = Db.DbContactDetailManager.CreateContactDetail("Orphan", "Olga", null, null, "F", null, null, null, ContactProvider.VelbelioDesktop, "p2", null);
+            Db.DbContactManager.CreateContact("ann@example.org", InvitationSourcesType.Guest, InvitationStatus.Pending, false, "me", guest);
+            Db.DbContactManager.CreateContact("olga@example.org", InvitationSourcesType.None, InvitationStatus.Pending, false, "me", noGroup);
+
+            Db.DbContactManager.RemoveHiddenNotInvitedGuests();
+
+            Assert.Equal(new[] { "olga@example.org" }, Db.DbContactManager.GetInvitationSources(null).Select(s => s.InvitationSource));
+        }
+
+        [Fact]
         public void SearchServiceHints()
         {
             IDbPerson person = AddPerson();
