@@ -528,10 +528,10 @@ namespace VELBELIO.Data.NextDB.Managers
 		private bool IsFilterContainsPerson(IDbDynamicFilter filter, long personId)
 		{
 			var dfip = DynamicFilterProvider.DynamicFilterIdProviderFactory.GetDynamicFilterIdProvider();
-			var groupPersonIds = dfip.GetIdOfObjectsByFilter("PersonID=?", true, personId);
+			var groupPersonIds = dfip.PersonsWithColorIndex(filter.ID);
 
 			if (groupPersonIds == null) return false;
-			return groupPersonIds.Any();
+			return groupPersonIds.Any(p => p.Item1 == personId);
 		}
 
 		private List<ColorIndex> GetFilterColorIndexForPerson(IDbDynamicFilter filter, long personId)

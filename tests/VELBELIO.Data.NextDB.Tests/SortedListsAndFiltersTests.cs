@@ -206,6 +206,17 @@ namespace VELBELIO.Data.NextDB.Tests
         }
 
         [Fact]
+        public void GroupsOfAPersonAreTheOnesHoldingHim()
+        {
+            long gus = _tree.Add("Gus", "Hart").ID;
+            long kit = _tree.Add("Kit", "Lane").ID;
+            long gusGroup = _tree.Filters.AddDynamicFilter(new[] { gus }, "Gus", DynamicFilterType.Descendants, gus, null, true, true).ID;
+            _tree.Filters.AddDynamicFilter(new[] { kit }, "Kit", DynamicFilterType.Descendants, kit, null, true, true);
+
+            Assert.Equal(new[] { gusGroup }, _tree.Filters.GetGroupsForPerson(gus, DynamicFilterType.Descendants).Select(g => g.ID));
+        }
+
+        [Fact]
         public void ColouredDescendantsGroupIsRebuiltAfterANewChild()
         {
             IDbRelationship parents = _tree.Marry(_tree.Add("Gus", "Hart"), _tree.Add("Gwen", "Hart"));
