@@ -820,7 +820,7 @@ namespace VELBELIO.Data.NextDB.Managers
         /// </summary>
         protected override void OnEndImporting(bool bCanceled = false)
         {
-            base.OnEndImporting();
+            base.OnEndImporting(bCanceled);
             if (!bCanceled)
             {
                 foreach (var record in _importDefferedPrefferedFact)
