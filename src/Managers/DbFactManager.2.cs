@@ -224,9 +224,9 @@ namespace VELBELIO.Data.NextDB.Managers
             {
             }
 
-            // Only a null result from the provider counts as "no AKA". A
+            // A null or empty result from the provider counts as "no AKA". A
             // DataIsNotAvailableException also ends up as false.
-            return ids != null ? true : false;
+            return ids != null && ids.Count > 0;
         }
 
         public IEnumerable<int> PeopleWithAKA

@@ -298,7 +298,7 @@ namespace VELBELIO.Data.NextDB.Managers
                 HandleException(e);
             }
 
-            if (result != null)
+            if (result != null && result.Count > 0)
             { return true; }
             return false;
         }

@@ -50,7 +50,8 @@ namespace VELBELIO.Data.NextDB.Tests
         {
             IDbPerson john = Add("John", "Smith", "1 Jan 1900", "Boston");
             AddFact(john, FactTypeData.Death, "5 May 1970", "Salem");
-            Add("Ann", "Smith", "1920", sex: PersonSex.SexFemale);
+            AddFact(john, 46, text: "Jack");
+            IDbPerson ann = Add("Ann", "Smith", "1920", sex: PersonSex.SexFemale);
             Reopen();
 
             IDbPerson person = Get(john);
@@ -59,6 +60,8 @@ namespace VELBELIO.Data.NextDB.Tests
             Assert.Equal(john.ID, Db.DbPersonManager.FindPerson(PersonName.Decode(PersonName.Encode("John", "Smith", null))));
             Assert.Equal(new Dictionary<string, int> { { "Smith", 2 } }, Db.DbPersonManager.GetSurnames());
             Assert.Equal(new List<int> { 1900, 1920 }, Db.DbPersonManager.GetAllSortedBirthDateYears());
+            // Fact type 46 holds an also-known-as name.
+            Assert.Equal((true, false), (Db.DbFactManager.PersonHasAKA(john.ID), Db.DbFactManager.PersonHasAKA(ann.ID)));
         }
 
         [Fact]
