@@ -130,6 +130,7 @@ namespace VELBELIO.Data.NextDB.Managers
                 {
                     ((NextDbRelationship)dataObject).UpdateMediaCounts(-1);
                 }
+                return true;
             }
             return false;
         }

@@ -94,7 +94,7 @@ namespace VELBELIO.Data.NextDB.Managers
 		/// <summary>
 		/// Removes the link between one record and one media file. The link is deleted first and
 		/// the counters are lowered only when a link was found, so calling this for a file that is
-		/// not linked changes nothing. The result is false in every case.
+		/// not linked changes nothing. The result is true only when a link was removed.
 		/// </summary>
 		public bool RemoveMediaFile(IDbDataObject dataObject, IDbMediaFile mediaFile)
 		{
@@ -121,6 +121,7 @@ namespace VELBELIO.Data.NextDB.Managers
 				{
 					((NextDbRelationship)dataObject).UpdateMediaCounts(-1);
 				}
+				return true;
 			}
 			return false;
 		}

@@ -164,6 +164,9 @@ namespace VELBELIO.Data.NextDB.Tests
                 Assert.Equal(rows.FindIndex(r => r.FactId == birth.ID), owners.FindFirstFactIndex(birth.ID));
                 Assert.Equal(2, owners.FindFirstPersonIndex(mary.ID));
             }
+            // Removing a link reports it; a second try finds none.
+            Assert.True(links.RemoveMediaFile(mary, shared));
+            Assert.False(links.RemoveMediaFile(mary, shared));
         }
 
         [Fact]
