@@ -94,9 +94,9 @@ namespace VELBELIO.Data.NextDB.Managers
         protected override bool HaveOnSavedToBeCalled
         {
             // OnSaved is only worth calling when the base class needs it or PersonSaved has a
-            // subscriber. PersonNameSaved is not checked here, so with only that event subscribed
-            // and nothing else needing OnSaved, it is not raised.
-            get { return base.HaveOnSavedToBeCalled || PersonSaved != null; }
+            // subscriber. PersonNameSaved is checked here too, so with only that event subscribed
+            // and nothing else needing OnSaved, it is still raised.
+            get { return base.HaveOnSavedToBeCalled || PersonSaved != null || PersonNameSaved != null; }
         }
 
         protected override void OnSaved(
@@ -488,7 +488,7 @@ namespace VELBELIO.Data.NextDB.Managers
 
 		public void SaveSortedPeople(IEnumerable<int> people, Action<int> progress)
 		{
-		    PersonProvider.SaveSortedPeople(people.Cast<long>(), progress);
+		    PersonProvider.SaveSortedPeople(people.Select(p => (long) p), progress);
 		}
 
         public IDictionary<string, int> GetSurnames()

@@ -82,7 +82,7 @@ namespace VELBELIO.Data.NextDB.Managers
 
         protected override bool HaveOnSavedToBeCalled
         {
-            get { return base.HaveOnSavedToBeCalled || PersonSaved != null; }
+            get { return base.HaveOnSavedToBeCalled || PersonSaved != null || PersonNameSaved != null; }
         }
 
         protected override IVelbelioHistoryCommandDescBuilder HistoryCommandDescriptionBuilder { get; }
