@@ -970,7 +970,7 @@ namespace VELBELIO.Data.NextDB.Merge
                 }
             }
 
-            IDbPersonExternal thisPerson = db.DbPersonExternalManager.GetExternalPeople((int)ExternalDataProvider.FamilySearch).FirstOrDefault(p => p.ID == velbelioPerson.ID);
+            IDbPersonExternal thisPerson = db.DbPersonExternalManager.Get(db.DbPersonExternalManager.FindPersonExternal((int)ExternalDataProvider.FamilySearch, velbelioPerson.ID));
             if (thisPerson != null && pmPerson.OrdinanceStatus != null)
             {
                 thisPerson.Status = pmPerson.OrdinanceStatus;

@@ -902,7 +902,7 @@ namespace VELBELIO.Data.NextDB.Merge
 			}
 			IDbPersonExternal extId =
 				db.DbPersonExternalManager.GetExternalPeople(ExternalDataProvider.FamilySearch)
-					.FirstOrDefault(p => p.ID == velbelioPerson.ID);
+					.FirstOrDefault(p => p.PersonId == velbelioPerson.ID);
 			// Ordinance status is written only when the person already has a FamilySearch external
 			// record.
 			if (extId != null && pmPerson.OrdinanceStatus != null)

@@ -113,6 +113,21 @@ namespace VELBELIO.Data.NextDB.Tests
             Assert.Equal(birthYear, stored == null ? 0 : DateExtensions.DecodeDate(stored.Date).Year);
         }
 
+        [Fact]
+        public void MergeStoresTheOrdinanceStatusOnThePersonsFamilySearchRecord()
+        {
+            PM3toVelbelioMerge import = new PM3toVelbelioMerge();
+            import.ImportContainer(Db, Family());
+            int child = (int)import.NewPersons[2];
+            Db.DbPersonExternalManager.SetExternalId(4, child, "FS-3");
+            Container update = new Container();
+            update.Persons.Add(new FsPerson { Gid = new GID(child.ToString()), UpdateState = UpdateStateEnum.Modified, OrdinanceStatus = "Ready" });
+
+            new PM3toVelbelioMerge().MergeContainer(Db, update);
+
+            Assert.Equal("Ready", Db.DbPersonExternalManager.Get(Db.DbPersonExternalManager.FindPersonExternal(4, child)).Status);
+        }
+
         /// <summary>Couples come only from Adopted/Child relations; a child link needs its couple, except for one parent.</summary>
         [Theory]
         [InlineData("spouses", 0, 0)]
