@@ -401,7 +401,7 @@ namespace VELBELIO.Data.NextDB
         {
             try
             {
-                return char.ConvertFromUtf32(int.Parse(m.Groups[1].Value, NumberStyles.HexNumber));
+                return ((char)int.Parse(m.Groups[1].Value, NumberStyles.HexNumber)).ToString();
             }
             catch
             {
