@@ -387,7 +387,7 @@ namespace VELBELIO.Data.NextDB
       string result;
       try
       {
-        result = char.ConvertFromUtf32( int.Parse( m.Groups[ 1 ].Value, NumberStyles.HexNumber ) );
+        result = ( ( char )int.Parse( m.Groups[ 1 ].Value, NumberStyles.HexNumber ) ).ToString();
       }
       catch
       {

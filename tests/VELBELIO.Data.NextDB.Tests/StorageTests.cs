@@ -185,6 +185,13 @@ namespace VELBELIO.Data.NextDB.Tests
             Assert.Equal(new[] { person.ID }, Reopen().DbFactManager.GetAll().Select(f => f.LinkId));
         }
 
+        [Fact]
+        public void EscapedTextWithACharacterOutsideTheBasicPlaneIsRestored()
+        {
+            string text = "Ann " + char.ConvertFromUtf32(0x1F600) + " Lee";
+            Assert.Equal(text, NextDbUtil.Unescape(NextDbUtil.Escape(text)));
+        }
+
         private void InsertFactOfAMissingPerson()
         {
             Db.DbFactManager.InsertDataObject(new Dictionary<string, object>
