@@ -59,7 +59,7 @@ namespace VELBELIO.Data.NextDB.Objects
                             DataObject = NextDbUtil.Person,
                             Operation = TriggerOperation.Update,
                             Condition = (c) => (IntegralUnboxing.ToInt32(c.Old[ColumnNature1]) != IntegralUnboxing.ToInt32(c.New[ColumnNature1]) ||
-                                                (int)c.Old[ColumnNature2] != (int)c.New[ColumnNature2] ||
+                                                IntegralUnboxing.ToInt32(c.Old[ColumnNature2]) != IntegralUnboxing.ToInt32(c.New[ColumnNature2]) ||
                                                 (bool)c.Old[ColumnPreferred] != (bool)c.New[ColumnPreferred]),
                             Filter = new TriggerFilter()
                             {
