@@ -144,7 +144,7 @@ namespace VELBELIO.Data.NextDB.Objects
 		{
 			get
 			{
-                return (bool)DataObject.Fields[ColumnTitlePreferred];
+                return DataObject.Fields[ColumnTitlePreferred] as bool? ?? false;
             }
 
 			set

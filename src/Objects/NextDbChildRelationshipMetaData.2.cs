@@ -54,13 +54,12 @@ namespace VELBELIO.Data.NextDB.Objects
                         {
                             // Fires only when Nature1, Nature2 or Preferred changes; editing
                             // ChildOrder or Private alone leaves the linked person's stamp as it
-                            // was. The casts assume none of these three values is null, since a
-                            // direct cast of a null value throws.
+                            // was. A null value reads as 0, so a null Preferred counts as false.
                             DataObject = NextDbUtil.Person,
                             Operation = TriggerOperation.Update,
                             Condition = (c) => (IntegralUnboxing.ToInt32(c.Old[ColumnNature1]) != IntegralUnboxing.ToInt32(c.New[ColumnNature1]) ||
                                                 IntegralUnboxing.ToInt32(c.Old[ColumnNature2]) != IntegralUnboxing.ToInt32(c.New[ColumnNature2]) ||
-                                                (bool)c.Old[ColumnPreferred] != (bool)c.New[ColumnPreferred]),
+                                                IntegralUnboxing.ToInt32(c.Old[ColumnPreferred]) != IntegralUnboxing.ToInt32(c.New[ColumnPreferred])),
                             Filter = new TriggerFilter()
                             {
                                 Criteria = new Tuple<int, int, TriggerDataOption>[]
@@ -87,7 +86,7 @@ namespace VELBELIO.Data.NextDB.Objects
                             Operation = TriggerOperation.Update,
                             Condition = (c) => (IntegralUnboxing.ToInt32(c.Old[ColumnNature1]) != IntegralUnboxing.ToInt32(c.New[ColumnNature1]) ||
                                                 IntegralUnboxing.ToInt32(c.Old[ColumnNature2]) != IntegralUnboxing.ToInt32(c.New[ColumnNature2]) ||
-                                                (bool)c.Old[ColumnPreferred] != (bool)c.New[ColumnPreferred]),
+                                                IntegralUnboxing.ToInt32(c.Old[ColumnPreferred]) != IntegralUnboxing.ToInt32(c.New[ColumnPreferred])),
                             Filter = new TriggerFilter()
                             {
                                 Criteria = new Tuple<int, int, TriggerDataOption>[]
@@ -115,7 +114,7 @@ namespace VELBELIO.Data.NextDB.Objects
                             Operation = TriggerOperation.Update,
                             Condition = (c) => (IntegralUnboxing.ToInt32(c.Old[ColumnNature1]) != IntegralUnboxing.ToInt32(c.New[ColumnNature1]) ||
                                                 IntegralUnboxing.ToInt32(c.Old[ColumnNature2]) != IntegralUnboxing.ToInt32(c.New[ColumnNature2]) ||
-                                                (bool)c.Old[ColumnPreferred] != (bool)c.New[ColumnPreferred]),
+                                                IntegralUnboxing.ToInt32(c.Old[ColumnPreferred]) != IntegralUnboxing.ToInt32(c.New[ColumnPreferred])),
                             Filter = new TriggerFilter()
                             {
                                 Criteria = new Tuple<int, int, TriggerDataOption>[]
@@ -142,7 +141,7 @@ namespace VELBELIO.Data.NextDB.Objects
                             Operation = TriggerOperation.Update,
                             Condition = (c) => (IntegralUnboxing.ToInt32(c.Old[ColumnNature1]) != IntegralUnboxing.ToInt32(c.New[ColumnNature1]) ||
                                                 IntegralUnboxing.ToInt32(c.Old[ColumnNature2]) != IntegralUnboxing.ToInt32(c.New[ColumnNature2]) ||
-                                                (bool)c.Old[ColumnPreferred] != (bool)c.New[ColumnPreferred]),
+                                                IntegralUnboxing.ToInt32(c.Old[ColumnPreferred]) != IntegralUnboxing.ToInt32(c.New[ColumnPreferred])),
                             Filter = new TriggerFilter()
                             {
                                 Criteria = new Tuple<int, int, TriggerDataOption>[]

@@ -40,12 +40,12 @@ namespace VELBELIO.Data.NextDB.Objects
 						{
 							// Fires only when Nature1 (3), Nature2 (4) or Preferred (7) differ
 							// between the old and new row. A change to ChildOrder or Private alone
-							// stamps nothing. Preferred must hold a boxed bool in both rows,
-							// because unboxing null throws.
+							// stamps nothing. A null or DBNull Preferred counts as no value,
+							// which differs from true or false.
 							DataObject = NextDbUtil.Person, Operation = TriggerOperation.Update, Condition =
 							c =>
 								c.Old[3].ToInt32() != c.New[3].ToInt32() || c.Old[4].ToInt32() != c.New[4].ToInt32() ||
-								(bool) c.Old[7] != (bool) c.New[7],
+								(c.Old[7] as bool?) != (c.New[7] as bool?),
 							Filter = new TriggerFilter()
 							{
 								Criteria =
@@ -70,7 +70,7 @@ namespace VELBELIO.Data.NextDB.Objects
 							DataObject = NextDbUtil.Relationship, Operation = TriggerOperation.Update, Condition =
 							c =>
 								c.Old[3].ToInt32() != c.New[3].ToInt32() || c.Old[4].ToInt32() != c.New[4].ToInt32() ||
-								(bool) c.Old[7] != (bool) c.New[7],
+								(c.Old[7] as bool?) != (c.New[7] as bool?),
 							Filter = new TriggerFilter()
 							{
 								Criteria =
@@ -95,7 +95,7 @@ namespace VELBELIO.Data.NextDB.Objects
 							DataObject = NextDbUtil.Person, Operation = TriggerOperation.Update, Condition =
 							c =>
 								c.Old[3].ToInt32() != c.New[3].ToInt32() || c.Old[4].ToInt32() != c.New[4].ToInt32() ||
-								(bool) c.Old[7] != (bool) c.New[7],
+								(c.Old[7] as bool?) != (c.New[7] as bool?),
 							Filter = new TriggerFilter()
 							{
 								Criteria =
@@ -117,7 +117,7 @@ namespace VELBELIO.Data.NextDB.Objects
 							DataObject = NextDbUtil.Relationship, Operation = TriggerOperation.Update, Condition =
 							c =>
 								c.Old[3].ToInt32() != c.New[3].ToInt32() || c.Old[4].ToInt32() != c.New[4].ToInt32() ||
-								(bool) c.Old[7] != (bool) c.New[7],
+								(c.Old[7] as bool?) != (c.New[7] as bool?),
 							Filter = new TriggerFilter()
 							{
 								Criteria =
