@@ -316,7 +316,7 @@ namespace VELBELIO.Data.NextDB.Objects
 
         #region Links
 
-        static DbLink[] LinkData = new DbLink[0];
+        static DbLink[] LinkData;
 
         #endregion
 

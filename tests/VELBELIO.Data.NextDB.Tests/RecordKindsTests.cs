@@ -11,6 +11,7 @@ using VELBELIO.Data.NextDB;
 using VELBELIO.Data.NextDB.Managers;
 using VELBELIO.Data.NextDB.Managers.Data;
 using VELBELIO.Data.NextDB.Managers.Extended;
+using VELBELIO.Data.NextDB.Objects;
 using Xunit;
 
 namespace VELBELIO.Data.NextDB.Tests
@@ -265,6 +266,15 @@ namespace VELBELIO.Data.NextDB.Tests
             Db.DbContactManager.RemoveHiddenNotInvitedGuests();
 
             Assert.Equal(new[] { "olga@example.org" }, Db.DbContactManager.GetInvitationSources(null).Select(s => s.InvitationSource));
+        }
+
+        [Fact]
+        public void RemovingAContactDetailUnlinksItsContacts()
+        {
+            IDbContactDetail detail = Db.DbContactDetailManager.CreateContactDetail("Lee", "Ann", null, null, "F", null, null, 5, ContactProvider.VelbelioDesktop, "p1", "g1");
+            IDbContact contact = Db.DbContactManager.CreateContact("ann@example.org", InvitationSourcesType.Guest, InvitationStatus.Pending, false, "me", detail);
+            detail.Remove();
+            Assert.Equal(0, Convert.ToInt32(((NextDbRecord)Reopen().DbContactManager.GetDataObject(contact.ID)).AsDictionary()["ContactDetailID"]));
         }
 
         [Fact]
