@@ -75,12 +75,12 @@ namespace VELBELIO.Data.NextDB.Objects
 
         DynamicFilterType IDbDynamicFilter.Type
         {
-            // Reads through IntegralUnboxing, while the setter below casts directly, so the
-            // setter's comparison expects an enum-compatible boxed value.
+            // Reads through IntegralUnboxing. The setter below compares the same way, and a null
+            // field always takes the new value.
             get => (DynamicFilterType)IntegralUnboxing.ToInt32(DataObject.Fields[ColumnTitleType]);
             set
             {
-                if ((DynamicFilterType) DataObject.Fields[ColumnTitleType] == value) return;
+                if (DataObject.Fields[ColumnTitleType] != null && (DynamicFilterType)IntegralUnboxing.ToInt32(DataObject.Fields[ColumnTitleType]) == value) return;
 
                 DataObject.Fields[ColumnTitleType] = value;
             }
