@@ -76,7 +76,7 @@ namespace VELBELIO.Data.NextDB.Objects
             {
                 // Skips the write when the timestamp is equal, so the row is not touched for a
                 // no-op assignment.
-                if ((DateTime)DataObject[ColumnTitleUpdateDate] == value)
+                if (DataObject[ColumnTitleUpdateDate] is DateTime && (DateTime)DataObject[ColumnTitleUpdateDate] == value)
                 {
                     return;
                 }
