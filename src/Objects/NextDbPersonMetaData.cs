@@ -202,6 +202,8 @@ namespace VELBELIO.Data.NextDB.Objects
                                             var dbPerson = ((IDbManagersProvider)c.DataObject.DbDataManager.NextDB).DbPersonManager
                                                 .Get(c.New[0].ToInt32());
                                             var dbMediaFile = ((IDbManagersProvider)c.DataObject.DbDataManager.NextDB).DbMediaFileManager.Get(mediaFileID);
+                                            if (dbMediaFile == null)
+                                                return "";
                                             System.Drawing.Image thumbnail = null;
 
                                             // A saved crop means the thumbnail is cut from the

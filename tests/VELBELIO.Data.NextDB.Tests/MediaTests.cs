@@ -121,6 +121,17 @@ namespace VELBELIO.Data.NextDB.Tests
         }
 
         [Fact]
+        public void HomePersonWhosePictureIsMissingIsSaved()
+        {
+            IDbPerson person = AddPerson("Ann", "Lee");
+            Db.DbSettingsManager.HomePerson = person.ID;
+            Db.DbSettingsManager.HomePersonPicture = new Bitmap(4, 4);
+            person.PreferredMediaFileId = 999;
+            Assert.True(person.Save());
+            Assert.Equal(999, Reopen().DbPersonManager.Get(person.ID).PreferredMediaFileId);
+        }
+
+        [Fact]
         public void ThumbnailIsMadeStoredAndReadBack()
         {
             string path = MakeImage(Path.Combine(_mediaDir, "wide.jpg"), 300, 150, Color.Yellow);
