@@ -62,9 +62,9 @@ namespace VELBELIO.Data.NextDB.Objects
 
         public int ID
         {
-            // Unboxing cast; an ID stored as a long throws here, unlike Data and GetData, which
-            // narrow it.
-            get { return (int)_dbObj.ID; }
+            // Converts rather than unboxes, so an ID stored as a long is narrowed as in Data and
+            // GetData.
+            get { return Convert.ToInt32(_dbObj.ID); }
         }
 
         #endregion // constructors
