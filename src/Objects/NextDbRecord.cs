@@ -167,6 +167,7 @@ namespace VELBELIO.Data.NextDB.Objects
             }
             set
             {
+                var z = DataObject; //to call updatedataobject on demand
                 for (int i = 0; i < value.Length; i++)
                     _dbObj[_dbObj.KeyForIndex(i)] = value[i];
             }
@@ -174,6 +175,7 @@ namespace VELBELIO.Data.NextDB.Objects
 
         public void SetData(int column, object value)
         {
+            var z = DataObject; //to call updatedataobject on demand
             _dbObj[_dbObj.KeyForIndex(column)] = value;
         }
 
@@ -190,6 +192,7 @@ namespace VELBELIO.Data.NextDB.Objects
             // Only Int64 to Int32 or Int32? is converted. Any other type mismatch throws
             // InvalidCastException, and a null cast to a non-nullable value type throws
             // NullReferenceException.
+            var z = DataObject; //to call updatedataobject on demand
             var value = _dbObj[_dbObj.KeyForIndex(column)];
             if (value != null && typeof(T).IsValueType)
             {

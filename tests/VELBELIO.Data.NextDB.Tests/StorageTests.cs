@@ -134,6 +134,16 @@ namespace VELBELIO.Data.NextDB.Tests
         }
 
         [Fact]
+        public void AnEditAfterTheCachedDataWasReleasedIsSaved()
+        {
+            IDbFact birth = AddFact(AddPerson("Ann", "Lee"), FactTypeData.Birth, text: "at home");
+            Db.DbFactManager.CleanCachedData(birth.ID);
+            birth.Text = "in town";
+            birth.Save();
+            Assert.Equal("in town", Reopen().DbFactManager.Get(birth.ID).Text);
+        }
+
+        [Fact]
         public void RollbackUndoesTheWritesOfItsTransactionOnly()
         {
             using (var outer = Db.BeginTransaction())
