@@ -372,11 +372,13 @@ namespace VELBELIO.Data.NextDB.Objects
             //source count recalculation
             if (person1 != null) {
                 // Each partner's source count is lowered by the fact's own source count, matching
-                // what the ID setters move. The partners are not saved here.
+                // what the ID setters move. Each partner is then saved.
                 person1.SourceCount -= fact.SourceCount;
+                person1.Save();
             }
             if (person2 != null) {
                 person2.SourceCount -= fact.SourceCount;
+                person2.Save();
             }
 
             //detach the fact from the relationship object
