@@ -222,13 +222,13 @@ namespace VELBELIO.Data.NextDB.Objects
 				{
 					IDbPerson p = _manager.NextDB.DbPersonManager.Get(person1);
 					// Get is not checked for null here, unlike UpdatePersonCounts.
-					if (p.PreferredRelationshipId == this.ID)
+					if (p != null && p.PreferredRelationshipId == this.ID)
 						p.SetFactPreferred(fact);
 				}
 				if (person2 > 0)
 				{
 					IDbPerson p = _manager.NextDB.DbPersonManager.Get(person2);
-					if (p.PreferredRelationshipId == this.ID)
+					if (p != null && p.PreferredRelationshipId == this.ID)
 						p.SetFactPreferred(fact);
 				}
 			}
@@ -247,13 +247,13 @@ namespace VELBELIO.Data.NextDB.Objects
 				if (person1 > 0)
 				{
 					IDbPerson p = _manager.NextDB.DbPersonManager.Get(person1);
-					if (p.PreferredRelationshipId == this.ID)
+					if (p != null && p.PreferredRelationshipId == this.ID)
 						p.ClearFactPreferred(factTypeId);
 				}
 				if (person2 > 0)
 				{
 					IDbPerson p = _manager.NextDB.DbPersonManager.Get(person2);
-					if (p.PreferredRelationshipId == this.ID)
+					if (p != null && p.PreferredRelationshipId == this.ID)
 						p.ClearFactPreferred(factTypeId);
 				}
 			}

@@ -163,13 +163,13 @@ namespace VELBELIO.Data.NextDB.Objects
           IDbPerson person = _manager.NextDB.DbPersonManager.Get(person1ID);
           // A partner's preferred marriage is changed only when this relationship is that
           // partner's preferred relationship.
-          if (person.PreferredRelationshipId == this.ID)
+          if (person != null && person.PreferredRelationshipId == this.ID)
             person.SetFactPreferred(fact);
         }
         if (person2ID > 0)
         {
           IDbPerson person = _manager.NextDB.DbPersonManager.Get(person2ID);
-          if (person.PreferredRelationshipId == this.ID)
+          if (person != null && person.PreferredRelationshipId == this.ID)
             person.SetFactPreferred(fact);
         }
       }
@@ -187,13 +187,13 @@ namespace VELBELIO.Data.NextDB.Objects
         if (person1ID > 0)
         {
           IDbPerson person = _manager.NextDB.DbPersonManager.Get(person1ID);
-          if (person.PreferredRelationshipId == this.ID)
+          if (person != null && person.PreferredRelationshipId == this.ID)
             person.ClearFactPreferred(factTypeId);
         }
         if (person2ID > 0)
         {
           IDbPerson person = _manager.NextDB.DbPersonManager.Get(person2ID);
-          if (person.PreferredRelationshipId == this.ID)
+          if (person != null && person.PreferredRelationshipId == this.ID)
             person.ClearFactPreferred(factTypeId);
         }
       }
@@ -227,8 +227,8 @@ namespace VELBELIO.Data.NextDB.Objects
       {
         int person1ID = GetNInt32Data(ColumnTitlePerson1ID) ?? 0;
         int person2ID = GetNInt32Data(ColumnTitlePerson2ID) ?? 0;
-        return (person1ID > 0 && _manager.NextDB.DbPersonManager.Get(person1ID).IsLiving(true))
-            || (person2ID > 0 && _manager.NextDB.DbPersonManager.Get(person2ID).IsLiving(true));
+        return (person1ID > 0 && _manager.NextDB.DbPersonManager.Get(person1ID)?.IsLiving(true) == true)
+            || (person2ID > 0 && _manager.NextDB.DbPersonManager.Get(person2ID)?.IsLiving(true) == true);
       }
     }
 
@@ -370,15 +370,13 @@ namespace VELBELIO.Data.NextDB.Objects
     /// </summary>
     public void UpdateMediaCounts(int amount)
     {
-      if ((GetNInt32Data(ColumnTitlePerson1ID) ?? 0) > 0)
+      if ((GetNInt32Data(ColumnTitlePerson1ID) ?? 0) > 0 && _manager.NextDB.DbPersonManager.Get(GetInt32Data(ColumnTitlePerson1ID)) is IDbDataObject person1)
       {
-        IDbDataObject person1 = (IDbDataObject)_manager.NextDB.DbPersonManager.Get(GetInt32Data(ColumnTitlePerson1ID));
         ((IDbPerson)person1).MediaIndirectlyLinkedCount += amount;
         person1.Save();
       }
-      if ((GetNInt32Data(ColumnTitlePerson2ID) ?? 0) > 0)
+      if ((GetNInt32Data(ColumnTitlePerson2ID) ?? 0) > 0 && _manager.NextDB.DbPersonManager.Get(GetInt32Data(ColumnTitlePerson2ID)) is IDbDataObject person2)
       {
-        IDbDataObject person2 = (IDbDataObject)(_manager.NextDB.DbPersonManager.Get(GetInt32Data(ColumnTitlePerson2ID)));
         ((IDbPerson)person2).MediaIndirectlyLinkedCount += amount;
         person2.Save();
       }
