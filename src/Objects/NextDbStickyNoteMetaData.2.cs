@@ -52,7 +52,7 @@ namespace VELBELIO.Data.NextDB.Objects
                                                new DbColumn( "UpdateDate"      , ColumnType.DateTime, 0, IndexType.Primary ),
                                                new DbColumn( "UID"             , ColumnType.String  , 0, IndexType.None  ) { AllowDBNull = false },
                                                new DbColumn( "AuthorID"        , ColumnType.String  , 0, IndexType.None  ),
-                                               new DbColumn( "AuthorPersonID"  , ColumnType.Null    , 0, IndexType.None  ),
+                                               new DbColumn( "AuthorPersonID"  , ColumnType.Int64   , 0, IndexType.None  ),
                                                new DbColumn( "IsDeleted"       , ColumnType.Bool    , 0, IndexType.None  )
 	);
         private static DbLink[] LinkData = new DbLink[0];
