@@ -112,7 +112,7 @@ namespace VELBELIO.Data.NextDB.Objects
         {
             // Both link fields are set before Save, so the row is never stored half-attached.
             SetData(NextDbWebLinkMetaData.ColumnLinkID, dataObject.ID);
-            SetData(NextDbWebLinkMetaData.ColumnTableID, dataObject.Table.LinkTableID);
+            SetData(NextDbWebLinkMetaData.ColumnLinkTableID, dataObject.Table.LinkTableID);
             Save();
         }
 
