@@ -27,20 +27,23 @@ namespace VELBELIO.Data.NextDB.Sort
             return _updatableSortedDataProvider.FilteredIds.Select(l => (int)l).ToList();
         }
 
-        public Task SetFilteredIds(IList<int> filteredIds, FilterMode filterMode)
+        public async Task SetFilteredIds(IList<int> filteredIds, FilterMode filterMode)
         {
             // The cache is cleared before the asynchronous change starts, so reads made while it
             // runs reload by index.
             SortedListChanged();
             // A null list is passed through as null; the IDs are widened to long for the provider.
-            return _updatableSortedDataProvider.SetFilteredIds(filteredIds?.Select(i => (long) i).ToList(),
+            await _updatableSortedDataProvider.SetFilteredIds(filteredIds?.Select(i => (long) i).ToList(),
                 filterMode);
+            // Mappings cached while the change ran are dropped once it completes.
+            SortedListChanged();
         }
 
-        public Task Update()
+        public async Task Update()
         {
             SortedListChanged();
-            return _updatableSortedDataProvider.Update();
+            await _updatableSortedDataProvider.Update();
+            SortedListChanged();
         }
 
         /// <summary>

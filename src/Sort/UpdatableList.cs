@@ -56,13 +56,15 @@ namespace VELBELIO.Data.NextDB.Sort
             }
         }
 
-        public Task Update()
+        public async Task Update()
         {
             SortedListChanged();
             try
             {
                 // Runs without cancellation.
-                return _updatableSortedDataProvider.Update(default(CancellationToken));
+                await _updatableSortedDataProvider.Update(default(CancellationToken));
+                // Positions cached while the update ran are dropped once it completes.
+                SortedListChanged();
             }
             catch (DataIsNotAvailableException e)
             {
@@ -70,7 +72,6 @@ namespace VELBELIO.Data.NextDB.Sort
                 {
                     throw;
                 }
-                return Task.CompletedTask;
             }
         }
 
