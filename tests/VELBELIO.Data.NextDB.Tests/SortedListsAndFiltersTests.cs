@@ -300,6 +300,7 @@ namespace VELBELIO.Data.NextDB.Tests
         [InlineData("{Type: 7, Conditions: 26}", "Lone Tom")]
         [InlineData("{Type: 18, Conditions: 35, Value: '0'}", "Kid Lone")]
         [InlineData("{Type: 18, Conditions: 38, Value: '0'}", "Ann John Mary Tom")]
+        [InlineData("{Type: 18, Conditions: 37, Value: '2'}", Everyone)]
         [InlineData("{Type: 21, Conditions: 0, PredefinedValue: 0}", "Ann John Mary Tom")]
         [InlineData("{Type: 21, Conditions: 1, PredefinedValue: 0}", "")]
         [InlineData("{Type: 19, Conditions: 0, PredefinedValue: 0}", "Ann Kid")]

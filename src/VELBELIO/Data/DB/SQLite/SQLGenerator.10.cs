@@ -77,10 +77,10 @@ namespace VELBELIO.Data.DB.SQLite
                     break;
                 case SPOUSE_COUNT_IS_LESS_THAN:
                     Operator = "<";
-                    // A count of 0 is below a limit of 1, so people without relationships must be
-                    // added; for "less than 2" and above the grouped query only counts people who
-                    // already have relationships.
-                    if (SpouseCount <= 1)
+                    // A count of 0 is below any positive limit, so people without relationships must
+                    // be added then; the grouped query only counts people who already have
+                    // relationships.
+                    if (SpouseCount > 0)
                     {
                         ZeroSpouseCountSQL = " UNION ALL SELECT ID FROM Person WHERE ID NOT IN(SELECT Person1ID FROM Relationship WHERE Person1ID IS NOT NULL UNION SELECT Person2ID FROM Relationship WHERE Person2ID IS NOT NULL)";
                     }
