@@ -292,6 +292,7 @@ namespace VELBELIO.Data.NextDB.Tests
         [InlineData("{Type: 5, FactType: 2, FactTypeInfo: 1, Conditions: 9, Value: '1850'}", "")]
         [InlineData("{Type: 5, FactType: 2, FactTypeInfo: 2, Conditions: 4, Value: 'bos'}", "Ann John")]
         [InlineData("{Type: 5, FactType: 2, FactTypeInfo: 2, Conditions: 6}", "Kid")]
+        [InlineData("{Type: 9, Conditions: 5, Value: 'bos'}", "Mary")]
         [InlineData("{Type: 5, FactType: 1, Conditions: 4, Value: 'smith'}", "Ann John")]
         [InlineData("{Type: 5, FactType: 1, Conditions: 5, Value: 'smith'}", "Kid Lone Mary Tom")]
         [InlineData("{Type: 5, FactType: 1, Conditions: 4, Value: 'ann, tom', MatchAll: false}", "Ann Tom")]

@@ -23,7 +23,7 @@ namespace VELBELIO.Data.DB.SQLite
                 preferred = " AND Fact.Preferred=1";
             }
             preferred += " AND (" + GenerateSearchCondition(JSON, "FORMAT_PLACE_NAME_SIMPLE(Name)", false, true);
-            preferred += " OR " + GenerateSearchCondition(JSON, "Fact.Text", false, true) + ")";
+            preferred += (((FilterCriteria)JSON.Conditions) == FilterCriteria.DoesNotContain ? " AND " : " OR ") + GenerateSearchCondition(JSON, "Fact.Text", false, true) + ")";
             FilterCriteria criteria = (FilterCriteria)JSON.Conditions;
             // Only contains and does-not-contain searches are supported; any other condition
             // throws.
