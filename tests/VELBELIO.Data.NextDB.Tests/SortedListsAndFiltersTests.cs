@@ -297,6 +297,7 @@ namespace VELBELIO.Data.NextDB.Tests
         [InlineData("{Type: 5, FactType: 1, Conditions: 5, Value: 'smith'}", "Kid Lone Mary Tom")]
         [InlineData("{Type: 5, FactType: 1, Conditions: 4, Value: 'ann, tom', MatchAll: false}", "Ann Tom")]
         [InlineData("{Type: 5, FactType: 1, Conditions: 4, Value: 'ann, tom', MatchAll: true}", "")]
+        [InlineData("{Type: 5, FactType: 1, Conditions: 4, Value: 'john smith'}", "John")]
         [InlineData("{Type: 8, Conditions: 7}", "Ann John Kid Mary")]
         [InlineData("{Type: 7, Conditions: 26}", "Lone Tom")]
         [InlineData("{Type: 18, Conditions: 35, Value: '0'}", "Kid Lone")]

@@ -35,9 +35,9 @@ namespace VELBELIO.Data.DB.SQLite
             }
 
             bool singleValue = true;
-            string matchOperator = String.Empty;
-            // Without MatchAll the operator stays empty, so a multi-word search would join its
-            // conditions with nothing between them.
+            string matchOperator = " AND ";
+            // Without MatchAll the operator defaults to AND, so a multi-word search requires
+            // every word.
             if ((bool) IsPropertyExist(JSON, "MatchAll"))
             {
                 if ((bool)JSON.MatchAll)
@@ -55,8 +55,7 @@ namespace VELBELIO.Data.DB.SQLite
                 if (!String.IsNullOrEmpty(val))
                     val = val.Replace("'", "''");
                 // A null separator array splits on whitespace, and RemoveEmptyEntries gives zero
-                // words for an empty or blank value, which falls to the grouped branch and yields
-                // " AND ()".
+                // words for an empty or blank value, which adds no condition.
                 string[] strArray = val.Split((string[]) null, StringSplitOptions.RemoveEmptyEntries);
                 string ulike;
                 // With useOnlyLike, DontContain still produces a positive match, so the caller
@@ -76,10 +75,10 @@ namespace VELBELIO.Data.DB.SQLite
                     string condPrefix = suppressFirstAnd ? "" : " AND ";
                     // Only when escaping was needed does the call pass the backslash as a third
                     // escape argument.
-                    bool useEscape = TryEscapeLikePatternText(val, '\\', out val);
+                    bool useEscape = TryEscapeLikePatternText(strArray[0], '\\', out val);
                     searchCriteria = $"{condPrefix}{ulike}('%{val}%', {fieldName}{(useEscape ? escapeClause : string.Empty)})";
                 }
-                else
+                else if (strArray.Length > 1)
                 {
                     // Parentheses keep OR-joined words from binding with the surrounding AND
                     // conditions.
