@@ -311,6 +311,7 @@ namespace VELBELIO.Data.NextDB.Tests
         [InlineData("{Type: 3, PersonID: '@Kid', IncludeAllParents: true, IncludeAllSpouses: true, AncestorsGenerations: 5, DescendantsGenerations: 0}", "Ann John Kid Mary Tom")]
         [InlineData("{Type: 3, PersonID: '@Kid', IncludeAllParents: true, IncludeAllSpouses: true, AncestorsGenerations: 1, DescendantsGenerations: 0}", "Ann Kid Tom")]
         [InlineData("{Type: 3, PersonID: '@Ann', IncludeAllParents: true, IncludeAllSpouses: false, AncestorsGenerations: 1, DescendantsGenerations: 2}", "Ann John Kid Mary Tom")]
+        [InlineData("{Type: 3, PersonID: '@John', IncludeAllParents: true, IncludeAllSpouses: true, AncestorsGenerations: 1, DescendantsGenerations: 1}", "John Mary")]
         [InlineData("{Type: 1, PersonID: '@Lone'}", "Lone")]
         [InlineData("{Type: 1, PersonID: '1;DROP TABLE Person'}", "")]
         [InlineData("{Type: 2}", Everyone)]

@@ -33,9 +33,10 @@ namespace VELBELIO.Data.DB.SQLite
                     var childDroppedVarName = Guid.NewGuid().ToString();
                     listNotDroppedSQL = " UNION ALL SELECT 0 WHERE NOT VELBELIO_ArrayDrop('" + childDroppedVarName + "')";
 
-                    // Descent starts from ancestors with Level>0 only, so the start person's own
-                    // children are not walked from the root row.
-                    childrenSQL = string.Format(@"Children (ResultID, IncludeFlag, Level) AS (SELECT ResultID, 0 AS IncludeFlag, 0 AS Level FROM Ancestors WHERE Ancestors.Level>0 UNION ALL SELECT cr2.PersonID, VELBELIO_ArrayAdd('{0}', cr2.PersonID), Level+1 FROM ChildRelationship cr2 JOIN Relationship rl3 ON cr2.RelationshipID=rl3.ID INNER JOIN Children ON (rl3.Person1ID=Children.ResultID OR rl3.Person2ID=Children.ResultID) AND cr2.PersonID IS NOT NULL AND Level<{1} AND NOT VELBELIO_ArrayContains('{2}', cr2.PersonID)), ", childDroppedVarName, maxGenerationWithDescendants, childDroppedVarName);
+                    // The start person is kept at the descendant limit, so descent starts from
+                    // ancestors with Level>0 only and the start person's own children are not
+                    // walked from the root row.
+                    childrenSQL = string.Format(@"Children (ResultID, IncludeFlag, Level) AS (SELECT ResultID, 0 AS IncludeFlag, CASE WHEN Ancestors.Level>0 THEN 0 ELSE {1} END AS Level FROM Ancestors UNION ALL SELECT cr2.PersonID, VELBELIO_ArrayAdd('{0}', cr2.PersonID), Level+1 FROM ChildRelationship cr2 JOIN Relationship rl3 ON cr2.RelationshipID=rl3.ID INNER JOIN Children ON (rl3.Person1ID=Children.ResultID OR rl3.Person2ID=Children.ResultID) AND cr2.PersonID IS NOT NULL AND Level<{1} AND NOT VELBELIO_ArrayContains('{2}', cr2.PersonID)), ", childDroppedVarName, maxGenerationWithDescendants, childDroppedVarName);
                     // With descendants requested, spouses are looked up for the Children rows,
                     // which already include the ancestors at Level 0.
                     resultTableName = "Children";
