@@ -86,14 +86,14 @@ namespace VELBELIO.Data.DB.SQLite
                     connectingOperand = " OR ";
                     break;
                 case FilterCriteria.Not_Exist:
-                    connectingOperand = " OR ";
+                    connectingOperand = " AND ";
                     break;
                 default:
                     throw new Exception();
             }
 
-            // The description and caption conditions are combined, so matching either field
-            // selects the media file.
+            // The description and caption conditions are combined, so for Exist matching either
+            // field selects the media file, and for Not_Exist both fields must lack the text.
             string fileName_sql = GenerateSearchCondition(JSON, "FileDescription", false, true) + connectingOperand +
                                   GenerateSearchCondition(JSON, "FileCaption", false, true);
 
