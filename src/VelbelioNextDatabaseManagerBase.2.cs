@@ -422,6 +422,7 @@ namespace VELBELIO.Data.NextDB
             if (_lastFilterParameters == null || !parameters.Equals(_lastFilterParameters))
             {
                 _lastFilterParameters = new PersonFilterParameters(parameters);
+                _lastFilterFactRelationship = null;
                 switch (parameters.FilterPart)
                 {
                     case FilterPart.Note:
@@ -462,8 +463,8 @@ namespace VELBELIO.Data.NextDB
             // A person matches directly by their own id, or through any relationship that is in
             // the relationship result set.
             inSet = _lastFilterFactPerson.ContainsKey(person.ID);
-            // Only RunFactFilter fills the relationship set, and ResetFilter clears it to null, so
-            // the null check is needed.
+            // Only RunFactFilter fills the relationship set, and ResetFilter and every new filter
+            // run clear it to null, so the null check is needed.
             if (!inSet && _lastFilterFactRelationship != null)
             {
                 foreach (IDbRelationship relationship in person.Relationships)
@@ -918,9 +919,9 @@ namespace VELBELIO.Data.NextDB
                     {
                         int localTableId = dbNote.TableId;
                         int sourceId = dbNote.LinkId;
-                        // For SourceNote, only notes that are not on the master source table are
-                        // used. Their link id is taken as a source id.
-                        if (localTableId != NextDbMasterSourceMetaData.Table.LinkTableID)
+                        // For SourceNote, only notes on the source table are used. Their link id
+                        // is taken as a source id.
+                        if (localTableId == NextDbSourceMetaData.Table.LinkTableID)
                             _filteredSources.Add(sourceId);
                     }
                     else // FilterPart.Notes is the default
