@@ -1128,6 +1128,7 @@ namespace VELBELIO.Data.NextDB
             {
 
                 _lastFilterParameters = new PersonFilterParameters(parameters);
+                _lastFilterFactRelationship = null;
                 switch (parameters.FilterPart)
                 {
                     case FilterPart.Value:
@@ -1611,9 +1612,9 @@ namespace VELBELIO.Data.NextDB
                     {
                         int id = dbNote.TableId;
                         int linkId = dbNote.LinkId;
-                        // Notes on master sources are skipped. The remaining source-table notes
-                        // give citation IDs, which AddPeopleFromFilteredSources resolves.
-                        if (id != NextDbMasterSourceMetaData.Table.LinkTableID)
+                        // Only notes on citations are kept. They give citation IDs, which
+                        // AddPeopleFromFilteredSources resolves.
+                        if (id == NextDbSourceMetaData.Table.LinkTableID)
                         {
                             _filteredSources.Add(linkId);
                         }
@@ -1877,9 +1878,9 @@ namespace VELBELIO.Data.NextDB
             _lastFilterParameters = new PersonFilterParameters(parameters);
             _lastFilterFactPerson = new Dictionary<int, List<object>>();
             // Distinct is required because Dictionary.Add throws on a duplicate key, and one
-            // person can have several sticky notes. The field is read directly, so the sticky-note
-            // manager must already exist, for example from building DbManagersList.
-            foreach (var personId in _dbStickyNoteManager.GetAll().Cast<IDbStickyNote>().Where(n => n.ProcessingStatus != ProcessingStatus.Deleted && n.PersonID != null).Select(n => (int)n.PersonID.Value).Distinct().ToArray())
+            // person can have several sticky notes. The property creates the sticky-note manager
+            // when it does not exist yet.
+            foreach (var personId in DbStickyNoteManager.GetAll().Cast<IDbStickyNote>().Where(n => n.ProcessingStatus != ProcessingStatus.Deleted && n.PersonID != null).Select(n => (int)n.PersonID.Value).Distinct().ToArray())
                 _lastFilterFactPerson.Add(personId, null);
         }
 

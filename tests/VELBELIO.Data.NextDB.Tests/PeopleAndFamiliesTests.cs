@@ -223,6 +223,30 @@ namespace VELBELIO.Data.NextDB.Tests
         }
 
         [Fact]
+        public void StickyNoteFilterRunsOnAFreshlyOpenedTree()
+        {
+            IDbPerson john = Add("John", "Smith");
+            Db.DbStickyNoteManager.CreateStickyNote(john.ID, "John Smith", "n1", "check", "a@b.c", "a", "x", null, false, DateTime.UtcNow, DateTime.UtcNow);
+            Assert.True(Reopen().PersonFilterMatch(john, new PersonFilterParameters { FilterPart = FilterPart.StickyNotes }));
+        }
+
+        [Fact]
+        public void NoteFilterAfterAFactFilterIgnoresTheOldCoupleMatches()
+        {
+            IDbPerson john = Add("John", "Smith"), mary = Add("Mary", "Jones");
+            IDbRelationship couple = Marry(john, mary);
+            IDbFact marriage = couple.CreateFact(0, FactTypeData.Marriage);
+            marriage.Place = Db.DbPlaceManager.CreatePlace("Paris");
+            marriage.Save();
+            couple.SetFactPreferred(marriage);
+            var paris = new PersonFilterParameters { FactType = -1, FilterPart = FilterPart.Place, FilterExpression = FilterCriteria.Contains, MatchString = "Paris" };
+            Assert.True(Db.PersonFilterMatch(john, paris));
+
+            var note = new PersonFilterParameters { FactType = -1, FilterPart = FilterPart.Note, FilterExpression = FilterCriteria.Contains, MatchString = "Paris" };
+            Assert.False(Db.PersonFilterMatch(john, note));
+        }
+
+        [Fact]
         public void PrivatizedFileHidesLivingPeople()
         {
             IDbPerson living = Add("Ann", "Lee", "1990", "Boston");
