@@ -26,12 +26,12 @@ namespace VELBELIO.Data.NextDB.Commands
             // otherwise.
             if (TableId == 8 && _dataDictionary["Name"] as string == "HomePersonPicture")
             {
-                // #25938 Its not neccessary to track history for LEAF_TABLE in History
+                // Its not neccessary to track history for LEAF_TABLE in History
                 IsHistoryCommand = false;
             }
             if (TableId == 22)
             {
-                // #25938 Its not neccessary to track history for SoftwareVendorTableID in History
+                // Its not neccessary to track history for SoftwareVendorTableID in History
                 IsHistoryCommand = false;
             }
         }

@@ -28,7 +28,7 @@ namespace VELBELIO.Data.NextDB.Commands
             _dbUndoManager.SaveUndoDataObject(this.TableId, dataDictionary);
 
             if (TableId == 22) {
-                // #25938 Its not necassary to track history for SoftwareVendorTableID in History
+                // Its not necassary to track history for SoftwareVendorTableID in History
                 IsHistoryCommand = false;
             }
         }
