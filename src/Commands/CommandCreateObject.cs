@@ -22,14 +22,14 @@ namespace VELBELIO.Data.NextDB.Commands
         { 
             _dataDictionary = dataDictionary;
 
-            // For table 8 the dictionary must contain a Name key; indexing it directly throws
+            // For the Setting table the dictionary must contain a Name key; indexing it directly throws
             // otherwise.
-            if (TableId == 8 && _dataDictionary["Name"] as string == "HomePersonPicture")
+            if (TableId == (int)NextDBTable.Setting && _dataDictionary["Name"] as string == "HomePersonPicture")
             {
                 // Its not neccessary to track history for LEAF_TABLE in History
                 IsHistoryCommand = false;
             }
-            if (TableId == 22)
+            if (TableId == (int)NextDbUtil.TableID.HistoryList)
             {
                 // Its not neccessary to track history for SoftwareVendorTableID in History
                 IsHistoryCommand = false;

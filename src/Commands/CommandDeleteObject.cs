@@ -27,7 +27,7 @@ namespace VELBELIO.Data.NextDB.Commands
             _dbUndoManager = dbUndoManager;
             _dbUndoManager.SaveUndoDataObject(this.TableId, dataDictionary);
 
-            if (TableId == 22) {
+            if (TableId == (int)NextDbUtil.TableID.HistoryList) {
                 // Its not necassary to track history for SoftwareVendorTableID in History
                 IsHistoryCommand = false;
             }
