@@ -67,7 +67,7 @@ namespace VELBELIO.Data.NextDB
       }
 
 
-      var all = ( ( ( IDbManagersProvider )context.DataObject.DbDataManager.NextDB ).ManagerByID( ( NextDbUtil.TableID )this.DataObject.Table.LinkTableID ) as Managers.DbDataManager ).GetAll( this.DataObject, kv.ToArray() );
+      var all = ( context.DataObject.DbDataManager.NextDB.ManagerByID( ( NextDbUtil.TableID )this.DataObject.Table.LinkTableID ) as Managers.DbDataManager ).GetAll( this.DataObject, kv.ToArray() );
 
       foreach( VELBELIO.Data.NextDB.Objects.NextDbRecord sm in all )
       {

@@ -57,7 +57,7 @@ namespace VELBELIO.Data.NextDB.Commands
                 return;
             }
 
-            var command = new CommandDeleteObject(manager, valuesBefore, ((IDbManagersProvider)manager.NextDB).DbUndoManager);
+            var command = new CommandDeleteObject(manager, valuesBefore, manager.NextDB.DbUndoManager);
             Record(command, BuilderFor(manager, builder)?.GetDescriptionForDelete(record, null, valuesBefore));
         }
 

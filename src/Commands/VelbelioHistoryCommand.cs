@@ -70,7 +70,7 @@ namespace VELBELIO.Data.NextDB.Commands
 
         public void GenerateChangeLog()
         {
-            _changeLogDataObject = ((IDbManagersProvider)DbDataManager.NextDB).DbChangeLogManager.SaveCommand(this);
+            _changeLogDataObject = DbDataManager.NextDB.DbChangeLogManager.SaveCommand(this);
         }
 
         /// <summary>
@@ -108,7 +108,7 @@ namespace VELBELIO.Data.NextDB.Commands
             _changeLogDataObject?.Remove();
             if (OrderNumber == 1)
             {
-                ((IDbManagersProvider)DbDataManager.NextDB).DbChangeLogManager.DeleteCommand(Parent.RootCommand);
+                DbDataManager.NextDB.DbChangeLogManager.DeleteCommand(Parent.RootCommand);
             }
         }
 

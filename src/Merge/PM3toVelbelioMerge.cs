@@ -1276,7 +1276,7 @@ namespace VELBELIO.Data.NextDB.Merge
 			{
 				Date pm =
 					Date.CreateInstance(
-						(uint?) SDNDate.Encode(pmEvent.NormalizedDate.Year, pmEvent.NormalizedDate.Month, pmEvent.NormalizedDate.Day));
+						SDNDate.Encode(pmEvent.NormalizedDate.Year, pmEvent.NormalizedDate.Month, pmEvent.NormalizedDate.Day));
 				return DateExtensions.EncodeDate(pm);
 			}
 			if (string.IsNullOrEmpty(pmEvent.Date))

@@ -22,9 +22,9 @@ namespace VELBELIO.Data.NextDB.Sort
 		public DbFamilyCirclePeople(IFamilyCircleSortedProvider sortedProvider)
 			: base(sortedProvider,
 				new AccessorsDbObjectProvider<(long id, string name, int? age)>(
-					(ido) => (id: ((IDataObject)ido).Fields[FamilyCircleFields.IDTitle].ToInt64(),
-							name: ((IDataObject)ido).Fields[FamilyCircleFields.NameTitle] as string,
-							age: ((IDataObject)ido).Fields[FamilyCircleFields.AgeTitle].FromDbToNInt32()),
+					(ido) => (id: ido.Fields[FamilyCircleFields.IDTitle].ToInt64(),
+							name: ido.Fields[FamilyCircleFields.NameTitle] as string,
+							age: ido.Fields[FamilyCircleFields.AgeTitle].FromDbToNInt32()),
 					null))
 		{
 			_sortedProvider = sortedProvider;

@@ -89,7 +89,7 @@ namespace VELBELIO . Data . DB . SQLite
 			bool evaluateNegation = ( FilterCriteria ) JSON.Conditions == FilterCriteria . DoesNotExist || ( FilterCriteria ) JSON.Conditions == FilterCriteria . IsNotExact;
 			// The negation flag goes to GenerateSearchCondition as well as deciding the NOT IN
 			// wrapper below.
-			sqlCondition = ( string ) ( sqlCondition + GenerateSearchCondition ( JSON , "Fact.Text" , evaluateNegation ) );
+			sqlCondition = sqlCondition + GenerateSearchCondition ( JSON , "Fact.Text" , evaluateNegation );
 
 			StringBuilder builder = new StringBuilder ();
 			builder . Append ( baseFactSQL + sqlCondition );
