@@ -7,15 +7,15 @@ namespace VELBELIO.Data.DB.SQLite {
   public partial class SQLGenerator {
     private string GenerateAnyFactDate(dynamic JSON) {
       IDate date = null;
-      int d = 0;
+      int encodedDate = 0;
 
       if (IsPropertyExist(JSON, "Value")) {
         date = ValidateDate((string)JSON.Value);
       }
 
       if (date != null) {
-        // With no usable Value, d stays 0, so Before, After and Equal compare against 0.
-        d = (int)SDNDate.Encode(date.Year, date.Month, date.Day, date.Modifier);
+        // With no usable Value, encodedDate stays 0, so Before, After and Equal compare against 0.
+        encodedDate = (int)SDNDate.Encode(date.Year, date.Month, date.Day, date.Modifier);
       }
 
       string and = string.Empty;
@@ -33,13 +33,13 @@ namespace VELBELIO.Data.DB.SQLite {
         break;
       case FilterCriteria.Equal:
       case FilterCriteria.NotEqual:
-        and += string.Format(" AND Fact.Date IS NOT NULL AND CAST(Fact.Date AS INT)='{0}'", d);
+        and += string.Format(" AND Fact.Date IS NOT NULL AND CAST(Fact.Date AS INT)='{0}'", encodedDate);
         break;
       case FilterCriteria.Before:
-        and += string.Format(" AND CAST(Fact.Date AS INT)<'{0}'", d);
+        and += string.Format(" AND CAST(Fact.Date AS INT)<'{0}'", encodedDate);
         break;
       case FilterCriteria.After:
-        and += string.Format(" AND CAST(Fact.Date AS INT)>'{0}'", d);
+        and += string.Format(" AND CAST(Fact.Date AS INT)>'{0}'", encodedDate);
         break;
       default:
         throw new Exception();

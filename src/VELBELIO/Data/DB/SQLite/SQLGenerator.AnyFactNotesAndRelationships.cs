@@ -91,10 +91,10 @@ namespace VELBELIO.Data.DB.SQLite
         private string GenerateChildRelationshipTypesSQL(dynamic JSON)
         {
             // Without PredefinedValue the filter compares natures against 0.
-            int pvID = 0;
+            int predefinedValue = 0;
             // get predefined index
             if (IsPropertyExist(JSON, "PredefinedValue"))
-                pvID = JSON.PredefinedValue;
+                predefinedValue = JSON.PredefinedValue;
 
             string op = string.Empty;
             switch ((FilterCriteria)JSON.Conditions)
@@ -113,7 +113,7 @@ namespace VELBELIO.Data.DB.SQLite
 
             // A child matches when either nature matches, so IsNot keeps a child whose other
             // nature differs, e.g. Nature1=2, Nature2=3 with value 2 still matches.
-            string SQL = string.Format(@"SELECT PersonID AS ID FROM ChildRelationship WHERE Nature1 {0} {1} OR Nature2 {0} {1}", op, pvID);
+            string SQL = string.Format(@"SELECT PersonID AS ID FROM ChildRelationship WHERE Nature1 {0} {1} OR Nature2 {0} {1}", op, predefinedValue);
 
             return SQL;
         }

@@ -10,33 +10,33 @@ namespace VELBELIO.Data.DB.SQLite
         {
             private string PrepareConditionForMasterSourceInformation(dynamic JSON, string logicalOperation)
             {
-                var f = new StringBuilder();
+                var conditions = new StringBuilder();
 
                 var sb = new StringBuilder();
                 sb.Append(GenerateSearchCondition(JSON, "Comments", false, true));
                 sb.Append(logicalOperation);
-                f.Append(sb);
+                conditions.Append(sb);
 
                 sb = new StringBuilder();
                 sb.Append(GenerateSearchCondition(JSON, "Title", false, true));
                 sb.Append(logicalOperation);
-                f.Append(sb);
+                conditions.Append(sb);
 
                 sb = new StringBuilder();
                 sb.Append(GenerateSearchCondition(JSON, "Author", false, true));
                 sb.Append(logicalOperation);
-                f.Append(sb);
+                conditions.Append(sb);
 
                 sb = new StringBuilder();
                 sb.Append(GenerateSearchCondition(JSON, "PublisherName", false, true));
                 sb.Append(logicalOperation);
-                f.Append(sb);
+                conditions.Append(sb);
 
                 sb = new StringBuilder();
                 sb.Append(GenerateSearchCondition(JSON, "PublisherLocation", false, true));
-                f.Append(sb);
+                conditions.Append(sb);
 
-                return f.ToString();
+                return conditions.ToString();
             }
 
             private string GenerateSourceCitationNotesSQL(dynamic JSON)

@@ -71,21 +71,21 @@ namespace VELBELIO.Data.DB.SQLite
 
             if (IsPropertyExist(JSON, "PersonID"))    // we have filter criteria
             {
-                string cysql = "WITH RECURSIVE Children(ChildPersonID) AS (";
+                string descendantsSQL = "WITH RECURSIVE Children(ChildPersonID) AS (";
                 string formSql = "SELECT {0} as ChildPersonID ";
-                cysql += string.Format(formSql, ToSqlId((object)JSON.PersonID));
-                cysql += "UNION SELECT ChildRelationship.PersonID FROM ChildRelationship JOIN Relationship ON ";
+                descendantsSQL += string.Format(formSql, ToSqlId((object)JSON.PersonID));
+                descendantsSQL += "UNION SELECT ChildRelationship.PersonID FROM ChildRelationship JOIN Relationship ON ";
                 // A child is reached through a relationship where either partner is already in the
                 // set. UNION drops repeated ids, so a loop in the data cannot make the recursion
                 // run forever.
-                cysql += "ChildRelationship.RelationshipID = Relationship.ID INNER JOIN Children ON Relationship.Person1ID=Children.ChildPersonID OR Relationship.Person2ID = Children.ChildPersonID ), ";
-                cysql += "PersonWithSpouse (PersonID, Level) AS (SELECT ChildPersonID AS PersonID, 0 FROM Children WHERE ChildPersonID IS NOT NULL ";
+                descendantsSQL += "ChildRelationship.RelationshipID = Relationship.ID INNER JOIN Children ON Relationship.Person1ID=Children.ChildPersonID OR Relationship.Person2ID = Children.ChildPersonID ), ";
+                descendantsSQL += "PersonWithSpouse (PersonID, Level) AS (SELECT ChildPersonID AS PersonID, 0 FROM Children WHERE ChildPersonID IS NOT NULL ";
                 // Each level-0 person adds the other partner of every relationship they belong to.
                 // Those rows get level 1 and are never expanded again, so only direct spouses of
                 // descendants are added.
-                cysql += "UNION ALL SELECT CASE r.Person1ID WHEN ps.PersonID THEN r.Person2ID ELSE r.Person1ID END, 1 FROM Relationship r INNER JOIN PersonWithSpouse ps ON ";
-                cysql += "ps.Level=0 AND (ps.PersonID=r.Person1ID OR ps.PersonID=r.Person2ID)) SELECT ps.PersonID AS ID FROM PersonWithSpouse ps WHERE ps.PersonID IS NOT NULL";
-                retVal = cysql;
+                descendantsSQL += "UNION ALL SELECT CASE r.Person1ID WHEN ps.PersonID THEN r.Person2ID ELSE r.Person1ID END, 1 FROM Relationship r INNER JOIN PersonWithSpouse ps ON ";
+                descendantsSQL += "ps.Level=0 AND (ps.PersonID=r.Person1ID OR ps.PersonID=r.Person2ID)) SELECT ps.PersonID AS ID FROM PersonWithSpouse ps WHERE ps.PersonID IS NOT NULL";
+                retVal = descendantsSQL;
             }
 
             return retVal;
