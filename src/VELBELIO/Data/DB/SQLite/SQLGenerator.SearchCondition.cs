@@ -38,7 +38,7 @@ namespace VELBELIO.Data.DB.SQLite
             string matchOperator = " AND ";
             // Without MatchAll the operator defaults to AND, so a multi-word search requires
             // every word.
-            if ((bool) IsPropertyExist(JSON, "MatchAll"))
+            if (IsPropertyExist(JSON, "MatchAll"))
             {
                 if ((bool)JSON.MatchAll)
                     matchOperator = " AND ";
@@ -83,14 +83,14 @@ namespace VELBELIO.Data.DB.SQLite
                     // Parentheses keep OR-joined words from binding with the surrounding AND
                     // conditions.
                     searchCriteria = suppressFirstAnd ? " (" : " AND (";
-                    foreach (string str3 in strArray)
+                    foreach (string word in strArray)
                     {
                         if (singleValue)
                             singleValue = false;
                         else
                             searchCriteria += matchOperator;
 
-                        bool useEscape = TryEscapeLikePatternText(str3, '\\', out string escapedText);
+                        bool useEscape = TryEscapeLikePatternText(word, '\\', out string escapedText);
                         searchCriteria += $"{ulike}('%{escapedText}%', {fieldName}{(useEscape ? escapeClause : string.Empty)})";
                     }
                     searchCriteria += ")";
@@ -119,15 +119,13 @@ namespace VELBELIO.Data.DB.SQLite
             else if (((TaldaTor.Shared.FilterCriteria)JSON.Conditions) == TaldaTor.Shared.FilterCriteria.EmptyNull ||
                 ((TaldaTor.Shared.FilterCriteria)JSON.Conditions) == TaldaTor.Shared.FilterCriteria.NotEmptyNull)
             {
-                var field1 = fieldName;
-                
                 if (((TaldaTor.Shared.FilterCriteria)JSON.Conditions) == TaldaTor.Shared.FilterCriteria.EmptyNull)
                 {
-                    searchCriteria = string.Format(" AND {0} IS NULL AND ifnull({0},'') = ''", field1);
+                    searchCriteria = string.Format(" AND {0} IS NULL AND ifnull({0},'') = ''", fieldName);
                 }
                 else if (((TaldaTor.Shared.FilterCriteria)JSON.Conditions) == TaldaTor.Shared.FilterCriteria.NotEmptyNull)
                 {
-                    searchCriteria = string.Format(" AND {0} IS NOT NULL AND ifnull({0},'') != ''", field1);
+                    searchCriteria = string.Format(" AND {0} IS NOT NULL AND ifnull({0},'') != ''", fieldName);
                 }
             }
 
