@@ -1233,7 +1233,7 @@ namespace VELBELIO.Data.NextDB
                 // 5 is the position of TableID.PERSON_TABLE in DbManagersList. Every other fact
                 // returned by the query is treated as a relationship fact and recorded under its
                 // LinkId.
-                bool isPersonFact = fact.TableId == 5;
+                bool isPersonFact = fact.TableId == (int)NextDbUtil.TableID.Person;
                 FactTypeID factTypeId = (FactTypeID)fact.FactTypeId;
 
                 if (parameters.FilterPart == FilterPart.Date)
