@@ -1573,7 +1573,7 @@ namespace VELBELIO.Data.NextDB.Managers
 
 		List<Tuple<string, int>> RemoveTableMask(List<Tuple<string, int, long>> applyFilterData)
 		{
-			return applyFilterData.Select((i3) => Tuple.Create(i3.Item1, i3.Item2)).ToList();
+			return applyFilterData.Select((item) => Tuple.Create(item.Item1, item.Item2)).ToList();
 		}
 
 		IDbDynamicFilter PreparePersons(int filterID)
