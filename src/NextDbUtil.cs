@@ -311,17 +311,17 @@ namespace VELBELIO.Data.NextDB
     {
       TimeSpan timeSpan = new TimeSpan( dateTime.Ticks - NextDbUtil.start.Ticks );
       int days = timeSpan.Days;
-      int num = dateTime.Hour * 60 + dateTime.Minute;
-      return ( days << 12 ) + num;
+      int minutes = dateTime.Hour * 60 + dateTime.Minute;
+      return ( days << 12 ) + minutes;
     }
 
     public static DateTime DecodeDateTime( int encodedDateTime )
     {
       // For a non-negative value this leaves the day count; 8282 gives day 2.
-      int num = ( int )( ( encodedDateTime & 4294963200L ) >> 12 );
+      int days = ( int )( ( encodedDateTime & 4294963200L ) >> 12 );
       // The low 12 bits are the minute of the day; 90 becomes 1 hour and 90 - 60 = 30 minutes.
-      int num2 = encodedDateTime & 4095;
-      TimeSpan value = new TimeSpan( num, num2 / 60, num2 - num2 / 60 * 60, 0 );
+      int minutes = encodedDateTime & 4095;
+      TimeSpan value = new TimeSpan( days, minutes / 60, minutes - minutes / 60 * 60, 0 );
       return NextDbUtil.start + value;
     }
 
@@ -350,16 +350,16 @@ namespace VELBELIO.Data.NextDB
       StringBuilder stringBuilder = new StringBuilder( str.Length );
       for( int i = 0; i < str.Length; i++ )
       {
-        int num = Convert.ToInt32( str[ i ] );
-        if( num > 255 )
+        int code = Convert.ToInt32( str[ i ] );
+        if( code > 255 )
         {
           stringBuilder.Append( "\\u" );
-          string str2 = num.ToString( "x0000" );
-          while( str2.Length < 4 )
+          string hex = code.ToString( "x0000" );
+          while( hex.Length < 4 )
           {
-            str2 = "0" + str2;
+            hex = "0" + hex;
           }
-          stringBuilder.Append( str2 );
+          stringBuilder.Append( hex );
         }
         else
         {
