@@ -366,21 +366,12 @@ namespace VELBELIO.Data.NextDB.Objects
 
     /// <summary>
     /// Adds amount, which may be negative, to the indirectly linked media count of each partner
-    /// present and saves each partner.
+    /// present, through UpdatePersonCounts.
     /// </summary>
     public void UpdateMediaCounts(int amount)
     {
-      if ((GetNInt32Data(ColumnTitlePerson1ID) ?? 0) > 0 && _manager.NextDB.DbPersonManager.Get(GetInt32Data(ColumnTitlePerson1ID)) is IDbDataObject person1)
-      {
-        ((IDbPerson)person1).MediaIndirectlyLinkedCount += amount;
-        person1.Save();
-      }
-      if ((GetNInt32Data(ColumnTitlePerson2ID) ?? 0) > 0 && _manager.NextDB.DbPersonManager.Get(GetInt32Data(ColumnTitlePerson2ID)) is IDbDataObject person2)
-      {
-        ((IDbPerson)person2).MediaIndirectlyLinkedCount += amount;
-        person2.Save();
-      }
- 
+      UpdatePersonCounts(GetNInt32Data(ColumnTitlePerson1ID) ?? 0, amount, 0);
+      UpdatePersonCounts(GetNInt32Data(ColumnTitlePerson2ID) ?? 0, amount, 0);
     }
 
     void IDbRelationship.Remove(IDbMediaFile mediaFile)
