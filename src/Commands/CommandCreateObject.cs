@@ -24,7 +24,7 @@ namespace VELBELIO.Data.NextDB.Commands
 
             // For the Setting table the dictionary must contain a Name key; indexing it directly throws
             // otherwise.
-            if (TableId == (int)NextDBTable.Setting && _dataDictionary["Name"] as string == "HomePersonPicture")
+            if (TableId == (int)NextDbUtil.TableID.Setting && _dataDictionary["Name"] as string == "HomePersonPicture")
             {
                 // Its not neccessary to track history for LEAF_TABLE in History
                 IsHistoryCommand = false;
