@@ -397,8 +397,8 @@ namespace VELBELIO.Data.NextDB.Merge
 			{
 				foreach (FamilyRelation rel in kvp.Value)
 				{
-					// A failure on one relation is caught here, and the loop goes on with the
-					// remaining relations.
+					// A failure on one relation is wrapped with its message and rethrown, so the
+					// caller sees that the merge did not complete.
 					try
 					{
 						if (!rel.UpdateState.HasValue) // No updates, skip to next item
@@ -546,7 +546,7 @@ namespace VELBELIO.Data.NextDB.Merge
 					}
 					catch (Exception ex)
 					{
-						string.Format("Error merging relationships: {0}", ex.Message);
+						throw new Exception(string.Format("Error merging relationships: {0}", ex.Message), ex);
 					}
 				}
 			}
@@ -702,7 +702,7 @@ namespace VELBELIO.Data.NextDB.Merge
 					}
 
                     // When both parents carry priority 1, the current preferred child relationship
-                    // record is removed from the database, not just unflagged.
+                    // loses its preferred flag; the record itself stays.
                     if (person.PreferredChildRelationshipId != 0 && rel1 != null && rel2 != null)
                     {
 						// if both relations have top priority, reset PreferredChildRelationship so that both should be preferred
@@ -711,7 +711,8 @@ namespace VELBELIO.Data.NextDB.Merge
                             var oldPref = db.DbChildRelationshipManager.Get(person.PreferredChildRelationshipId);
                             if (oldPref != null)
                             {
-                                db.DbChildRelationshipManager.RemoveObject(oldPref);
+                                oldPref.Preferred = false;
+                                oldPref.Save();
                             }
                             person.PreferredChildRelationshipId = 0;
                         }
@@ -754,11 +755,11 @@ namespace VELBELIO.Data.NextDB.Merge
 					break;
 				case UpdateStateEnum.Deleted:
 					childRel = db.DbChildRelationshipManager.Get(Convert.ToInt32(pmRel.Id));
-					// The child record is removed only when a mother is present and her relation
-					// is also Deleted. With no mother, nothing is removed.
-					if (rel2 != null && rel2.UpdateState.HasValue)
+					// The child record is removed when there is no mother, or when her relation
+					// is also Deleted.
+					if (rel2 == null || rel2.UpdateState.HasValue)
 					{
-						if (rel2.UpdateState.Value == UpdateStateEnum.Deleted)
+						if (rel2 == null || rel2.UpdateState.Value == UpdateStateEnum.Deleted)
 						{
 						    db.DbChildRelationshipManager.RemoveObject(childRel);
 						}

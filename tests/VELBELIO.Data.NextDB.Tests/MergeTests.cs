@@ -166,6 +166,57 @@ namespace VELBELIO.Data.NextDB.Tests
         }
 
         [Fact]
+        public void MergeReportsARelationItCannotMerge()
+        {
+            Container container = new Container();
+            container.Persons.Add(Person("1", "John", "Smith", GenderType.Male, 1900, Rel(FamilyRelationType.Adopted, "9")));
+
+            Exception error = Assert.Throws<Exception>(() => new PM3toVelbelioMerge().ImportContainer(Db, container));
+            Assert.IsType<KeyNotFoundException>(error.InnerException);
+        }
+
+        /// <summary>
+        /// A deleted link to a father alone is removed; new parents who both come first take the
+        /// preference from the old link, which stays.
+        /// </summary>
+        [Fact]
+        public void MergeChangesTheLinksOfAChildToItsParents()
+        {
+            Container fatherOnly = new Container();
+            fatherOnly.Persons.Add(Person("1", "John", "Smith", GenderType.Male, 1900));
+            fatherOnly.Persons.Add(Person("3", "Tom", "Smith", GenderType.Male, 1930, Rel(FamilyRelationType.Father, "1")));
+            PM3toVelbelioMerge import = new PM3toVelbelioMerge();
+            import.ImportContainer(Db, fatherOnly);
+            Container deletion = new Container();
+            deletion.Persons.Add(new FsPerson { Gid = new GID(import.NewPersons[0].ToString()) });
+            deletion.Persons.Add(new FsPerson { Gid = new GID(import.NewPersons[1].ToString()), Family = { new FamilyRelation {
+                Type = FamilyRelationType.Father, TargetGid = new GID(import.NewPersons[0].ToString()),
+                UpdateState = UpdateStateEnum.Deleted, Id = Assert.Single(ChildLinks()).ID.ToString() } } });
+            new PM3toVelbelioMerge().MergeContainer(Db, deletion);
+            Assert.Empty(ChildLinks());
+
+            PM3toVelbelioMerge family = new PM3toVelbelioMerge();
+            family.ImportContainer(Db, Family());
+            IDbChildRelationship old = Assert.Single(ChildLinks());
+            string child = family.NewPersons[2].ToString();
+            Db.DbPersonManager.Get(int.Parse(child)).PreferredChildRelationshipId = old.ID;
+            Container parents = new Container();
+            parents.Persons.Add(new FsPerson { Gid = new GID(child), Family = {
+                new FamilyRelation { Type = FamilyRelationType.Father, TargetGid = new GID("8"), UpdateState = UpdateStateEnum.New, Priority = 1 },
+                new FamilyRelation { Type = FamilyRelationType.Mother, TargetGid = new GID("9"), UpdateState = UpdateStateEnum.New, Priority = 1 } } });
+            parents.Persons.Add(Person("8", "Bob", "Hart", GenderType.Male, 1901, Rel(FamilyRelationType.Adopted, "9")));
+            parents.Persons.Add(Person("9", "Eve", "Hart", GenderType.Female, 1903, Rel(FamilyRelationType.Child, "8")));
+            foreach (Person person in parents.Persons.Skip(1))
+            {
+                person.UpdateState = person.Family[0].UpdateState = UpdateStateEnum.New;
+            }
+            new PM3toVelbelioMerge().MergeContainer(Db, parents);
+
+            IList<IDbChildRelationship> links = ChildLinks().OrderBy(l => l.ID).ToList();
+            Assert.Equal(new[] { (old.ID, false), (links.Last().ID, true) }, links.Select(l => (l.ID, l.Preferred)));
+        }
+
+        [Fact]
         public void MergePutsEachFactWhereItsTypeBelongs()
         {
             Container container = Family();
