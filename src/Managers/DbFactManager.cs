@@ -193,7 +193,7 @@ namespace VELBELIO.Data.NextDB.Managers
         /// <summary>
         /// Create preferred fact and reset other preferred facts for the same dataObject
         /// </summary>
-        public IDbFact CreateFactPreferred(IDbDataObject dataObject, int factTypeId, bool firstFactOfType)
+        public IDbFact CreateFactPreferred(IDbDataObject dataObject, int factTypeId, bool firstFactOfType, int factId = 0)
         {
             IDbFact result;
 
@@ -227,11 +227,11 @@ namespace VELBELIO.Data.NextDB.Managers
             result = null;
             if (!Importing || Syncing)
             {
-                result = CreateFact(dataObject, 0, factTypeId, true);
+                result = CreateFact(dataObject, factId, factTypeId, true);
             }
             else
             {
-                result = CreateFact(dataObject, 0, factTypeId, true);
+                result = CreateFact(dataObject, factId, factTypeId, true);
                 // During an import the new fact is saved as preferred straight away, but clearing
                 // the other facts of this type waits until OnEndImporting. Rows imported later can
                 // then still be read in their original state.

@@ -932,8 +932,8 @@ END)"
 
         public IList<IDbPerson> Search(string query, int startIndex, int count, PersonID[] idsToExclude)
         {
-            var idsToExcludeParam = string.Join(",", idsToExclude.Select(id => id.ToString()));
-            return GetObjectsRangeByFilter<IDbPerson>(false, startIndex, count, "ID NOT IN (?)", new[] {idsToExcludeParam});
+            var idsToExcludeParam = "[" + string.Join(",", idsToExclude.Select(id => id.ToString())) + "]";
+            return GetObjectsRangeByFilter<IDbPerson>(false, startIndex, count, "ulike(?, FullName) AND ID NOT IN (SELECT value FROM json_each(?))", $"%{query}%", idsToExcludeParam);
         }
 
         private IEnumerable<int> WrapProviderCall(Func<IEnumerable<long>> call)

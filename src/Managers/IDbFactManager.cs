@@ -15,7 +15,7 @@ namespace VELBELIO.Data.NextDB.Managers
 		
 		IFactProvider FactProvider { get; }
 		IDbFact CreateFact(IDbDataObject dataObject, int id, int factTypeId);
-		IDbFact CreateFactPreferred(IDbDataObject dataObject, int factTypeId, bool firstFactOfType);
+		IDbFact CreateFactPreferred(IDbDataObject dataObject, int factTypeId, bool firstFactOfType, int factId = 0);
 		IDbFact CreateFactByOriginalWithNewFactType(IDbFact src, int factTypeId);
 		IDbFact Get(int id);
 		IDbFact InsertObject(object[] data);

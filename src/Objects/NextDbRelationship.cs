@@ -239,7 +239,7 @@ namespace VELBELIO.Data.NextDB.Objects
 
     IDbFact IDbRelationship.CreateFactPreferred(int id, int factType, bool firstFactOfType)
     {
-      return _manager.NextDB.DbFactManager.CreateFactPreferred(this, factType, firstFactOfType);
+      return _manager.NextDB.DbFactManager.CreateFactPreferred(this, factType, firstFactOfType, id);
     }
 
     bool IDbRelationship.AddFact(IDbFact fact)

@@ -67,7 +67,7 @@ namespace VELBELIO.Data.NextDB.Sort
 					break;
 
 				case FamilyCircleSortOrder.New:
-					result = new SortDescriptor(FamilyCircleFields.NameTitle, ascending);
+					result = new SortDescriptor(FamilyCircleFields.IDTitle, ascending);
 					break;
 
 				default:

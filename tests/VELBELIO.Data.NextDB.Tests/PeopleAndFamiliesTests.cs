@@ -62,6 +62,9 @@ namespace VELBELIO.Data.NextDB.Tests
             Assert.Equal(new List<int> { 1900, 1920 }, Db.DbPersonManager.GetAllSortedBirthDateYears());
             // Fact type 46 holds an also-known-as name.
             Assert.Equal((true, false), (Db.DbFactManager.PersonHasAKA(john.ID), Db.DbFactManager.PersonHasAKA(ann.ID)));
+            // A search matches the full name and leaves out every excluded person.
+            Assert.Equal((ann.ID, ann.ID), (Db.DbPersonManager.Search("ANN", 0, 10, new PersonID[0]).Single().ID,
+                Db.DbPersonManager.Search("smi", 0, 10, new PersonID[] { john.ID, 99 }).Single().ID));
         }
 
         [Fact]
@@ -88,12 +91,14 @@ namespace VELBELIO.Data.NextDB.Tests
             first.Save();
             second.Order1 = 1;
             second.Save();
+            first.CreateFactPreferred(500, FactTypeData.Marriage, true);
             Reopen();
 
             Assert.Equal(first.ID, Db.DbPersonManager.Get(mary.ID).PreferredRelationship.ID);
             Assert.NotNull(Db.DbRelationshipManager.GetPeopleRelationship(john.ID, mary.ID));
             Assert.Null(Db.DbRelationshipManager.GetPeopleRelationship(mary.ID, john.ID));
             Assert.Equal(new[] { second.ID, first.ID }, Db.DbRelationshipManager.GetPeopleRelationships(new[] { john.ID })[john.ID].Select(r => r.ID));
+            Assert.Equal((500, true), Db.DbRelationshipManager.Get(first.ID).Facts.Select(f => (f.ID, f.IsPreferred)).Single());
         }
 
         [Fact]
@@ -170,6 +175,9 @@ namespace VELBELIO.Data.NextDB.Tests
             Assert.Equal(DateTime.UtcNow.Year - 1930, circle[0].age);
             await circle.SetFamilyCircleLevel(circle.MaxFamilyCircleLevel);
             Assert.Equal((2, 5), (circle.MaxFamilyCircleLevel, circle.Count));
+            // The New order is the order in which the people were added.
+            circle = await Db.DbPersonManager.GetFamilyCirclePeople(f[2].ID, 1, FamilyCircleSortOrder.New);
+            Assert.Equal(new[] { "George Smith", "Grace Brown", "Mary Jones", "Ann Smith" }, Enumerable.Range(0, circle.Count).Select(i => circle[i].name));
         }
 
         [Fact]

@@ -9,10 +9,10 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
 {
     /// <summary>
     /// The family circle of a person: everyone at most FamilyCircleLevel steps away along parent,
-    /// child and spouse links (the person not included), sorted by name or age. Rows carry the
-    /// FamilyCircleFields columns: ID, Name (FullName) and Age (years from birth to death or to
-    /// now, NULL when the birth year is unknown). The deepest level anybody is found at is
-    /// MaxFamilyCircleLevel.
+    /// child and spouse links (the person not included), sorted by name, age or ID (the New
+    /// order). Rows carry the FamilyCircleFields columns: ID, Name (FullName) and Age (years from
+    /// birth to death or to now, NULL when the birth year is unknown). The deepest level anybody
+    /// is found at is MaxFamilyCircleLevel.
     /// </summary>
     internal sealed class SQLiteFamilyCircleSortedProvider : SQLiteRowsSortedProvider, IFamilyCircleSortedProvider
     {
@@ -75,6 +75,10 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
             if (_sort != null && _sort.PropertyName == FamilyCircleFields.AgeTitle)
             {
                 sort.Add(new SortDescriptor(_sort.IsAscending, Age, SortDescriptorSortOrder.NullsLast));
+            }
+            else if (_sort != null && _sort.PropertyName == FamilyCircleFields.IDTitle)
+            {
+                sort.Add(new SortDescriptor(FamilyCircleFields.IDTitle, _sort.IsAscending));
             }
             sort.Add(new SortDescriptor("FullName", _sort == null || _sort.IsAscending, SortDescriptorSortOrder.Default, "NOCASE"));
             return new SQLiteSortedDataProvider(_people, "\"Person\".rowid", "\"Person\"", "\"Person\".ID IN (SELECT value FROM json_each(?))",
