@@ -298,6 +298,8 @@ namespace VELBELIO.Data.NextDB.Tests
         [InlineData("{Type: 5, FactType: 1, Conditions: 4, Value: 'ann, tom', MatchAll: false}", "Ann Tom")]
         [InlineData("{Type: 5, FactType: 1, Conditions: 4, Value: 'ann, tom', MatchAll: true}", "")]
         [InlineData("{Type: 5, FactType: 1, Conditions: 4, Value: 'john smith'}", "John")]
+        [InlineData("{Type: 5, FactType: 1, FactTypeInfo: 3, Conditions: 16, Value: 'jo'}", "John")]
+        [InlineData("{Type: 5, FactType: 1, FactTypeInfo: 3, Conditions: 17, Value: 'o, ma', MatchAll: false}", "Mary")]
         [InlineData("{Type: 8, Conditions: 7}", "Ann John Kid Mary")]
         [InlineData("{Type: 7, Conditions: 26}", "Lone Tom")]
         [InlineData("{Type: 18, Conditions: 35, Value: '0'}", "Kid Lone")]

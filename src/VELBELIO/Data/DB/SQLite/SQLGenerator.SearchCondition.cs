@@ -47,8 +47,11 @@ namespace VELBELIO.Data.DB.SQLite
             }
 
             string searchCriteria = String.Empty;
+            bool beginsWith = ((TaldaTor.Shared.FilterCriteria)JSON.Conditions) == TaldaTor.Shared.FilterCriteria.BeginsWith;
+            bool wordBeginsWith = ((TaldaTor.Shared.FilterCriteria)JSON.Conditions) == TaldaTor.Shared.FilterCriteria.WordBeginsWith;
             if (((TaldaTor.Shared.FilterCriteria)JSON.Conditions) == TaldaTor.Shared.FilterCriteria.Contain ||
-                ((TaldaTor.Shared.FilterCriteria)JSON.Conditions) == TaldaTor.Shared.FilterCriteria.DontContain)
+                ((TaldaTor.Shared.FilterCriteria)JSON.Conditions) == TaldaTor.Shared.FilterCriteria.DontContain ||
+                beginsWith || wordBeginsWith)
             {
                 // Doubling single quotes keeps the word inside the SQL string literal, e.g. O'Neil
                 // becomes O''Neil.
@@ -57,6 +60,13 @@ namespace VELBELIO.Data.DB.SQLite
                 // A null separator array splits on whitespace, and RemoveEmptyEntries gives zero
                 // words for an empty or blank value, which adds no condition.
                 string[] strArray = val.Split((string[]) null, StringSplitOptions.RemoveEmptyEntries);
+                // Begins-with matches the whole value at the start of the text; word-begins-with
+                // matches each word after a space, with a space put before the text.
+                if (beginsWith && strArray.Length > 1)
+                    strArray = new[] { string.Join(" ", strArray) };
+                string patternStart = beginsWith ? string.Empty : wordBeginsWith ? "% " : "%";
+                if (wordBeginsWith)
+                    fieldName = $"(' ' || {fieldName})";
                 string ulike;
                 // With useOnlyLike, DontContain still produces a positive match, so the caller
                 // decides the negation.
@@ -76,7 +86,7 @@ namespace VELBELIO.Data.DB.SQLite
                     // Only when escaping was needed does the call pass the backslash as a third
                     // escape argument.
                     bool useEscape = TryEscapeLikePatternText(strArray[0], '\\', out val);
-                    searchCriteria = $"{condPrefix}{ulike}('%{val}%', {fieldName}{(useEscape ? escapeClause : string.Empty)})";
+                    searchCriteria = $"{condPrefix}{ulike}('{patternStart}{val}%', {fieldName}{(useEscape ? escapeClause : string.Empty)})";
                 }
                 else if (strArray.Length > 1)
                 {
@@ -91,7 +101,7 @@ namespace VELBELIO.Data.DB.SQLite
                             searchCriteria += matchOperator;
 
                         bool useEscape = TryEscapeLikePatternText(word, '\\', out string escapedText);
-                        searchCriteria += $"{ulike}('%{escapedText}%', {fieldName}{(useEscape ? escapeClause : string.Empty)})";
+                        searchCriteria += $"{ulike}('{patternStart}{escapedText}%', {fieldName}{(useEscape ? escapeClause : string.Empty)})";
                     }
                     searchCriteria += ")";
                 }
