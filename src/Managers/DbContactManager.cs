@@ -105,8 +105,8 @@ namespace VELBELIO.Data.NextDB.Managers
             // must yield the same items each time.
             foreach (var invitationSource in invitationSources)
             {
-                // For each source, removes its rows that share a ContactDetailID with a contact
-                // whose InvitationSource is null or equal to the empty-string argument.
+                // For each source, removes the contacts whose InvitationSource is the empty string
+                // and whose ContactDetailID is the one of that source's contact.
                 var ids = GetIdOfObjectsByFilter("InvitationSource = ? AND ContactDetailID = (SELECT ContactDetailID FROM Contact WHERE IFNULL(InvitationSource, '') = ?)",string.Empty, invitationSource);
                 foreach (var id in ids)
                 {
