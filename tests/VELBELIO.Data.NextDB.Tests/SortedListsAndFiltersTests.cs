@@ -299,6 +299,7 @@ namespace VELBELIO.Data.NextDB.Tests
         [InlineData("{Type: 5, FactType: 1, Conditions: 4, Value: 'ann, tom', MatchAll: true}", "")]
         [InlineData("{Type: 5, FactType: 1, Conditions: 4, Value: 'john smith'}", "John")]
         [InlineData("{Type: 5, FactType: 1, FactTypeInfo: 3, Conditions: 16, Value: 'jo'}", "John")]
+        [InlineData("{Type: 5, FactType: 1, FactTypeInfo: 3, Conditions: 0, Value: 'mary /jones/'}", "Mary")]
         [InlineData("{Type: 5, FactType: 1, FactTypeInfo: 3, Conditions: 17, Value: 'o, ma', MatchAll: false}", "Mary")]
         [InlineData("{Type: 8, Conditions: 7}", "Ann John Kid Mary")]
         [InlineData("{Type: 7, Conditions: 26}", "Lone Tom")]

@@ -20,10 +20,12 @@ namespace VELBELIO.Data.DB.SQLite
         private string GenerateSearchCondition(dynamic JSON, string fieldName, bool useOnlyLike = false, bool suppressFirstAnd = false)
         {
             String val = String.Empty;
+            String wholeValue = String.Empty;
             if (IsPropertyExist(JSON, "Value"))
             {
                 StringBuilder sbVal = new StringBuilder();
                 sbVal.Append(JSON.Value);
+                wholeValue = sbVal.ToString();
                 // Commas count as word separators, and runs of spaces collapse to one, so "a,,b"
                 // yields the words "a" and "b".
                 sbVal.Replace(",", " ");
@@ -47,11 +49,12 @@ namespace VELBELIO.Data.DB.SQLite
             }
 
             string searchCriteria = String.Empty;
+            bool exactly = ((TaldaTor.Shared.FilterCriteria)JSON.Conditions) == TaldaTor.Shared.FilterCriteria.Exactly;
             bool beginsWith = ((TaldaTor.Shared.FilterCriteria)JSON.Conditions) == TaldaTor.Shared.FilterCriteria.BeginsWith;
             bool wordBeginsWith = ((TaldaTor.Shared.FilterCriteria)JSON.Conditions) == TaldaTor.Shared.FilterCriteria.WordBeginsWith;
             if (((TaldaTor.Shared.FilterCriteria)JSON.Conditions) == TaldaTor.Shared.FilterCriteria.Contain ||
                 ((TaldaTor.Shared.FilterCriteria)JSON.Conditions) == TaldaTor.Shared.FilterCriteria.DontContain ||
-                beginsWith || wordBeginsWith)
+                exactly || beginsWith || wordBeginsWith)
             {
                 // Doubling single quotes keeps the word inside the SQL string literal, e.g. O'Neil
                 // becomes O''Neil.
@@ -60,11 +63,12 @@ namespace VELBELIO.Data.DB.SQLite
                 // A null separator array splits on whitespace, and RemoveEmptyEntries gives zero
                 // words for an empty or blank value, which adds no condition.
                 string[] strArray = val.Split((string[]) null, StringSplitOptions.RemoveEmptyEntries);
-                // Begins-with matches the whole value at the start of the text; word-begins-with
-                // matches each word after a space, with a space put before the text.
-                if (beginsWith && strArray.Length > 1)
-                    strArray = new[] { string.Join(" ", strArray) };
-                string patternStart = beginsWith ? string.Empty : wordBeginsWith ? "% " : "%";
+                // Exactly matches the value as given as the whole text, begins-with at its start;
+                // word-begins-with matches each word after a space, with a space put before the text.
+                if ((exactly || beginsWith) && strArray.Length > 0)
+                    strArray = new[] { wholeValue.Trim().Replace("'", "''") };
+                string patternStart = exactly || beginsWith ? string.Empty : wordBeginsWith ? "% " : "%";
+                string patternEnd = exactly ? string.Empty : "%";
                 if (wordBeginsWith)
                     fieldName = $"(' ' || {fieldName})";
                 string ulike;
@@ -86,7 +90,7 @@ namespace VELBELIO.Data.DB.SQLite
                     // Only when escaping was needed does the call pass the backslash as a third
                     // escape argument.
                     bool useEscape = TryEscapeLikePatternText(strArray[0], '\\', out val);
-                    searchCriteria = $"{condPrefix}{ulike}('{patternStart}{val}%', {fieldName}{(useEscape ? escapeClause : string.Empty)})";
+                    searchCriteria = $"{condPrefix}{ulike}('{patternStart}{val}{patternEnd}', {fieldName}{(useEscape ? escapeClause : string.Empty)})";
                 }
                 else if (strArray.Length > 1)
                 {
@@ -101,7 +105,7 @@ namespace VELBELIO.Data.DB.SQLite
                             searchCriteria += matchOperator;
 
                         bool useEscape = TryEscapeLikePatternText(word, '\\', out string escapedText);
-                        searchCriteria += $"{ulike}('{patternStart}{escapedText}%', {fieldName}{(useEscape ? escapeClause : string.Empty)})";
+                        searchCriteria += $"{ulike}('{patternStart}{escapedText}{patternEnd}', {fieldName}{(useEscape ? escapeClause : string.Empty)})";
                     }
                     searchCriteria += ")";
                 }
