@@ -757,12 +757,9 @@ namespace VELBELIO.Data.NextDB.Merge
 					childRel = db.DbChildRelationshipManager.Get(Convert.ToInt32(pmRel.Id));
 					// The child record is removed when there is no mother, or when her relation
 					// is also Deleted.
-					if (rel2 == null || rel2.UpdateState.HasValue)
+					if (rel2 == null || rel2.UpdateState == UpdateStateEnum.Deleted)
 					{
-						if (rel2 == null || rel2.UpdateState.Value == UpdateStateEnum.Deleted)
-						{
-						    db.DbChildRelationshipManager.RemoveObject(childRel);
-						}
+					    db.DbChildRelationshipManager.RemoveObject(childRel);
 					}
 					break;
 			}

@@ -78,7 +78,7 @@ namespace VELBELIO.Data.DF.SQLiteImpl.Providers
             }
             else if (_sort != null && _sort.PropertyName == FamilyCircleFields.IDTitle)
             {
-                sort.Add(new SortDescriptor(FamilyCircleFields.IDTitle, _sort.IsAscending));
+                sort.Add(_sort);
             }
             sort.Add(new SortDescriptor("FullName", _sort == null || _sort.IsAscending, SortDescriptorSortOrder.Default, "NOCASE"));
             return new SQLiteSortedDataProvider(_people, "\"Person\".rowid", "\"Person\"", "\"Person\".ID IN (SELECT value FROM json_each(?))",
